@@ -1,0 +1,53 @@
+using GalaSoft.MvvmLight.Messaging;
+using ST.Common;
+using ST.Models;
+using System;
+using Framework.Logging;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Plugin.Exam.Qs.HomWork.PhoneticLearn {
+    /// <summary>
+    /// TaskPhoneticLearnView.xaml 的交互逻辑
+    /// </summary>
+    public partial class TaskPhoneticLearnView : UserControl {
+        #region __________ Life Cycle __________
+
+        public TaskPhoneticLearnView() {
+            InitializeComponent();
+
+            this.Loaded += new RoutedEventHandler( SyncWordView_Loaded );
+            this.MouseEnter += new MouseEventHandler( SyncWordView_MouseEnter );
+
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler( SyncWordView_IsKeyboardFocusedChanged );
+        }
+
+        private void SyncWordView_Loaded( object sender, RoutedEventArgs e ) {
+            // Asks for the first audio once the view is loaded. An empty string and Guid.Empty are
+            // sent, so only recipients registered for that message type without a token, or with
+            // Guid.Empty, receive it.
+            Messenger.Default.Send<FirstPlayAudioMessage>( new FirstPlayAudioMessage( "" ), Guid.Empty );
+
+            // Focus() is ignored on a non-focusable element, so Focusable is set first.
+            this.Focusable = true;
+            this.Focus();
+        }
+
+        /// <summary>
+        /// Takes focus back whenever keyboard focus changes on this view.
+        /// </summary>
+        private void SyncWordView_IsKeyboardFocusedChanged( object sender,
+                            DependencyPropertyChangedEventArgs e ) {
+            this.Focusable = true;
+            this.Focus();
+        }
+        private void SyncWordView_MouseEnter( object sender, RoutedEventArgs e ) {
+            this.Focusable = true;
+            this.Focus();
+        }
+
+        #endregion // __________ Life Cycle __________
+
+    } // class
+}

@@ -1,0 +1,46 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Framework.VoiceRecorder.Audio;
+
+namespace Plugin.Exam.Qs.HomWork.ReciteTheText
+{
+    /// <summary>
+    /// TaskReciteTheTextView.xaml 的交互逻辑
+    /// </summary>
+    public partial class TaskReciteTheTextView : UserControl
+    {
+        /// <summary>
+        /// Takes keyboard focus on load, on mouse enter and on focus changes, so key input goes to
+        /// this view rather than to the record or stop buttons.
+        /// </summary>
+        public TaskReciteTheTextView()
+        {
+            InitializeComponent();
+            this.MouseEnter += new System.Windows.Input.MouseEventHandler(SyncWordView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
+            // This handler also fires when focus leaves, so it pulls focus back to the view.
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(SyncWordView_IsKeyboardFocusedChanged);
+        }
+
+        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // Focus() only succeeds on a focusable element, so Focusable must be set before each
+            // call.
+            this.Focusable = true;
+            this.Focus();
+        }
+
+        void SyncWordView_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.Focusable = true;
+            this.Focus();
+        }
+
+        void SyncWordView_MouseEnter(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.Focusable = true;
+            this.Focus();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Plugin.Exam.Qs.View
+{
+    public partial class ReadWordView : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML; this view has no code-behind logic.
+        /// </summary>
+        public ReadWordView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using GalaSoft.MvvmLight.Messaging;
+using MELRERO.Common;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Plugin.Exam.Qs.View
+{
+    /// <summary>
+    /// SyncPhoneticLearnView.xaml 的交互逻辑
+    /// </summary>
+    public partial class SyncPhoneticLearnView : UserControl
+    {
+        public SyncPhoneticLearnView()
+        {
+            InitializeComponent();
+            // Each of these handlers makes the control focusable and then takes keyboard focus.
+            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
+            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+        }
+
+        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The "FirstPlayAudio" token must match the receiver's registration, or the message
+            // reaches no one.
+            Messenger.Default.Send(new FirstPlayAudioMessage(string.Empty), "FirstPlayAudio");
+            this.Focusable = true;
+            this.Focus();
+        }
+        /// <summary>
+        /// This fires when focus is gained and when it is lost, so focus is taken back whenever it
+        /// moves away.
+        /// </summary>
+        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            this.Focusable = true;
+            this.Focus();
+        }
+        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        {
+            this.Focusable = true;
+            this.Focus();
+        }
+    }
+}

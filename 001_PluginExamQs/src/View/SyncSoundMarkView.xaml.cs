@@ -1,0 +1,55 @@
+using NAudio.Wave;
+using Plugin.Exam.Qs.UtilityModels;
+using Plugin.Exam.Qs.View.TransLatePopup;
+using ST.Common;
+using System.Timers;
+using System.Windows;
+using System.Windows.Input;
+using Brushes = System.Windows.Media.Brushes;
+using KeyEventArgs = System.Windows.Input.KeyEventArgs;
+
+
+namespace Plugin.Exam.Qs.View
+{
+    /// <summary>
+    ///     朗读句子界面
+    /// </summary>
+    public partial class SyncSoundMarkView
+    {
+        /// <summary>
+        /// Focus is taken on mouse entry, on load and whenever keyboard focus changes, so key
+        /// presses reach this view rather than a sibling control.
+        /// </summary>
+        public SyncSoundMarkView()
+        {
+            InitializeComponent();
+            MouseEnter += SyncWordView_MouseEnter;
+            Loaded += SyncWordView_Loaded;
+            IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+        }
+
+        private void SyncWordView_IsKeyboardFocusedChanged(object sender,
+            DependencyPropertyChangedEventArgs e)
+        {
+            // Focusable must be set before Focus(), because Focus() does nothing on a
+            // non-focusable element.
+            Focusable = true;
+            base.Focus();
+        }
+        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        {
+            Focusable = true;
+            base.Focus();
+        }
+
+        /// <summary>
+        /// Hovering pulls focus here, so moving the mouse over the view is enough for its keys to
+        /// work.
+        /// </summary>
+        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        {
+            this.Focusable = true;
+            base.Focus();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using GalaSoft.MvvmLight.Messaging;
+using NAudio.Wave;
+using Plugin.Exam.Qs.UtilityModels;
+using ST.Common;
+using System.Timers;
+using System.Windows;
+using System.Windows.Input;
+using KeyEventArgs = System.Windows.Input.KeyEventArgs;
+
+namespace Plugin.Exam.Qs.View
+{
+    /// <summary>
+    ///     SyncWordWriteView.xaml 的交互逻辑
+    /// </summary>
+    public partial class SyncWordWriteView
+    {
+        public SyncWordWriteView()
+        {
+            // Handlers are attached after InitializeComponent so named elements exist first.
+            InitializeComponent();
+            MouseEnter += SyncWordView_MouseEnter;
+            IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            Loaded += SyncWordView_Loaded;
+        }
+
+        private void SyncWordView_IsKeyboardFocusedChanged(object sender,DependencyPropertyChangedEventArgs e)
+        {
+            Focusable = true;
+            base.Focus();
+        }
+        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Each Loaded event sends the first-play signal on "FIRST_PLAY_AUDIO_TOKEN", so
+            // re-adding the view to the tree sends it again.
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), "FIRST_PLAY_AUDIO_TOKEN");
+            Focusable = true;
+            base.Focus();
+        }
+
+        /// <summary>
+        /// Focus follows the mouse so keyboard input lands on the writing view.
+        /// </summary>
+        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        {
+            this.Focusable = true;
+            base.Focus();
+        }
+    }
+}
