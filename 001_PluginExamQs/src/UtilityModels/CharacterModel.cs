@@ -27,7 +27,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             {
                 _Character = value;
                 OnPropertyChanged(nameof(UnderLineVisible));
-                OnPropertyChanged("HActive");
+                OnPropertyChanged(nameof(Character));
             }
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using Plugin.Exam.Qs.View.SentencesDiagnosis;
 using ST.Common.ToolsHelper;
-using ST.Common.Encrypt;
 using Framework.Logging;
 using ST.Common;
 using System.Text.RegularExpressions;
@@ -112,7 +111,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     // Each nonzero stress becomes its own mark inserted before the phoneme at
                     // phoneme_offset; 1 gives the primary mark and any other value the secondary
                     // mark.
-                    foreach (var item in m_wordsItems.scores.stress.Where(x => x.ref_stress != 0).ToList())
+                    foreach (var item in m_wordsItems.scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                     {
                         ST.Models.Score.Phonemes p = new ST.Models.Score.Phonemes();
                         p.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";

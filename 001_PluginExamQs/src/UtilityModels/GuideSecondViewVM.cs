@@ -30,7 +30,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             // The list is round-tripped through JSON so this instance works on its own copy;
             // BindUserAnswerPhonetic inserts stress marks into phonemes, and without the copy
             // those inserts would show up in the caller's items.
-            m_wordsItems = ToolsHelper.JsonHelper.FromJson<List<WordsItem>>(ToolsHelper.JsonHelper.ToJson(wordsItems));
+            m_wordsItems = ST.Common.ToolsHelper.JsonHelper.FromJson<List<WordsItem>>(ST.Common.ToolsHelper.JsonHelper.ToJson(wordsItems));
         }
 
         int m_offset = 0;
@@ -112,7 +112,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     var scoreList = m_wordsItems[a].phonemes.Select(p => p.phoneme).ToList();
                     if (m_wordsItems[a].scores != null)
                     {
-                        foreach (var x in m_wordsItems[a].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        foreach (var x in m_wordsItems[a].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes phonemes = new Phonemes();
                             phonemes.phoneme = x.ref_stress == 1 ? "ˈ" : "ˌ";
@@ -120,10 +120,9 @@ namespace Plugin.Exam.Qs.UtilityModels
                             // stress mark takes the colour data of the phoneme it will sit in
                             // front of.
                             phonemes.pronunciation = m_wordsItems[a].phonemes[x.phoneme_offset].pronunciation;
-                            // Each insert shifts later phonemes right by one, so a second stress
-                            // entry on the same word lands at an index counted before the first
-                            // insert. Calling this method twice on the same items would insert the
-                            // marks again.
+                            // Marks are inserted from the highest offset down, so an insert never
+                            // shifts an offset still to come. Calling this method twice on the same
+                            // items would insert the marks again.
                             m_wordsItems[a].phonemes.Insert(x.phoneme_offset, phonemes);
                         }
                     }

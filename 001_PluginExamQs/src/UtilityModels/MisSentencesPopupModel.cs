@@ -13,6 +13,11 @@ namespace Plugin.Exam.Qs.UtilityModels
     /// </summary>
     public class MisSentencesPopupModel : MisPopupModelBase
     {
+        /// <summary>
+        /// 弹窗关闭的消息标识：ResultThirdVM 完成时在此标识上发送
+        /// </summary>
+        public static readonly string CloseMessageModelTarget = "StopPlayLastAudio";
+
         PaperMispron m_paperMispron;
 
         /// <summary>

@@ -14,6 +14,14 @@ namespace Plugin.Exam.Qs.UtilityModels
 {
     public class MispronPopupModel : MisPopupModelBase
     {
+        /// <summary>
+        /// 弹窗提示音所在的文件夹（相对程序目录）
+        /// </summary>
+        public static class soundsPath
+        {
+            public const string music = @"Res\Sound";
+        }
+
         private string m_userAudioUrl;
         private PaperMispron m_paperMispron;
         private string m_questContentAudio;

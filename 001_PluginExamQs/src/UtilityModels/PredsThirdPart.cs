@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Framework.Logging;
-using Framework.Common.Models;
 using ST.Common;
 
 namespace Plugin.Exam.Qs.UtilityModels

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Windows;
 using System.IO;
 using ST.Common.ToolsHelper;
-using Framework.Common;
 using Framework.Logging;
 using Framework.Engine.Enums;
 using Framework.Engine.Models;
@@ -114,7 +113,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         }
         public float CurScore
         {
-            get { return _CurScore; }
+            get { return _CurScore*this.m_conversion; }
             set
             {
                 if (_CurScore == value) { return; }

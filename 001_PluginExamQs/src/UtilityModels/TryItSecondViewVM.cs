@@ -9,7 +9,6 @@ using System.IO;
 using ST.Common;
 using ST.Common.ToolsHelper;
 using ST.Common.ScoreX;
-using Framework.Common;
 using Framework.Logging;
 
 using Framework.Engine;
@@ -236,9 +235,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             set
             {
                 _RecordingEnable = value;
-                // Raises "ExampleViewVisible", not "RecordingEnable", so bindings to
-                // RecordingEnable itself are never told about changes.
-                RaisePropertyChanged("ExampleViewVisible");
+                RaisePropertyChanged("RecordingEnable");
             }
         }
         public float LastScore

@@ -22,9 +22,8 @@ namespace Plugin.Exam.Qs.View
 
         void SyncWordView_Loaded(object sender, RoutedEventArgs e)
         {
-            // The "FirstPlayAudio" token must match the receiver's registration, or the message
-            // reaches no one.
-            Messenger.Default.Send(new FirstPlayAudioMessage(string.Empty), "FirstPlayAudio");
+            // The token must match the view model's registration, or the message reaches no one.
+            Messenger.Default.Send(new FirstPlayAudioMessage(string.Empty), "NetPlayBackStopMessage");
             this.Focusable = true;
             this.Focus();
         }

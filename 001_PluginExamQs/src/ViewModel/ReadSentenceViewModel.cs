@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Plugin.Exam.Qs.Common;
 using Framework.Engine;
 using Framework.Logging;
-using Framework.VoiceRecorder.Audio;
 using ST.Common;
 using ST.Common.ToolsHelper;
 using ST.Models.Api;
@@ -208,7 +207,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         BeginExam(_NextFlowType);
                         return;
                     }
-                    _NextFlowType = ExamFlowType.PromptAudio;
+                    _NextFlowType = ExamFlowType.PrepareTime;
                     PlayAudio(PaperItems[_itemIndex].source_content);
                     break;
                 case ExamFlowType.PrepareTime:

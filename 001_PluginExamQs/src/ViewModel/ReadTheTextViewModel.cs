@@ -1508,7 +1508,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 return;
             }
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new Plugin.Exam.Qs.View.TransLatePopup.TransLateHub(word, scoreText, "ReadTheTextWordView"), "TransLatePopupViewModel");
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new Plugin.Exam.Qs.View.TransLatePopup.TransLateHub(word, scoreText), "TransLatePopupViewModel");
         }
 
         #endregion 最佳上次成绩扬声器命令

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using ST.Models.Answer;
 using ST.Common.WebApi;
 using ST.Models.Paper;
 using System;
@@ -11,15 +10,12 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Windows;
-using Framework.Common.Web;
 using Framework.Logging;
 using ST.Common;
-using ST.Common.HttpApi;
 using ST.Common.ToolsHelper;
-using ST.Common.WebApi.Tasks;
 using ST.Models.Api;
 using Framework.Engine;
-using Settings = Plugin.Exam.Qs.Base.Settings;
+using Settings = Plugin.Exam.Qs.Properties.Settings;
 
 using Plugin.Exam.Qs.Common;
 
@@ -76,7 +72,7 @@ namespace Plugin.Exam.Qs.ViewModel
             set
             {
                 _QsInfoImage = value;
-                RaisePropertyChanged("QsIamgeContent");
+                RaisePropertyChanged("QsInfoImage");
             }
         }
 
@@ -271,7 +267,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     }
                     else
                     {
-                        _NextFlowType = ExamFlowType.PromptAudio;
+                        _NextFlowType = ExamFlowType.PrepareTime;
                         PlayAudio(PaperItems[_itemIndex].source_content);
                     }
                     break;

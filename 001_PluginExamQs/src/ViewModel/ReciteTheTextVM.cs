@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -6,7 +7,6 @@ using Plugin.Exam.Qs.Common;
 using Plugin.Exam.Qs.View;
 using Plugin.Exam.Qs.View.TransLatePopup;
 using ST.Common;
-using ST.Common.ServiceDataAdapter;
 using ST.Common.ToolsHelper;
 using ST.Common.WebApi;
 using ST.Models.Api;
@@ -792,7 +792,7 @@ namespace Plugin.Exam.Qs.ViewModel
             // Dispose runs before the switch message so this instance no longer receives callbacks
             // meant for the next question.
             this.Dispose();
-            Messenger.Default.Send<ExamQuestionNavigate>(new ExamQuestionNavigate(), "ExamQuestionSwitch");
+            Messenger.Default.Send<ExamQuestionNavigate>(new ExamQuestionNavigate() { AutoNext = true }, "ExamQuestionSwitch");
         }
 
 
@@ -893,7 +893,7 @@ namespace Plugin.Exam.Qs.ViewModel
                               if (false == r.IsMatch(word))
                                   return;
 
-                              Messenger.Default.Send<TransLateHub>(new TransLateHub(word, score, "qs-read"), "TransLateActivated");
+                              Messenger.Default.Send<TransLateHub>(new TransLateHub(word, score), "TransLateActivated");
                           }));
             }
         }

@@ -109,12 +109,10 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             //绑定小题目
             var count = 0;
-            // Sub-question numbers continue from the previous group, but only that one group's
-            // count is added, so with groups of 3, 3 and 3 the third group is numbered 4 to 6, not
-            // 7 to 9.
+            // Sub-question numbers continue from all previous groups.
             if (_itemIndex > 0)
             {
-                count = PaperItems[_itemIndex - 1].items.Count;
+                count = PaperItems.Take(_itemIndex).Sum(p => p.items.Count);
             }
             for (int j = 0; j < PaperItems[_itemIndex].items.Count; j++)
             {

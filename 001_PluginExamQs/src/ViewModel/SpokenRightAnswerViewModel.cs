@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Plugin.Exam.Qs.Common;
 using Framework.Engine;
 using Framework.Logging;
-using Framework.VoiceRecorder.Audio;
 using ST.Common;
 using ST.Common.ToolsHelper;
 using ST.Models.Api;
@@ -210,9 +209,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         BeginExam(_NextFlowType);
                         return;
                     }
-                    // After the prompt audio plays the next step is still PromptAudio. The flow
-                    // therefore waits for whatever handles the end of playback.
-                    _NextFlowType = ExamFlowType.PromptAudio;
+                    _NextFlowType = ExamFlowType.PrepareTime;
                     PlayAudio(PaperItems[_itemIndex].source_content);
                     break;
                 case ExamFlowType.PrepareTime:

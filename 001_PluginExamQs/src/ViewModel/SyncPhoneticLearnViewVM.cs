@@ -16,6 +16,7 @@ namespace Plugin.Exam.Qs.ViewModel
     using System.Windows.Threading;
 
     using Common;
+    using MELRERO.Common;
 
     using Framework.Logging;
 
@@ -1090,9 +1091,9 @@ namespace Plugin.Exam.Qs.ViewModel
                     if (wordsList[i].scores != null)
                     {
                         // A stress mark is inserted before its phoneme with that phoneme's score
-                        // so it shares the colour. Inserting shifts later indexes, so each later
-                        // offset points one place further.
-                        foreach (Stress stres in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        // so it shares the colour. Inserting from the highest offset down keeps
+                        // the offsets still to come in place.
+                        foreach (Stress stres in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes phoneme = new Phonemes();
                             // A ref_stress of 1 takes one mark and any other non-zero value the
@@ -1105,9 +1106,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     for (int j = 0; j < wordsList[i].phonemes.Count; j++)
                     {
                         TextBlock textPanel = new TextBlock();
-                        // The stripping also removes the stress marks just inserted, leaving an
-                        // empty but scored block.
-                        textPanel.Text = Regex.Replace(wordsList[i].phonemes[j].phoneme, @"[^a-zA-Z0-9]", "",
+                        textPanel.Text = Regex.Replace(wordsList[i].phonemes[j].phoneme, @"\[(.*?)\]", "",
                               RegexOptions.IgnoreCase);
                         if (wordsList[i].phonemes[j].pronunciation > 75)
                         {

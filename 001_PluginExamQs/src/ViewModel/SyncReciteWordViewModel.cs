@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using Framework.Logging;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -656,6 +657,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         }
                         this.PlayLastBugle = Visibility.Collapsed;
                         this.PlayingLastBugle = Visibility.Visible;
+                        PlayBestOrLastAudio(BestAudioUrl, "PlayLastBugle");
                     }));
             }
         }
@@ -1265,12 +1267,11 @@ namespace Plugin.Exam.Qs.ViewModel
                         // Each stress entry with a non-zero ref_stress inserts a marker phoneme at
                         // its phoneme_offset, taking that phoneme's pronunciation score so the
                         // marker is coloured like the sound it precedes. A ref_stress of 1 becomes
-                        // "'" and any other non-zero value becomes "%". The inserts happen in list
-                        // order, so a later offset counts positions after the earlier markers have
-                        // already shifted the list. With stresses at 0 and 2 on phonemes [a,b,c],
-                        // the second marker lands before b, not before c. The list is changed in
-                        // place, so calling this twice on the same list inserts the markers twice.
-                        foreach (Stress stress in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        // "'" and any other non-zero value becomes "%". The inserts run from the
+                        // highest offset down, so no insert shifts an offset still to come. The list
+                        // is changed in place, so calling this twice on the same list inserts the
+                        // markers twice.
+                        foreach (Stress stress in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes addItem = new Phonemes();
                             addItem.phoneme = stress.ref_stress == 1 ? "'" : "%";

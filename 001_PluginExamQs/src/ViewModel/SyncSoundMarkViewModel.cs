@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -869,6 +870,7 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 var imgUrl = WebApiProxy.GetRedirectUrl(CommonPublicConfig.PublicImgPath +
                                                         PaperInfoItem.items[0].img_source_content);
+                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(imgUrl));
             }
 
             // The phonetic area is rebuilt from scratch, replacing any scored colouring from an
@@ -1321,7 +1323,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         // Each stressed syllable inserts a stress mark before the phoneme at
                         // phoneme_offset. ref_stress 1 uses Accent, and any other non-zero value
                         // uses Accent2.
-                        foreach (Stress item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        foreach (Stress item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes model = new Phonemes();
                             model.phoneme = item.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -230,6 +231,15 @@ namespace Plugin.Exam.Qs.ViewModel
                 _TipsForeGround = value;
                 RaisePropertyChanged("TipsForeGround");
             }
+        }
+        private object _SyncQsInfoImage;
+        /// <summary>
+        /// 题目图片
+        /// </summary>
+        public object SyncQsInfoImage
+        {
+            get { return _SyncQsInfoImage; }
+            set { _SyncQsInfoImage = value; RaisePropertyChanged("SyncQsInfoImage"); }
         }
         private object _ReminderImg;
         public object ReminderImg
@@ -563,14 +573,14 @@ namespace Plugin.Exam.Qs.ViewModel
         void PlayNextOne()
         {
             Dispose();
-            Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, false), ConstantsHelper.SyncQuestionNavigate);
+            Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, true), ConstantsHelper.SyncQuestionNavigate);
         }
 
         public RelayCommand<string> OpenList => _OpenList
            ?? (_OpenList = new RelayCommand<string>(s =>
            {
                AutoGoOn = false;
-               Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, false), ConstantsHelper.SyncQuestionNavigate);
+               Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, false), "SyncQuestionList");
            }));
         private RelayCommand<string> _OpenList;
 
@@ -710,6 +720,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 && "PNG|JPG|JPEG".Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split(new[] { '.' }).LastOrDefault()))
             {
                 string tmp = WebApiProxy.GetRedirectUrl(ServerConfigInfo.DoMain + PaperInfoItem.items[0].img_source_content);
+                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(tmp));
             }
             BindUserScoreBox();
             AutoPlayAudio();
@@ -839,7 +850,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 WordWriteView.Dispatcher.Invoke(new Action(() =>
                 {
                     Dispose();
-                    Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, false), ConstantsHelper.SyncQuestionNavigate);
+                    Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, true), ConstantsHelper.SyncQuestionNavigate);
                 }));
             });
         }

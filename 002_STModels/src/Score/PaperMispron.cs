@@ -31,4 +31,11 @@ namespace ST.Models.Score
     }
 
 
+    /// <summary>
+    /// The mispronounced sound found in a word: offset is its position among the word's sounds.
+    /// </summary>
+    public class Mispron
+    {
+        public int offset { get; set; }
+    }
 }

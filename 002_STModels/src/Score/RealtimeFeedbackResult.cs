@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace ST.Models.Score
 {
     public class RealtimeFeedbackResult
@@ -31,5 +33,17 @@ namespace ST.Models.Score
         public Sentence[] sentences { get; set; }
 
         public int pronunciation { get; set; }
+    }
+
+    public class WordTemp
+    {
+        public string word { get; set; }
+
+        public WordScores scores { get; set; }
+    }
+
+    public class Sentence
+    {
+        public List<DetailsItem> details { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,9 +25,6 @@ using NAudio.Wave;
 using ST.Common;
 using ST.Common.ToolsHelper;
 using ST.Common.WebApi;
-using ST.Common.Win32;
-using ST.Common.WinForm;
-using ST.Common.WPF;
 using ST.Models.Api;
 using ST.Models.Paper;
 using ST.Models.Score;
@@ -907,9 +905,8 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
         public override void ShowPlayingResult(string result)
         {
             // The scoring text names the per-word array "phonic", but WordsItem is read through
-            // its phonemes list elsewhere, so the key is renamed before parsing. The Replace is
-            // plain text and touches every occurrence, including those inside values.
-            ScoreRoot roots = JsonHelper.FromJson<ScoreRoot>(result.Replace("phonic", "phonemes"));
+            // its phonemes list elsewhere, so that key (and only that key) is renamed before parsing.
+            ScoreRoot roots = JsonHelper.FromJson<ScoreRoot>(result.Replace("\"phonic\"", "\"phonemes\""));
             BindUserAnswerContent(roots.result.words.ToJson());
         }
 
@@ -1124,11 +1121,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         // Each stress entry with a nonzero ref_stress becomes a pseudo-phoneme "^"
                         // (ref_stress 1) or "_" (any other nonzero value), inserted before the
                         // phoneme at phoneme_offset and borrowing that phoneme's pronunciation
-                        // score so it is coloured the same. The list is mutated in place, so a
-                        // later stress entry's offset lands against the already shifted list.
+                        // score so it is coloured the same. The list is mutated in place, from
+                        // the highest offset down, so no insert shifts an offset still to come.
                         foreach (
                             Stress s in
-                            wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                            wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes p = new Phonemes();
                             // Only the ref_stress value 1 gives "^"; every other nonzero value
@@ -1142,10 +1139,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                     for (int j = 0; j < wordsList[i].phonemes.Count; j++)
                     {
                         TextBlock workTextBlock = new TextBlock();
-                        // Everything but ASCII letters is stripped, so IPA symbols and the
-                        // inserted "^"/"_" marks render as empty or shortened text blocks while
-                        // still taking a coloured slot in the panel.
-                        workTextBlock.Text = Regex.Replace(wordsList[i].phonemes[j].phoneme, @"[^a-z]", "", RegexOptions.IgnoreCase);
+                        workTextBlock.Text = Regex.Replace(wordsList[i].phonemes[j].phoneme, @"\[(.*?)\]", "", RegexOptions.IgnoreCase);
                         // Colour bands, checked top-down: above 75 green, above 60 up to 75
                         // orange, above 30 up to 60 darker orange, 30 or less red. A score of
                         // exactly 75 is orange and exactly 60 is the darker orange.

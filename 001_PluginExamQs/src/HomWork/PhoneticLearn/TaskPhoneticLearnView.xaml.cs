@@ -24,10 +24,8 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn {
         }
 
         private void SyncWordView_Loaded( object sender, RoutedEventArgs e ) {
-            // Asks for the first audio once the view is loaded. An empty string and Guid.Empty are
-            // sent, so only recipients registered for that message type without a token, or with
-            // Guid.Empty, receive it.
-            Messenger.Default.Send<FirstPlayAudioMessage>( new FirstPlayAudioMessage( "" ), Guid.Empty );
+            // Asks for the first audio once the view is loaded, on the token its view model listens on.
+            Messenger.Default.Send<FirstPlayAudioMessage>( new FirstPlayAudioMessage( "" ), Plugin.Exam.Qs.Common.MessageToken.PlayHomeworkFirstAudio );
 
             // Focus() is ignored on a non-focusable element, so Focusable is set first.
             this.Focusable = true;

@@ -928,6 +928,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 // are added. It is shown again only if all of them bind without an exception.
                 PredView.FiveStarBoxBorder.Visibility = Visibility.Hidden;
                 SyncQsYsContent = "";
+                PredView.FiveStarBox.Children.Clear();
                 this.SyncQsYsContent = string.Format("朗读速度：{0} 词/分钟", msg.result.speed);
 
                 var fiveStarItem1 = new EvaluationScoreItemView();
@@ -1037,7 +1038,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 {
 
                     item = new TextBlock();
-                    item.Text = Regex.Replace(contentText[i].word, @"/<\/?p>/g", "", RegexOptions.IgnoreCase);
+                    item.Text = Regex.Replace(contentText[i].word, @"<\/?p>", "", RegexOptions.IgnoreCase);
                     float score = contentText[i].scores.overall;
                     // Word colour bands: above 75, above 60, above 30, and everything else,
                     // including exactly 30.
@@ -1096,7 +1097,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 for (int i = 0; i < sentList.Count(); i++)
                 {
                     item = new TextBlock();
-                    item.Text = Regex.Replace(sentList[i].word, @"/<\/?p>/g", "", RegexOptions.IgnoreCase);
+                    item.Text = Regex.Replace(sentList[i].word, @"<\/?p>", "", RegexOptions.IgnoreCase);
                     if (sentList[i].scores.overall > 75)
                     {
                         item.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#FF239FFF"));

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 
 using System.Collections.Generic;
@@ -837,7 +838,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 // Chinese text are ignored.
                 System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"^[a-zA-Z]");
                 if (!r.IsMatch(word)) return;
-                Messenger.Default.Send(new View.TransLatePopup.TransLateHub(word, s2, "Home"), ConstKey.StringKey_OpenPopupWindowMessage);
+                Messenger.Default.Send(new View.TransLatePopup.TransLateHub(word, s2), ConstKey.StringKey_OpenPopupWindowMessage);
             }));
         private RelayCommand<string> _OnWordClick;
         public RelayCommand<string> OpenHelpDialogCommand =>

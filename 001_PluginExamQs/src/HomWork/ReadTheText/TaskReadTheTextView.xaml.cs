@@ -1,4 +1,3 @@
-using Plugin.Exam.Qs.HomWork.VoiceTest;
 using System.Windows.Controls;
 namespace Plugin.Exam.Qs.HomWork.ReadTheText
 {

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using Framework.Logging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -736,7 +737,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                         var regex = new Regex(@"^[A-Za-z,-.']+$");
                         if (!regex.IsMatch(englishWord)) return;
 
-                        Messenger.Default.Send(new TransLateHub(englishWord, displayScore, "#FF0CB6C8"), "ShowTransLatePopup");
+                        Messenger.Default.Send(new TransLateHub(englishWord, displayScore), "ShowTransLatePopup");
                     }));
             }
         }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Framework.VoiceRecorder.Audio;
 
 namespace Plugin.Exam.Qs.HomWork.ReciteTheText
 {

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -757,6 +758,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
 
                                PlayLastBugle = Visibility.Collapsed;
                                PlayingLastBugle = Visibility.Visible;
+                               PlayBestOrLastAudio(BestAudioUrl, tagUrl);
                            }));
             }
         }
@@ -1216,9 +1218,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
             {
                 audioUrl = "/Resources/Mp3/NiceScore.mp3";
             }
-            // audioUrl starts with "/", so Path.Combine treats it as rooted and drops the base
-            // directory and "Resources" parts that come before it.
-            PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", audioUrl));
+            PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, audioUrl.TrimStart('/')));
         }
         #endregion
 
@@ -1357,7 +1357,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                         // ref_stress of 1 gives the primary mark and any other non-zero value
                         // gives the secondary mark. The mark takes that phoneme's pronunciation
                         // score, so it is coloured like the sound it precedes.
-                        foreach (var item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        foreach (var item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes phonemes = new Phonemes();
                             phonemes.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -317,11 +318,11 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 case "space":
                     this.RecordingCommand.Execute(string.Empty);
                     break;
-                case "leftKey":
+                case "rightKey":
                     if (NextButtonVisible == Visibility.Visible)
                         NextOneCommand.Execute(string.Empty);
                     break;
-                case "rightKey":
+                case "leftKey":
                     if (LastButtonVisible == Visibility.Visible)
                         LastOneCommand.Execute(string.Empty);
                     break;
@@ -601,6 +602,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
     ".JPEG.JPG.BMP.GIF.PNG".Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
             {
                 var localeImage = WebApiProxy.GetRedirectUrl(ApiConfig.ApiGetInfoImage + PaperInfoItem.items[0].img_source_content);
+                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(localeImage));
             }
 
             SoundMarkView.QsPhonetic.Children.Clear();
@@ -961,7 +963,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                         // non-zero value becomes ",". Each mark takes its colour score from the
                         // phoneme it is placed before. The insert changes the word's phoneme list
                         // itself.
-                        foreach (var stressItem in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        foreach (var stressItem in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes phonesItem = new Phonemes();
                             phonesItem.phoneme = stressItem.ref_stress == 1 ? " ' " : " , ";

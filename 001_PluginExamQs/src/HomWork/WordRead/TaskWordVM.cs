@@ -1362,16 +1362,13 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                         // inserted before the phoneme at phoneme_offset and takes that phoneme's
                         // pronunciation score, so it is coloured the same. ref_stress 1 gives "%",
                         // any other non-zero value gives "%&".
-                        foreach (var stress in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).ToList())
+                        foreach (var stress in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes p = new Phonemes();
                             p.phoneme = stress.ref_stress == 1 ? "%" : "%&";
                             p.pronunciation = wordsList[i].phonemes[stress.phoneme_offset].pronunciation;
-                            // Inserting grows the phonemes list while the loop runs over a
-                            // separate ToList snapshot of stresses, so later offsets are read
-                            // against the already shifted list. With offsets 0 and 2, the second
-                            // marker lands before the element that was at index 1 before the first
-                            // insert.
+                            // Markers are inserted from the highest offset down, so an insert
+                            // never shifts an offset still to come.
                             wordsList[i].phonemes.Insert(stress.phoneme_offset, p);
                         }
                     }

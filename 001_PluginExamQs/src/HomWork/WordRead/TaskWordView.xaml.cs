@@ -3,17 +3,10 @@ using System.Windows;
 using Plugin.Exam.Qs.OnlineModel;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Input;
-using Plugin.Exam.Qs.Interface;
 using ST.Common;
 using System.Media;
-using Basic.Framework.Logging;
-using Plugin.Exam.Qs.ObjectiveModel;
 using System.Windows.Media.Animation;
-using Basic.Framework.Common;
-using Basic.Framework.Web;
-using Basic.Framework.Web.Upload;
 using System.Windows.Controls.Primitives;
-using Plugin.Exam.Qs.OnlineObjectiveViewCreator;
 using System.Windows.Threading;
 using ST.Models;
 

@@ -1,3 +1,4 @@
+using MELRERO.Common;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -140,6 +141,10 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
 
         public string SyncTitleIndexStyle { get { return _SyncTitleIndexStyle; } set { _SyncTitleIndexStyle = value; RaisePropertyChanged("SyncTitleIndexStyle"); } }
 
+        private object _SyncQsInfoImage;
+
+        public object SyncQsInfoImage { get { return _SyncQsInfoImage; } set { _SyncQsInfoImage = value; RaisePropertyChanged("SyncQsInfoImage"); } }
+
         private object _ReminderImg;
 
 
@@ -277,7 +282,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
         {
             Dispose();
             var eqn = new ExamQuestionNavigate { AutoNext = true };
-            Messenger.Default.Send(eqn, "TaskWordReadVM");
+            Messenger.Default.Send(eqn, "TaskWordWriteVM");
         }
 
         public RelayCommand<string> OpenList
@@ -568,9 +573,10 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
 
             if (!string.IsNullOrEmpty(PaperInfoItem.items[0].img_source_content))
             {
-                if (!new string[] { "BMP", "SVG", "GIF", "PNG", "JPG" }.Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
+                if (new string[] { "BMP", "SVG", "GIF", "PNG", "JPG" }.Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
                 {
                     string strIamgeUri = WebApiProxy.GetRedirectUrl(WebApiProxy.Domain3 + PaperInfoItem.items[0].img_source_content);
+                    SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(strIamgeUri));
                 }
             }
 

@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Framework.UI.Framework;
-using Framework.UI.Controls;
 using System.Web.Security;
 using System.Windows.Controls.Primitives;
-using Framework.VoiceRecorder;
-using Framework.UI.Converter;
 
 
 

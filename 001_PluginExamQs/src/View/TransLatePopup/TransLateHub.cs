@@ -1,7 +1,6 @@
 using System;
 using GalaSoft.MvvmLight;
 using Plugin.Exam.Qs.UtilityModels;
-using Plugin.Exam.Qs.ViewModels;
 
 
 namespace Plugin.Exam.Qs.View.TransLatePopup

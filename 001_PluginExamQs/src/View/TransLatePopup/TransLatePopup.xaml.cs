@@ -1,4 +1,3 @@
-using Plugin.Exam.Qs.ViewModels;
 using System.Windows.Controls;
 
 namespace Plugin.Exam.Qs.View.TransLatePopup

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using ST.Models.Api;
+using ST.Models.Paper;
+using ST.Models.Score;
+using Xunit;
+
+namespace PluginExamQs.Tests
+{
+    public class ModelsTests
+    {
+        const string ScoreJson = @"{""result"":{""overall"":86.5,""OverallActual"":86.5,""fluency"":90,""pronunciation"":85.5,""integrity"":100,""speed"":120,
+            ""words"":[{""word"":""cat"",""scores"":{""overall"":86.5,""pronunciation"":85,""stress"":[{""ref_stress"":1,""phoneme_offset"":0}]},
+                ""phonics"":[{""spell"":""c"",""overall"":70,""phoneme"":[""k""]},{""spell"":""at"",""overall"":95,""phoneme"":[""æ"",""t""]}],
+                ""phonemes"":[{""phoneme"":""k"",""pronunciation"":70},{""phoneme"":""æ"",""pronunciation"":95}]}],
+            ""sentences"":[{""details"":[{""word"":""cat"",""overall"":86.5}]}]},""audioUrl"":""a.wav""}";
+
+        static void AssertWords(string wordsJson)
+        {
+            var words = JsonConvert.DeserializeObject<List<WordsItem>>(wordsJson);
+            Assert.Equal("cat", words[0].word);
+            Assert.Equal(86.5f, words[0].scores.overall);
+            Assert.Equal(1, words[0].scores.stress[0].ref_stress);
+            Assert.Equal("at", words[0].phonics[1].spell);
+            Assert.Equal(95, words[0].phonics[1].overall);
+            Assert.Equal("t", words[0].phonics[1].phoneme[1]);
+            Assert.Equal(70, words[0].phonemes[0].pronunciation);
+        }
+
+        [Fact]
+        public void ScoreRoot_ParsesScreenValues_AndKeepsWordsWhenStoredAsHistory()
+        {
+            var root = JsonConvert.DeserializeObject<ScoreRoot>(ScoreJson);
+            Assert.Equal(86.5f, root.result.overall);
+            Assert.Equal(85.5, root.result.pronunciation);
+            Assert.Equal("a.wav", root.audioUrl);
+            AssertWords(root.result.words);
+            var sentences = JsonConvert.DeserializeObject<List<SentencesItem>>(JsonConvert.SerializeObject(root.result.sentences));
+            Assert.Equal("cat", sentences[0].details[0].word);
+            Assert.Equal(86.5f, sentences[0].details[0].overall);
+
+            // stored history: the ScoreRoot is written as score_result and read back later
+            var stored = JsonConvert.SerializeObject(new SyncScoreDetailItem { exam_score = 87, score_result = JsonConvert.SerializeObject(root) });
+            var again = JsonConvert.DeserializeObject<ScoreRoot>(JsonConvert.DeserializeObject<SyncScoreDetailItem>(stored).score_result);
+            Assert.Equal(86.5f, again.result.overall);
+            AssertWords(again.result.words);
+        }
+
+        [Fact]
+        public void PaperInfo_ParsesDetailInfoItemsAnswers()
+        {
+            const string json = @"{""paper_detail"":[{""qs_id"":""q1"",""qs_title"":""Read"",""qs_type"":3,""info"":[
+                {""info_id"":""i2"",""info_sort"":""10"",""qs_type"":3,""items"":[]},
+                {""info_id"":""i1"",""info_sort"":9,""qs_type"":""3"",""info_repet_times"":2,""items"":[{""item_id"":""t1"",""item_no"":1,""item_score"":2.5,""item_answer_second"":8,
+                    ""item_keyword"":""{\""yb\"":\""kæt\"",\""desc\"":\""猫\""}"",""answers"":[{""answer_content"":""cat""}]}]}]}]}";
+            var paper = JsonConvert.DeserializeObject<PaperInfo>(json);
+            var detail = paper.paper_detail[0];
+            Assert.Equal("3", detail.qs_type);
+            var info = detail.info.OrderBy(o => o.info_sort).ToList();
+            Assert.Equal("i1", info[0].info_id);
+            Assert.Equal("3", info[0].qs_type.ToString());
+            var item = info[0].items[0];
+            Assert.Equal("t1", item.item_id);
+            Assert.Equal(2.5f, item.item_score);
+            Assert.Equal(8, item.item_answer_second);
+            Assert.Equal("cat", item.answers[0].answer_content);
+            Assert.Equal("kæt", JsonConvert.DeserializeObject<KeyWordEx>(item.item_keyword).yb);
+        }
+    }
+}
