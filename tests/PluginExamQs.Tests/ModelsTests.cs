@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
+using ST.Common.ToolsHelper;
 using ST.Models.Api;
 using ST.Models.Paper;
 using ST.Models.Score;
@@ -18,7 +18,7 @@ namespace PluginExamQs.Tests
 
         static void AssertWords(string wordsJson)
         {
-            var words = JsonConvert.DeserializeObject<List<WordsItem>>(wordsJson);
+            var words = JsonHelper.FromJson<List<WordsItem>>(wordsJson);
             Assert.Equal("cat", words[0].word);
             Assert.Equal(86.5f, words[0].scores.overall);
             Assert.Equal(1, words[0].scores.stress[0].ref_stress);
@@ -31,18 +31,18 @@ namespace PluginExamQs.Tests
         [Fact]
         public void ScoreRoot_ParsesScreenValues_AndKeepsWordsWhenStoredAsHistory()
         {
-            var root = JsonConvert.DeserializeObject<ScoreRoot>(ScoreJson);
+            var root = JsonHelper.FromJson<ScoreRoot>(ScoreJson);
             Assert.Equal(86.5f, root.result.overall);
             Assert.Equal(85.5, root.result.pronunciation);
             Assert.Equal("a.wav", root.audioUrl);
             AssertWords(root.result.words);
-            var sentences = JsonConvert.DeserializeObject<List<SentencesItem>>(JsonConvert.SerializeObject(root.result.sentences));
+            var sentences = JsonHelper.FromJson<List<SentencesItem>>(JsonHelper.ToJson(root.result.sentences));
             Assert.Equal("cat", sentences[0].details[0].word);
             Assert.Equal(86.5f, sentences[0].details[0].overall);
 
             // stored history: the ScoreRoot is written as score_result and read back later
-            var stored = JsonConvert.SerializeObject(new SyncScoreDetailItem { exam_score = 87, score_result = JsonConvert.SerializeObject(root) });
-            var again = JsonConvert.DeserializeObject<ScoreRoot>(JsonConvert.DeserializeObject<SyncScoreDetailItem>(stored).score_result);
+            var stored = JsonHelper.ToJson(new SyncScoreDetailItem { exam_score = 87, score_result = JsonHelper.ToJson(root) });
+            var again = JsonHelper.FromJson<ScoreRoot>(JsonHelper.FromJson<SyncScoreDetailItem>(stored).score_result);
             Assert.Equal(86.5f, again.result.overall);
             AssertWords(again.result.words);
         }
@@ -54,7 +54,7 @@ namespace PluginExamQs.Tests
                 {""info_id"":""i2"",""info_sort"":""10"",""qs_type"":3,""items"":[]},
                 {""info_id"":""i1"",""info_sort"":9,""qs_type"":""3"",""info_repet_times"":2,""items"":[{""item_id"":""t1"",""item_no"":1,""item_score"":2.5,""item_answer_second"":8,
                     ""item_keyword"":""{\""yb\"":\""kæt\"",\""desc\"":\""猫\""}"",""answers"":[{""answer_content"":""cat""}]}]}]}]}";
-            var paper = JsonConvert.DeserializeObject<PaperInfo>(json);
+            var paper = JsonHelper.FromJson<PaperInfo>(json);
             var detail = paper.paper_detail[0];
             Assert.Equal("3", detail.qs_type);
             var info = detail.info.OrderBy(o => o.info_sort).ToList();
@@ -65,7 +65,7 @@ namespace PluginExamQs.Tests
             Assert.Equal(2.5f, item.item_score);
             Assert.Equal(8, item.item_answer_second);
             Assert.Equal("cat", item.answers[0].answer_content);
-            Assert.Equal("kæt", JsonConvert.DeserializeObject<KeyWordEx>(item.item_keyword).yb);
+            Assert.Equal("kæt", JsonHelper.FromJson<KeyWordEx>(item.item_keyword).yb);
         }
     }
 }
