@@ -28,6 +28,6 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 关闭发音纠正弹窗（string）
         /// </summary>
-        public const string closeMispronPopup = "NavigatorToken.closeMispronPopup";
+        public const string closeMispronPopup = "resetStartRecordBtn";
     }
 }

@@ -13,5 +13,23 @@ namespace Plugin.Exam.Qs.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("files/")]
+        public string ImageUrl {
+            get {
+                return ((string)(this["ImageUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("JPG,JPEG,PNG,GIF,BMP")]
+        public string ImageSetting {
+            get {
+                return ((string)(this["ImageSetting"]));
+            }
+        }
     }
 }

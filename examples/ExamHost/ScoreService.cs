@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Framework.Engine;
+using Framework.Engine.Models;
+using Framework.Logging;
+using GalaSoft.MvvmLight.Messaging;
+using Plugin.Exam.Qs.Common;
+using ST.Common;
+using ST.Common.ScoreX;
+using ST.Common.ToolsHelper;
+using ST.Common.WebApi;
+using ST.Models.Api;
+using ST.Models.Score;
+
+namespace ExamHost
+{
+    /// <summary>
+    /// 评分服务：接收题目页面的 ExamScoreNavigateMessage，用评分引擎给录音评分（选择题、拼写题取页面给出的分数），
+    /// 把这次作答提交到 Web API 的作答历史，再在请求的 ModelTarget 上回复 SyncScoreCallbckMessage。
+    /// </summary>
+    internal class ScoreService
+    {
+        /// <summary>
+        /// 各页面发送评分请求的消息标识
+        /// </summary>
+        private static readonly object[] Tokens =
+        {
+            "ExamScoreNavigate", AppConfigHelper.MsgToken, PageNavigateMsgToken.PaperDetail, "ReadTheTextViewModel",
+            ConstKey.StringKey_ScorePageNavigateMessage, "ExamScoreRootUrl", NavigatorToken.NavigatorTokenWordScore,
+            QsCommon.MsgBeginScore, MessageTokens.NavigateToExamViewToken, CustomProductMsgTag.ExamScoreNavigateMsg,
+            MessageToken.HomeworkPaperHttpNavigate, "ScoreNavigate", SyncScoreMessage.ModelTarget,
+            "ExamScoreNavigateMessage", ConstantsHelper.ExamScoreInfo
+        };
+
+        private readonly Action<string> _status;
+
+        public ScoreService(Action<string> status)
+        {
+            _status = status;
+            foreach (var token in Tokens.Distinct())
+            {
+                Messenger.Default.Register<ExamScoreNavigateMessage>(this, token, OnScoreRequest);
+            }
+        }
+
+        private void OnScoreRequest(ExamScoreNavigateMessage msg)
+        {
+            var model = msg.SubmitModel;
+            // 没有录音的作答取页面给出的 exam_score：听力选择题不带录音文件，拼写题的题型为 WordWrite/Undefined
+            if (string.IsNullOrEmpty(msg.AccName)
+                || msg.ModelTarget != null && (msg.EngineQsType == EngineQsType.WordWrite || msg.EngineQsType == EngineQsType.Undefined))
+            {
+                var typed = new ScoreRoot { result = new ScoreResult { overall = model.exam_score, OverallActual = model.exam_score } };
+                Task.Factory.StartNew(() => Answer(msg, typed, model.user_answer));
+                return;
+            }
+            string wav = msg.AccName;
+            if (!Path.IsPathRooted(wav))
+            {
+                wav = Path.Combine(Path.GetTempPath(), wav);
+            }
+            var parameter = new EngineStartUpSingleParameter
+            {
+                RefText = (model.item_answer ?? "").ToDBC().Zh2En(),
+                Scale = 100,
+                Precision = 1
+            };
+            ScoreHelper.Instance.StartScore(parameter, wav, root => Answer(msg, root, wav));
+        }
+
+        /// <summary>
+        /// 提交历史并回复页面（在后台线程运行：页面自己切换到界面线程）
+        /// </summary>
+        private void Answer(ExamScoreNavigateMessage msg, ScoreRoot root, string userAnswer)
+        {
+            try
+            {
+                if (root.result == null)
+                {
+                    _status("未能评分：" + userAnswer);
+                    return;
+                }
+                var model = msg.SubmitModel;
+                float score = root.result.overall;
+                string json = root.ToJson();
+                GlobalUser.LastSpecialScoreJson = json;
+                // 先提交，页面收到结果后刷新的历史里已有这一次
+                var resp = WebApiProxy.GetHtmlRespInfo(new
+                {
+                    model.exam_attend_id,
+                    model.item_id,
+                    token = GlobalUser.USER.Token,
+                    exam_score = score,
+                    user_answer = userAnswer,
+                    score_result = json
+                }, ApiType.CommitScoreHistory);
+                _status(string.Format("{0} 得分 {1}{2}", model.item_id, score, resp.retCode == 0 ? "" : "（历史未提交：" + resp.retData + "）"));
+                if (msg.ModelTarget == null)
+                {
+                    return;
+                }
+                // 页面按请求的换算读分数：Conversion 100 为 0–100，1 为 0–1；未设置时为 0–100
+                if (msg.Conversion > 0)
+                {
+                    root.result.overall = score * msg.Conversion / 100f;
+                }
+                if (msg.OnRealTimeFeedBack > 0 && !string.IsNullOrEmpty(msg.RealtimeFeedbackMessageToken))
+                {
+                    Messenger.Default.Send(Feedback(root), msg.RealtimeFeedbackMessageToken);
+                }
+                Messenger.Default.Send(new SyncScoreCallbckMessage { ScoreResult = root, ModelTarget = msg.ModelTarget, EType = msg.EType }, msg.ModelTarget);
+            }
+            catch (Exception ex)
+            {
+                Log4NetHelper.Error("评分结果处理异常：" + userAnswer, ex);
+            }
+        }
+
+        /// <summary>
+        /// 由最终结果得出的实时反馈（eof 1：最后一段）
+        /// </summary>
+        private static RealtimeFeedbackResult Feedback(ScoreRoot root)
+        {
+            return new RealtimeFeedbackResult
+            {
+                eof = 1,
+                result = new ResultTemp
+                {
+                    overall = (int)Math.Round(root.result.overall),
+                    pronunciation = (int)Math.Round(root.result.pronunciation),
+                    words = string.IsNullOrEmpty(root.result.words) ? null : root.result.words.FromJson<WordTemp[]>(),
+                    sentences = root.result.sentences == null ? null : root.result.sentences.ToJson().FromJson<Sentence[]>()
+                }
+            };
+        }
+    }
+}
