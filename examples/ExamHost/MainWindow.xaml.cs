@@ -46,6 +46,11 @@ namespace ExamHost
             public Paper_DetailItem Detail { get; set; }
             public InfoParagraph Paragraph { get; set; }
             public string Title { get; set; }
+
+            public override string ToString()
+            {
+                return Title;
+            }
         }
 
         private readonly List<Entry> _entries = new List<Entry>();
@@ -343,9 +348,6 @@ namespace ExamHost
             var dispose = _disposeCurrent;
             _disposeCurrent = null;
             _vm = null;
-            ListButton.IsEnabled = true;
-            SkipSlot.Content = null;
-            Screen.Content = null;
             try
             {
                 dispose?.Invoke();
@@ -354,6 +356,9 @@ namespace ExamHost
             {
                 Log4NetHelper.Error("释放题目页面异常", ex);
             }
+            ListButton.IsEnabled = true;
+            SkipSlot.Content = null;
+            Screen.Content = null;
         }
 
         private void ShowList()
@@ -404,7 +409,7 @@ namespace ExamHost
                 else ShowList();
             });
             foreach (var token in restart)
-                Messenger.Default.Register<bool>(this, token, b => OnUi(() => Open(_current)), true);
+                Messenger.Default.Register<bool>(this, token, b => OnUi(() => Open(_current)));
             // 单词拼写（练习）打开时锁定首页切换：列表按钮在页面关闭前不可用
             Messenger.Default.Register<bool>(this, ConstantsHelper.BlockHomeChangeActionKey, b => OnUi(() => ListButton.IsEnabled = !b));
 
@@ -419,13 +424,16 @@ namespace ExamHost
             Messenger.Default.Register<QsBaseViewModel>(this, QsBaseViewModel.FinishedTaskToken, vm => Status("已完成"));
 
             foreach (var token in new object[] { "TransLatePopupViewModel", ConstKey.StringKey_OpenPopupWindowMessage, "TransLateActivated", "ShowTransLatePopup" })
-                Messenger.Default.Register<TransLateHub>(this, token, p => OnUi(() => ShowPopup(p, "单词释义")), true);
+                Messenger.Default.Register<TransLateHub>(this, token, p => OnUi(() => ShowPopup(p, "单词释义")));
             Messenger.Default.Register<MispronPopupModel>(this, NavigatorToken.NavigatorTokenSchedule, p => OnUi(() => ShowPopup(p, "发音纠正")));
             Messenger.Default.Register<MisSentencesPopupModel>(this, "OpenMispronPopup", p => OnUi(() => ShowPopup(p, "单词纠音")));
             foreach (var token in new object[] { "CloseTranslateView", "resetStartRecordBtn", MisSentencesPopupModel.CloseMessageModelTarget })
                 Messenger.Default.Register<string>(this, token, s => OnUi(ClosePopup));
         }
 
+        /// <summary>
+        /// Messenger 只弱引用处理方法的目标：这里的处理方法是捕获 action 的闭包，须让它保持存活
+        /// </summary>
         private void OnNavigate(object token, Action<ExamQuestionNavigate> action)
         {
             Messenger.Default.Register<ExamQuestionNavigate>(this, token, n => OnUi(() => action(n)), true);
@@ -441,7 +449,11 @@ namespace ExamHost
             popup.LoadData();
             _popupWindow = new Window { Title = title, Owner = this, Width = 640, Height = 480, WindowStartupLocation = WindowStartupLocation.CenterOwner };
             _popupWindow.SetBinding(ContentProperty, new Binding("PronView") { Source = popup });
-            _popupWindow.Closed += (s, a) => ClosePopup();
+            _popupWindow.Closed += (s, a) =>
+            {
+                if (_popupWindow == s) _popupWindow = null;
+                ClosePopup();
+            };
             _popupWindow.Show();
         }
 

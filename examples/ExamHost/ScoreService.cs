@@ -67,7 +67,39 @@ namespace ExamHost
                 Scale = 100,
                 Precision = 1
             };
-            ScoreHelper.Instance.StartScore(parameter, wav, root => Answer(msg, root, wav));
+            // 练习、作业页面在开始录音之前就发出请求：等录音结束、文件关闭后再评分
+            Task.Factory.StartNew(() =>
+            {
+                WaitForRecording(wav);
+                ScoreHelper.Instance.StartScore(parameter, wav, root => Answer(msg, root, wav));
+            });
+        }
+
+        /// <summary>
+        /// 等到录音文件已写完（录音器停止并关闭了文件），最多十分钟
+        /// </summary>
+        private static void WaitForRecording(string wav)
+        {
+            var deadline = DateTime.Now.AddMinutes(10);
+            while (DateTime.Now < deadline)
+            {
+                var recorder = GlobalUser.Recorder;
+                if (File.Exists(wav) && (recorder == null || recorder.RecordingState != VoiceRecorder.Audio.RecordingState.Recording))
+                {
+                    try
+                    {
+                        using (File.Open(wav, FileMode.Open, FileAccess.Read, FileShare.None))
+                        {
+                            return;
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        // 录音器还在关闭文件
+                    }
+                }
+                System.Threading.Thread.Sleep(200);
+            }
         }
 
         /// <summary>
