@@ -344,7 +344,7 @@ namespace ExamHost
         /// </summary>
         private void CloseCurrent()
         {
-            ClosePopup();
+            ClosePopup(false);
             var dispose = _disposeCurrent;
             _disposeCurrent = null;
             _vm = null;
@@ -428,7 +428,7 @@ namespace ExamHost
             Messenger.Default.Register<MispronPopupModel>(this, NavigatorToken.NavigatorTokenSchedule, p => OnUi(() => ShowPopup(p, "发音纠正")));
             Messenger.Default.Register<MisSentencesPopupModel>(this, "OpenMispronPopup", p => OnUi(() => ShowPopup(p, "单词纠音")));
             foreach (var token in new object[] { "CloseTranslateView", "resetStartRecordBtn", MisSentencesPopupModel.CloseMessageModelTarget })
-                Messenger.Default.Register<string>(this, token, s => OnUi(ClosePopup));
+                Messenger.Default.Register<string>(this, token, s => OnUi(() => ClosePopup(false)));
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace ExamHost
         /// </summary>
         private void ShowPopup(MisPopupModelBase popup, string title)
         {
-            ClosePopup();
+            ClosePopup(false);
             _popup = popup;
             popup.LoadData();
             _popupWindow = new Window { Title = title, Owner = this, Width = 640, Height = 480, WindowStartupLocation = WindowStartupLocation.CenterOwner };
@@ -452,15 +452,15 @@ namespace ExamHost
             _popupWindow.Closed += (s, a) =>
             {
                 if (_popupWindow == s) _popupWindow = null;
-                ClosePopup();
+                ClosePopup(true);
             };
             _popupWindow.Show();
         }
 
         /// <summary>
-        /// 关闭弹窗（页面发来关闭消息或用户关窗）：停止播放与录音，并告诉打开它的页面
+        /// 关闭弹窗（页面发来关闭消息或用户关窗）：停止播放与录音；用户关窗时告诉打开它的页面
         /// </summary>
-        private void ClosePopup()
+        private void ClosePopup(bool tellScreen)
         {
             var popup = _popup;
             if (popup == null) return;
@@ -472,9 +472,9 @@ namespace ExamHost
             {
                 popup.Stop();
                 (popup as IDisposable)?.Dispose();
-                if (popup is MispronPopupModel)
+                if (tellScreen && popup is MispronPopupModel)
                     Messenger.Default.Send(string.Empty, NavigatorToken.closeMispronPopup);
-                if (popup is MisSentencesPopupModel)
+                if (tellScreen && popup is MisSentencesPopupModel)
                     Messenger.Default.Send(string.Empty, MisSentencesPopupModel.CloseMessageModelTarget);
             }
             catch (Exception ex)

@@ -48,6 +48,20 @@ namespace PluginExamQs.Tests
         }
 
         [Fact]
+        public void RealtimeFeedbackResult_ParsesWordsAndSentenceDetails()
+        {
+            const string json = @"{""recordId"":""r1"",""eof"":0,""result"":{""overall"":70,""pronunciation"":65,
+                ""words"":[{""word"":""good"",""scores"":{""overall"":80,""pronunciation"":75}}],
+                ""sentences"":[{""details"":[{""word"":""good"",""overall"":80,""skipped"":0},{""word"":""morning"",""overall"":0,""skipped"":1}]}]}}";
+            var feedback = JsonHelper.FromJson<RealtimeFeedbackResult>(json);
+            Assert.Equal(0, feedback.eof);
+            Assert.Equal(75, feedback.result.words[0].scores.pronunciation);
+            Assert.Equal("morning", feedback.result.sentences[0].details[1].word);
+            Assert.Equal(1, feedback.result.sentences[0].details[1].skipped);
+            Assert.Equal(80f, feedback.result.sentences[0].details[0].overall);
+        }
+
+        [Fact]
         public void PaperInfo_ParsesDetailInfoItemsAnswers()
         {
             const string json = @"{""paper_detail"":[{""qs_id"":""q1"",""qs_title"":""Read"",""qs_type"":3,""info"":[
