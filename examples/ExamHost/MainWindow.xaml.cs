@@ -152,7 +152,7 @@ namespace ExamHost
             }
             _current = index;
             var e = _entries[index];
-            // 练习页面（Sync*）的题号从 1 开始（1 为第一题，count 为最后一题）；
+            // 练习页面（Sync*）和单词朗读（TaskWord）的题号从 1 开始（1 为第一题，count 为最后一题）；
             // 其余页面从 0 开始（基类的 CurIndex、IsLatestItem 与 ExamQuestionNavigate 的位置）
             int pos = index + 1, count = _entries.Count;
             var nav = new ExamQuestionNavigate(index, index, index);
@@ -214,7 +214,7 @@ namespace ExamHost
                 case "TaskWord":
                 {
                     var view = new TaskWordView();
-                    var vm = new TaskWordVM(info, TaskHistory(e.Detail, itemId), view, index, count);
+                    var vm = new TaskWordVM(info, TaskHistory(e.Detail, itemId), view, pos, count);
                     vm.LoadData();
                     OpenPractice(view, vm, () => Messenger.Default.Send(first, TaskWordVM.ViewName));
                     Messenger.Default.Send(first, "AutoPlayAudio_" + TaskWordVM.ViewName);
