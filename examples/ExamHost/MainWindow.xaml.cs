@@ -60,6 +60,7 @@ namespace ExamHost
         private Action _disposeCurrent;
         private MisPopupModelBase _popup;
         private Window _popupWindow;
+        private bool _restarting;
 
         public MainWindow()
         {
@@ -320,8 +321,12 @@ namespace ExamHost
         /// <summary>
         /// 练习页面的历史：服务器上该作答的最好和最近一次（没有时为空记录）
         /// </summary>
-        private static SyncScoreHistoryItem SyncHistory(string itemId)
+        private SyncScoreHistoryItem SyncHistory(string itemId)
         {
+            if (_restarting)
+            {
+                return new SyncScoreHistoryItem();
+            }
             var resp = WebApiProxy.GetHtmlRespInfo(new HistoryItemModel
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId,
@@ -359,6 +364,23 @@ namespace ExamHost
             ListButton.IsEnabled = true;
             SkipSlot.Content = null;
             Screen.Content = null;
+        }
+
+        /// <summary>
+        /// 重做：清除本题此次的作答记录（作业页面的本地结果；练习页面以空历史打开），再打开本题
+        /// </summary>
+        private void Restart()
+        {
+            GlobalUser.SelectExamAttendResult.RemoveAll(r => r.qs_id == _entries[_current].Detail.qs_id);
+            _restarting = true;
+            try
+            {
+                Open(_current);
+            }
+            finally
+            {
+                _restarting = false;
+            }
         }
 
         private void ShowList()
@@ -409,7 +431,7 @@ namespace ExamHost
                 else ShowList();
             });
             foreach (var token in restart)
-                Messenger.Default.Register<bool>(this, token, b => OnUi(() => Open(_current)));
+                Messenger.Default.Register<bool>(this, token, b => OnUi(Restart));
             // 单词拼写（练习）打开时锁定首页切换：列表按钮在页面关闭前不可用
             Messenger.Default.Register<bool>(this, ConstantsHelper.BlockHomeChangeActionKey, b => OnUi(() => ListButton.IsEnabled = !b));
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Framework.Engine;
 using Framework.Engine.Models;
@@ -115,7 +117,12 @@ namespace ExamHost
                     return;
                 }
                 var model = msg.SubmitModel;
+                // 各页面都按 0–100 读总分（Conversion 只是页面自己保存成绩时的满分换算）
                 float score = root.result.overall;
+                if (msg.EngineQsType == EngineQsType.Realtime)
+                {
+                    GroupDetailsByPiece(root, model.item_answer);
+                }
                 string json = root.ToJson();
                 GlobalUser.LastSpecialScoreJson = json;
                 // 先提交，页面收到结果后刷新的历史里已有这一次
@@ -133,11 +140,6 @@ namespace ExamHost
                 {
                     return;
                 }
-                // 页面按请求的换算读分数：Conversion 100 为 0–100，1 为 0–1；未设置时为 0–100
-                if (msg.Conversion > 0)
-                {
-                    root.result.overall = score * msg.Conversion / 100f;
-                }
                 if (msg.OnRealTimeFeedBack > 0 && !string.IsNullOrEmpty(msg.RealtimeFeedbackMessageToken))
                 {
                     Messenger.Default.Send(Feedback(root), msg.RealtimeFeedbackMessageToken);
@@ -148,6 +150,26 @@ namespace ExamHost
             {
                 Log4NetHelper.Error("评分结果处理异常：" + userAnswer, ex);
             }
+        }
+
+        /// <summary>
+        /// 实时评测的朗读课文页面按标点把课文分成片段着色：句子明细按同样的片段合并，取片段内单词的平均分
+        /// </summary>
+        private static void GroupDetailsByPiece(ScoreRoot root, string text)
+        {
+            var details = root.result.sentences == null ? new List<DetailsItem>()
+                : root.result.sentences.ToJson().FromJson<List<SentencesItem>>().SelectMany(s => s.details ?? new List<DetailsItem>()).ToList();
+            var pieces = new List<DetailsItem>();
+            int taken = 0;
+            foreach (var piece in Regex.Split(text ?? string.Empty, @"[,.!?;，。！？；]"))
+            {
+                int count = Regex.Matches(piece, @"[\p{L}\p{N}]+(?:'[\p{L}\p{N}]+)*").Count;
+                if (count == 0) continue;
+                var words = details.Skip(taken).Take(count).ToList();
+                taken += count;
+                pieces.Add(new DetailsItem { word = piece.Trim(), overall = words.Count == 0 ? 0 : words.Average(w => w.overall) });
+            }
+            root.result.sentences = new List<SentencesItem> { new SentencesItem { details = pieces } };
         }
 
         /// <summary>

@@ -46,10 +46,20 @@ namespace Framework.Engine
 
         /// <summary>
         /// 给录音评分，返回评分结果 JSON 文本。分数按 parameter.Scale（0 按 100）缩放，取 Precision 的整数倍。
+        /// 参考文本写成 "a|b" 时有几种可接受的答案：对每一种评分，取总分最高的结果。
         /// 文件不是可读的 WAV 时抛出异常。
         /// </summary>
         public static string Score(EngineStartUpSingleParameter parameter, string wavPath)
         {
+            if (parameter.RefText != null && parameter.RefText.Contains("|"))
+            {
+                return parameter.RefText.Split('|').Select(answer =>
+                {
+                    var one = JsonConvert.DeserializeObject<EngineStartUpSingleParameter>(JsonConvert.SerializeObject(parameter));
+                    one.RefText = answer;
+                    return Score(one, wavPath);
+                }).OrderByDescending(json => (double)Newtonsoft.Json.Linq.JObject.Parse(json)["result"]["overall"]).First();
+            }
             double[] levels = ReadFrameLevels(wavPath);
             double threshold = VoiceThreshold(levels);
             int first = Array.FindIndex(levels, d => d > threshold);

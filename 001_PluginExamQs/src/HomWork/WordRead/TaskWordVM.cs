@@ -1219,7 +1219,8 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             if (HistoryItems == null)
                 HistoryItems = GlobalUser.SelectExamAttendResult.FirstOrDefault(e => e.qs_id == questionID && e.item_id == PaperInfoItem.items[0].item_id);
 
-            BindUserScoreBox(msg);
+            // The score box builds the coloured letters, so it runs on the UI thread too.
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => BindUserScoreBox(msg)));
         }
 
         /// <summary>
