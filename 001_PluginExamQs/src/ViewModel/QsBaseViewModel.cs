@@ -495,10 +495,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 return;
             }
             PlayTime = TotalTime;
-            if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
-            {
-                GlobalUser.Recorder.Stop();
-            }
+            StopRecorder();
         }
 
         /// <summary>
@@ -532,10 +529,7 @@ namespace Plugin.Exam.Qs.ViewModel
         public void CleanUp()
         {
             _dTimer?.Stop();
-            if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
-            {
-                GlobalUser.Recorder.Stop();
-            }
+            StopRecorder();
             StopWavePlayer();
         }
 
@@ -884,10 +878,7 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             try
             {
-                if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
-                {
-                    GlobalUser.Recorder.Stop();
-                }
+                StopRecorder();
                 var recorder = new AudioRecorder();
                 recorder.Stopped += (s, e) => RunOnUiAsync(() =>
                 {
@@ -903,6 +894,17 @@ namespace Plugin.Exam.Qs.ViewModel
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// 停止正在进行的录音（停止后录音机关闭文件并触发 Stopped）
+        /// </summary>
+        private static void StopRecorder()
+        {
+            if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
+            {
+                GlobalUser.Recorder.Stop();
             }
         }
 
@@ -965,10 +967,7 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 _BtnSkipNext.Click -= BtnSkipNext_Click;
             }
-            if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
-            {
-                GlobalUser.Recorder.Stop();
-            }
+            StopRecorder();
             if (m_player != null && GlobalUser.WavePlayer == m_player && !m_playerIsSysAudio)
             {
                 RunOnUi(StopWavePlayer);
