@@ -79,37 +79,37 @@ namespace ST.Common
         /// <summary>
         /// "下一题"按钮文字
         /// </summary>
-        public static string QsTypeName { get; set; } = "下一题";
+        public static string QsTypeName { get; set; }
 
         /// <summary>
         /// 最后一题时按钮文字
         /// </summary>
-        public static string QsTypeNameWhenLast { get; set; } = "完成";
+        public static string QsTypeNameWhenLast { get; set; }
 
         /// <summary>
         /// 题目图片可用的扩展名（大写）
         /// </summary>
-        public static string InfoContentImgTypes { get; set; } = "JPG,JPEG,PNG,GIF,BMP";
+        public static string InfoContentImgTypes { get; set; }
 
         /// <summary>
         /// 题目资源地址前缀（相对地址以服务根地址补全）
         /// </summary>
-        public static string QNA_RESOURCE { get; set; } = "files/";
+        public static string QNA_RESOURCE { get; set; }
 
         /// <summary>
         /// 提示：听录音
         /// </summary>
-        public static string TIP_LISTENING { get; set; } = "请听录音";
+        public static string TIP_LISTENING { get; set; }
 
         /// <summary>
         /// 提示：准备
         /// </summary>
-        public static string TIP_THINKING { get; set; } = "请准备";
+        public static string TIP_THINKING { get; set; }
 
         /// <summary>
         /// 提示：作答
         /// </summary>
-        public static string TIP_ANSWERING { get; set; } = "请作答";
+        public static string TIP_ANSWERING { get; set; }
 
         /// <summary>
         /// 共用录音机
