@@ -1,4 +1,4 @@
-using MELRERO.Common;
+﻿using MELRERO.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -133,11 +133,6 @@ namespace Plugin.Exam.Qs.ViewModel
             }
         }
         private Queue<CharacterModel> _CharacterList;       //输入队列
-        /// <summary>
-        /// A fresh ObservableCollection is built on every read, so bindings only see changes when
-        /// "CharacterList" is raised; the setter of CharacterListStack raises only
-        /// "CharacterListStack".
-        /// </summary>
         public ObservableCollection<CharacterModel> CharacterList => new ObservableCollection<CharacterModel>(CharacterListStack);
         public Queue<CharacterModel> CharacterListStack
         {
@@ -148,7 +143,7 @@ namespace Plugin.Exam.Qs.ViewModel
             set
             {
                 _CharacterList = value;
-                RaisePropertyChanged("CharacterListStack");
+                RaisePropertyChanged("CharacterList");
             }
         }
         private string _QuestionChinese;

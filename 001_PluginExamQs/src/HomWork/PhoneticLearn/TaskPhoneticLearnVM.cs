@@ -836,6 +836,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         //当前的历史数据赋值
                         HistoryItem.exam_score = curScoreDetail.ScoreResult.result.overall;
                         HistoryItem.user_answer = curScoreDetail.ScoreResult.audioUrl;
+                        HistoryItem.score_result = JsonHelper.ToJson(curScoreDetail.ScoreResult);
                     }
                     else
                     {
