@@ -348,21 +348,30 @@ namespace Plugin.Exam.Qs.UtilityModels
             {
                 mfr = new MediaFoundationReader(reueUrl);
                 GlobalUser.WavePlayer.Init(mfr);
-                // The handler is attached to the new player after it is initialised, so the step
-                // change fires only when this guidance recording ends.
+                // The handlers are attached to the new player after it is initialised, so the step
+                // change fires only when this guidance recording ends, and the reader is released
+                // then.
+                GlobalUser.WavePlayer.PlaybackStopped += (s, e) => mfr.Dispose();
                 GlobalUser.WavePlayer.PlaybackStopped += OnPlayGuideAudioStopped;
             }).ContinueWith((Task) =>
             {
-                // The continuation runs even if opening failed; any exception from Play is ignored
-                // and playback just does not start.
+                // If opening failed, the open error goes to the stopped handler, which logs it and
+                // moves on as at the end of playback; an exception from Play is logged.
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
+                    if (Task.IsFaulted)
+                    {
+                        mfr?.Dispose();
+                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(Task.Exception.InnerException));
+                        return;
+                    }
                     try
                     {
                         GlobalUser.WavePlayer.Play();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Log4NetHelper.Error(ex);
                     }
                 }));
             });

@@ -370,24 +370,34 @@ namespace Plugin.Exam.Qs.UtilityModels
             }
             MediaFoundationReader mfr = null;
             // Opening the reader may fetch from the network, so it runs off the UI thread. Play is
-            // then marshalled back to the dispatcher, and any failure there is swallowed.
+            // then marshalled back to the dispatcher, and any failure there is logged.
             Task.Factory.StartNew(() =>
             {
                 mfr = new MediaFoundationReader(reueUrl);
                 GlobalUser.WavePlayer.Init(mfr);
-                // The stopped handler is attached only after Init succeeds. If the reader throws,
-                // the continuation still runs, Play fails silently and the page never moves on.
+                // The stopped handlers are attached only after Init succeeds; the reader is
+                // released when playback stops.
+                GlobalUser.WavePlayer.PlaybackStopped += (s, e) => mfr.Dispose();
                 GlobalUser.WavePlayer.PlaybackStopped += OnPlayGuideAudioStopped;
             }).ContinueWith(Task =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    // If the reader could not be opened, the open error goes to the stopped
+                    // handler, which logs it and moves on to the third page.
+                    if (Task.IsFaulted)
+                    {
+                        mfr?.Dispose();
+                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(Task.Exception.InnerException));
+                        return;
+                    }
                     try
                     {
                         GlobalUser.WavePlayer.Play();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Log4NetHelper.Error(ex);
                     }
                 });
             });

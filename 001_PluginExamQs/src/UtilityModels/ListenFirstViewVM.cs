@@ -461,8 +461,9 @@ namespace Plugin.Exam.Qs.UtilityModels
             }
             catch
             {
-                // If the server attempt also fails, the error is dropped, no stop handler fires,
-                // and the page stays here with the user bugle showing as playing.
+                // If the server attempt also fails, its error goes to the stop handler, which
+                // resets the user bugle, logs it and moves on to the guide page.
+                MediaFoundationReader reader = null;
                 try
                 {
                     string url = string.Empty;
@@ -484,16 +485,18 @@ namespace Plugin.Exam.Qs.UtilityModels
                     }
                     // MediaFoundationReader streams straight from the URL, so the recording is
                     // played without downloading it to disk first.
-                    var reader = new MediaFoundationReader(url);
+                    reader = new MediaFoundationReader(url);
                     GlobalUser.WavePlayer.Init(reader);
-                    // The handler is attached only after Init succeeds, so the chain moves on to
-                    // the guide page only if server playback starts.
+                    // The handlers are attached only after Init succeeds; the reader is released
+                    // when playback stops.
+                    GlobalUser.WavePlayer.PlaybackStopped += (s, e) => reader.Dispose();
                     GlobalUser.WavePlayer.PlaybackStopped += OnPlayUserAudioStopped;
                     GlobalUser.WavePlayer.Play();
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    reader?.Dispose();
+                    OnPlayUserAudioStopped(this, new StoppedEventArgs(ex));
                 }
             }
         }

@@ -192,7 +192,8 @@ namespace Plugin.Exam.Qs.UtilityModels
 
         /// <summary>
         /// Each call makes a new WaveOut and stores it in GlobalUser.WavePlayer, replacing the
-        /// previous player.
+        /// previous player. A player and its reader are disposed when its playback stops (at the
+        /// end, or by the Stop below), after which its own stop handlers still run.
         /// </summary>
         public static void InitWavePlayer(string audioUrl, bool isFullPath = false)
         {
@@ -214,6 +215,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     var data = FileSecretHelper.DecryptFile0(path, "md5");
                     var reader = new Mp3FileReader(data);
                     GlobalUser.WavePlayer.Init(reader);
+                    GlobalUser.WavePlayer.PlaybackStopped += (s, e) => { ((IWavePlayer)s).Dispose(); reader.Dispose(); data.Dispose(); };
                 }
                 else
                 {
@@ -227,6 +229,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                 // For full paths, AudioFileReader opens the file directly, with no decryption.
                 var reader = new AudioFileReader(audioUrl);
                 GlobalUser.WavePlayer.Init(reader);
+                GlobalUser.WavePlayer.PlaybackStopped += (s, e) => { ((IWavePlayer)s).Dispose(); reader.Dispose(); };
             }
         }
     }

@@ -47,8 +47,8 @@ namespace Plugin.Exam.Qs.UtilityModels
         #endregion 
         #region 
         /// <summary>
-        /// conversion scales only LastScore when it is read. It defaults to 1; before LoadData runs
-        /// the field is 0, so LastScore reads as 0.
+        /// conversion scales LastScore and CurScore when they are read. It defaults to 1; before
+        /// LoadData runs the field is 0, so both read as 0.
         /// </summary>
         public void LoadData(Action<PageTypeEnum> callBack, string word, float lastScore, float curScore, Action<float, string> ReturnResult,int conversion=1)
         {
@@ -70,7 +70,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             string expression = string.Empty;
             // Everything is hidden first so that only one branch's elements end up visible.
             this.GradeOKVisible = this.SoGoodIconVisible = this.AnywayBetterIconVisible = this.TryAgainVisible = this.ComeAgainVisible = this.SingleFinishVisible = Visibility.Hidden;
-            // Uses the converted LastScore. Example: last 60, current 72 gives diff 12, which
+            // Uses the converted scores. Example: last 60, current 72 gives diff 12, which
             // counts as an improvement; an equal score falls into the retry branch.
             float diff = this.CurScore - this.LastScore;
             if (diff > 0)
@@ -203,7 +203,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                                               {
                                                   #region 结束单词的练习
                                                   string strColor = string.Empty;
-                                                  // Uses the same converted LastScore as the result
+                                                  // Uses the same converted scores as the result
                                                   // check, so 72 after 60 reports a progress of 12.
                                                   float curProgress = this.CurScore - this.LastScore;
                                                   m_ReturnResult?.Invoke(curProgress, this.WordTrimended);

@@ -388,8 +388,8 @@ namespace Plugin.Exam.Qs.UtilityModels
 
         /// <summary>
         /// Fetches the word audio address off the UI thread, then switches back to the dispatcher
-        /// because the visibility properties are bound. If the request throws, retData is never
-        /// read and wordAudio stays empty.
+        /// because the visibility properties are bound. If the request fails (retCode not 0),
+        /// wordAudio stays empty and the player resets the bugle at once.
         /// </summary>
         private void PlayWordAudio()
         {
@@ -397,7 +397,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             System.Threading.Tasks.Task.Factory.StartNew(() =>
              {
                  RespCode respCode = WebApiProxy.GetHtmlRespInfo<GetWordAudioModel>(new GetWordAudioModel() { w = this.Word }, ApiType.翻译, string.Empty, WebApiProxy.ClientSource.客户端来源);
-                 wordAudio = respCode.retData;
+                 wordAudio = respCode?.retCode == 0 ? respCode.retData : string.Empty;
              }).ContinueWith(t =>
              {
                  Application.Current.Dispatcher.Invoke(new Action(() =>

@@ -123,20 +123,18 @@ namespace Plugin.Exam.Qs.ViewModel
 
         private void ShowNoReadNameTips()
         {
-            // The tip shows at most once per session. The flag is cleared even when this passage
-            // has no speaker names.
+            // The tip shows at most once per session, on the first passage that has speaker names.
             if (!GlobalUser.ShowNoReadNameTip)
             {
                 return;
             }
-
-            GlobalUser.ShowNoReadNameTip = false;
 
             if (!m_showName)
             {
                 return;
             }
 
+            GlobalUser.ShowNoReadNameTip = false;
 
             NoReadNameTipsVisible = System.Windows.Visibility.Visible;
         }
@@ -296,15 +294,16 @@ namespace Plugin.Exam.Qs.ViewModel
                 {
                     if (!string.IsNullOrEmpty(this.m_questionContentAudio))
                     {
-                        // Order matters here. UpdateAnswer sends the scoring request with the
-                        // realtime token before PlayRecorder1 starts capturing, and the text is
-                        // greyed first so realtime colours appear against a neutral background.
                         this.TotalTime = this.TxtTotalTime;
                         this.TxtPlayingTime = this.PlayTime = 0;
+                        // Order matters here. UpdateAnswer sends the scoring request with the
+                        // realtime token before PlayRecorder1 starts capturing, and it runs before
+                        // the panels switch because it resets them. The text is greyed first so
+                        // realtime colours appear against a neutral background.
+                        this.UpdateAnswer();
                         RecordPanle = Visibility.Collapsed;
                         StopRecordPanle = Visibility.Visible;
                         StopPlay3Audio();
-                        this.UpdateAnswer();
                         ResetPredsHubColor("#5C5C5C");
                         PlayRecorder1();
                         RecordingEnable = true;
@@ -334,6 +333,8 @@ namespace Plugin.Exam.Qs.ViewModel
         private void DealWithPlayEnd()
         {
             Thread.Sleep(1500);
+            // Any user command during the pause turns auto mode off, and then nothing is recorded.
+            if (!AutoGoOn) return;
             // The pause runs on a worker thread so the UI stays responsive, and the stop/record
             // work is marshalled back because it touches audio objects and bound properties.
             this.ReadTheTextView.Dispatcher.Invoke((Action) StopCurrentPlayAndRecord);
@@ -1106,7 +1107,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     GlobalUser.Recorder = null;
                 }
                 TxtPlayingTime = PlayTime = 0;
-                this._dTimer.Stop();
+                this._dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1161,7 +1162,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     GlobalUser.Recorder = null;
                 }
                 TxtPlayingTime = PlayTime = 0;
-                this._dTimer.Stop();
+                this._dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1210,7 +1211,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     GlobalUser.Recorder = null;
                 }
                 TxtPlayingTime = PlayTime = 0;
-                this._dTimer.Stop();
+                this._dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1255,7 +1256,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     GlobalUser.Recorder = null;
                 }
                 TxtPlayingTime = PlayTime = 0;
-                this._dTimer.Stop();
+                this._dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1502,7 +1503,7 @@ namespace Plugin.Exam.Qs.ViewModel
             // Within brackets the '|' characters are literal, so the allowed set is letters,
             // space, '|', apostrophes and a hyphen. Words with digits or other symbols open no
             // translation popup.
-            Regex textRegex = new Regex(@"^[a-z| A-Z|'|-|’|‘]+$");
+            Regex textRegex = new Regex(@"^[a-z| A-Z|'|\-|’|‘]+$");
             if (!textRegex.IsMatch(word))
             {
                 return;
@@ -1761,7 +1762,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
                     // The timer stops before the score is shown, so the progress bar does not keep
                     // counting after a result arrives.
-                    this._dTimer.Stop();
+                    this._dTimer?.Stop();
                     TxtPlayingTime = PlayTime = 0;
                     this.FlickerVisibility = Visibility.Visible;
                     // msg.ScoreResult.result is used without null checks. A malformed callback
@@ -1811,6 +1812,8 @@ namespace Plugin.Exam.Qs.ViewModel
                     // The 1.5 s delay lets the score audio begin before the view is disposed and
                     // navigation happens.
                     Thread.Sleep(1500);
+                    // A user command during the wait turns auto mode off and keeps this page.
+                    if (!this.AutoGoOn) return;
                     this.ReadTheTextView.Dispatcher.Invoke((Action) (() => this.PlayNextOne()));
                 });
             }
@@ -1879,8 +1882,8 @@ namespace Plugin.Exam.Qs.ViewModel
         /// <param name="e">e</param>
         private void DTimerOnTick(object sender, EventArgs e)
         {
-            // When answering is no longer allowed, the timer stops itself and is released. Later
-            // calls to _dTimer.Stop() elsewhere would then throw, because _dTimer is null.
+            // When answering is no longer allowed, the timer stops itself and is released, so later
+            // uses of _dTimer must allow for null.
             if (!GlobalUser.DoAnswer)
             {
                 this._dTimer?.Stop();

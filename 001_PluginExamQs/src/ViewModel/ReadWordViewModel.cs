@@ -157,7 +157,7 @@ namespace Plugin.Exam.Qs.ViewModel
             try
             {
                 // If item_keyword does not parse, the error is logged and the pronunciation and
-                // meaning from the previous item stay on screen.
+                // meaning are left empty for this item.
                 KeyWordEx model = JsonHelper.FromJson<KeyWordEx>(PaperItems[_itemIndex].items[0].item_keyword);
                 SyncQsYbContent = "（" + model.yb + "）";
                 SyncQsZhContent = model.desc;
@@ -165,9 +165,11 @@ namespace Plugin.Exam.Qs.ViewModel
             catch (Exception ex)
             {
                 Log4NetHelper.Error("对标题格式解析出错:" + PaperItems[_itemIndex].items[0].item_keyword, ex);
+                SyncQsYbContent = SyncQsZhContent = string.Empty;
             }
 
             //判断是图片的时候就加载显示试题图片
+            QsInfoImage = null;
             if (!string.IsNullOrEmpty(PaperItems[_itemIndex].items[0].img_source_content) &&
                         Settings.Default.ImageSetting.Contains(PaperItems[_itemIndex].items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
             {

@@ -701,13 +701,14 @@ namespace Plugin.Exam.Qs.ViewModel
                 GenerateEmptyTextHub();
                 TotalTime = TxtTotalTime;
                 PlayTime = TxtPlayingTime = 0;
-                RecordPanle = Visibility.Collapsed;
-                StopRecordPanle = Visibility.Visible;
-                StopPlay3Audio();
                 // The answer message is sent as recording starts, with score 0 and an empty
                 // answer. Scoring then arrives as realtime feedback on
                 // m_realtimeFeedbackMessageToken, and the final result arrives through tagUrl.
+                // It is sent before the panels switch, because UpdateAnswer resets them.
                 UpdateAnswer();
+                RecordPanle = Visibility.Collapsed;
+                StopRecordPanle = Visibility.Visible;
+                StopPlay3Audio();
                 PlayRecorder1();
                 RecordingEnable = true;
 
@@ -741,6 +742,9 @@ namespace Plugin.Exam.Qs.ViewModel
                 Task.Factory.StartNew(() =>
                 {
                     Thread.Sleep(1500);
+                    // AutoGoOn is checked again after the delay, because any user command sets
+                    // it to false while this task is sleeping.
+                    if (!AutoGoOn) return;
 
                     ReciteTheTextView.Dispatcher.Invoke(new Action(() =>
                     {
@@ -828,7 +832,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         PlayTime = TxtPlayingTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
                         StopRecordPanle = Visibility.Collapsed;
@@ -1309,7 +1313,7 @@ namespace Plugin.Exam.Qs.ViewModel
             try
             {
 
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 if(msg != null)
                 {
                     // The overall score is shown right away. RefreshHistory later replaces it with
@@ -1407,7 +1411,7 @@ namespace Plugin.Exam.Qs.ViewModel
         private void DTimerOnTick(object sender, EventArgs e)
         {
             // The timer stops for good once GlobalUser.DoAnswer is no longer true. It is nulled,
-            // so later _dTimer.Stop calls depend on it being recreated.
+            // so later uses of _dTimer must allow for null.
             if (GlobalUser.DoAnswer != true)
             {
                 _dTimer?.Stop();
@@ -1434,7 +1438,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1471,7 +1475,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;

@@ -152,6 +152,7 @@ namespace Plugin.Exam.Qs.ViewModel
             else
             {
                 QsItemContent = PaperItems[0].items[_itemIndex].item_content;
+                QsInfoImage = null;
                 if (!string.IsNullOrEmpty(PaperItems[0].source_content) &&
                     AppConfigHelper.ImageTypes.Contains(
                         PaperItems[0].source_content.ToUpper().Split('.').LastOrDefault()))

@@ -507,10 +507,10 @@ namespace Plugin.Exam.Qs.ViewModel
                 // equal to it.
                 this.TotalTime = this.TxtTotalTime;
                 this.PlayTime = this.TxtPlayingTime = 0;
-                this.RecordPanle = Visibility.Collapsed;
-                this.StopRecordPanle = Visibility.Visible;
                 // The answer request is sent with _waveFileName before the recorder starts.
                 this.UpdateAnswer();
+                this.RecordPanle = Visibility.Collapsed;
+                this.StopRecordPanle = Visibility.Visible;
                 PlayRecorder1();
                 RecordingEnable = true;
             }
@@ -592,7 +592,7 @@ namespace Plugin.Exam.Qs.ViewModel
                                         GlobalUser.Recorder?.Stop();
                                         GlobalUser.Recorder = null;
                                         this.PlayTime = this.TxtPlayingTime = 0;
-                                        this._dTimer.Stop();
+                                        this._dTimer?.Stop();
                                         RecordingEnable = false;
                                         RecordPanle = Visibility.Visible;
                                         StopRecordPanle = Visibility.Collapsed;
@@ -639,7 +639,7 @@ namespace Plugin.Exam.Qs.ViewModel
                                         GlobalUser.Recorder?.Stop();
                                         GlobalUser.Recorder = null;
                                         this.PlayTime = this.TxtPlayingTime = 0;
-                                        this._dTimer.Stop();
+                                        this._dTimer?.Stop();
                                         RecordingEnable = false;
                                         RecordPanle = Visibility.Visible;
                                         StopRecordPanle = Visibility.Collapsed;
@@ -817,6 +817,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 // The wait is done on a worker thread so the UI stays free, then navigation goes
                 // back to the dispatcher.
                 Thread.Sleep(SucceedSleepMillisecond);
+                if (!AutoGoOn) return;
                 SoundMarkView.Dispatcher.Invoke(() =>
                 {
                     PlayNextOne();
@@ -873,7 +874,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1260,7 +1261,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;

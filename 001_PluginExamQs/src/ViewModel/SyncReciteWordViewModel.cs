@@ -645,7 +645,7 @@ namespace Plugin.Exam.Qs.ViewModel
                             GlobalUser.Recorder?.Stop();
                             GlobalUser.Recorder = null;
                             this.TxtPlayingTime = this.PlayTime = 0;
-                            _dTimer.Stop();
+                            _dTimer?.Stop();
                             RecordingEnable = false;
                             this.RecordPanle = System.Windows.Visibility.Visible;
                             this.StopRecordPanle = System.Windows.Visibility.Collapsed;
@@ -677,7 +677,7 @@ namespace Plugin.Exam.Qs.ViewModel
                             GlobalUser.Recorder?.Stop();
                             GlobalUser.Recorder = null;
                             this.TxtPlayingTime = this.PlayTime = 0;
-                            _dTimer.Stop();
+                            _dTimer?.Stop();
                             RecordingEnable = false;
                             this.RecordPanle = System.Windows.Visibility.Visible;
                             this.StopRecordPanle = System.Windows.Visibility.Collapsed;
@@ -755,12 +755,12 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 this.TotalTime = this.TxtTotalTime;
                 this.TxtPlayingTime = this.PlayTime = 0;
-                this.RecordPanle = System.Windows.Visibility.Collapsed;
-                this.StopRecordPanle = System.Windows.Visibility.Visible;
-                this.ScoreVisibility = this.EnglishVisible = Visibility.Hidden;
                 // UpdateAnswer sends the submit message before PlayRecorder1 runs. The order of
                 // these two calls sets which _waveFileName value goes into the message.
                 UpdateAnswer();
+                this.RecordPanle = System.Windows.Visibility.Collapsed;
+                this.StopRecordPanle = System.Windows.Visibility.Visible;
+                this.ScoreVisibility = this.EnglishVisible = Visibility.Hidden;
                 PlayRecorder1();
                 RecordingEnable = true;
             }
@@ -1003,6 +1003,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         Task.Factory.StartNew(() =>
                             {
                                 System.Threading.Thread.Sleep(SucceedSleepMillisecond);
+                                if (!AutoGoOn) return;
                                 this.ReciteWordView.Dispatcher.Invoke(new Action(() =>
                                 {
                                     PlayNextOne();
@@ -1059,7 +1060,7 @@ namespace Plugin.Exam.Qs.ViewModel
         void DTimerOnTick(object sender, EventArgs e)
         {
             // If answering has ended, the timer stops itself and is set to null. Later calls such
-            // as _dTimer.Stop() in PlayAudio expect it to exist.
+            // as _dTimer?.Stop() in PlayAudio allow for that.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1085,7 +1086,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 this.TxtPlayingTime = this.PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 this.RecordPanle = System.Windows.Visibility.Visible;
                 this.StopRecordPanle = System.Windows.Visibility.Collapsed;

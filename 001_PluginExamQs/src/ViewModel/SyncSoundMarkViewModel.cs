@@ -612,11 +612,11 @@ namespace Plugin.Exam.Qs.ViewModel
                     TotalTime = TxtTotalTime;
                     PlayTime = 0;
                     TxtPlayingTime = 0;
-                    RecordPanle = Visibility.Collapsed;
-                    StopRecordPanle = Visibility.Visible;
                     // The scoring request is sent before recording starts. It carries tagUrl, so
                     // the result comes back through OnScoreCallback for this instance.
                     UpdateAnswer();
+                    RecordPanle = Visibility.Collapsed;
+                    StopRecordPanle = Visibility.Visible;
                     PlayRecorder1();
                     RecordingEnable = true;
                 }
@@ -739,7 +739,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
 
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
@@ -787,7 +787,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
 
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
@@ -1019,6 +1019,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 // This waits off the UI thread. Navigation is then marshalled back, because
                 // Dispose and message sending touch the view.
                 Thread.Sleep(SucceedSleepMillisecond);
+                if (!AutoGoOn) return;
 
                 SoundMarkView.Dispatcher.Invoke(new Action(() =>
                 {
@@ -1045,8 +1046,8 @@ namespace Plugin.Exam.Qs.ViewModel
         /// </summary>
         private void DTimerOnTick(object sender, EventArgs e)
         {
-            // When answering ends, the timer is stopped and released. The other handlers call
-            // _dTimer.Stop() and need it to be non-null.
+            // When answering ends, the timer is stopped and released. The other handlers stop it
+            // through _dTimer?.Stop(), so they allow for null.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1080,7 +1081,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
 
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;

@@ -447,7 +447,7 @@ namespace Plugin.Exam.Qs.ViewModel
             CharacterListStack = characterStack;
             if (CharacterListStack.Count > 0)
             {
-                // Exactly one slot is focused at a time; OnInputEventReceived ignores input when
+                // At most one slot is focused at a time; OnInputEventReceived ignores input when
                 // none is focused.
                 CharacterListStack.Peek().Focused = true;
             }
@@ -649,10 +649,12 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 curFocus.Character = keyBoardKey;
                 // The last slot has been filled. After a 100 ms delay, which lets the last letter
-                // render, the slots are hidden and the answer is submitted. The focus stays on the
-                // last slot, so a key typed inside that window overwrites the last letter.
+                // render, the slots are hidden and the answer is submitted. The focus leaves the
+                // last slot, so a key typed inside that window is ignored and the answer is
+                // submitted once.
                 if (curFocus.NextModel == null)
                 {
+                    curFocus.Focused = false;
                     Task.Factory.StartNew(() =>
                     {
                         Thread.Sleep(100);

@@ -395,7 +395,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         GlobalUser.Recorder = null;
 
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
 
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
@@ -443,7 +443,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         GlobalUser.Recorder = null;
 
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
 
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
@@ -629,7 +629,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                 GlobalUser.Recorder = null;
 
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
 
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
@@ -680,11 +680,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             {
                 TotalTime = TxtTotalTime;
                 PlayTime = TxtPlayingTime = 0;
-                RecordPanle = Visibility.Collapsed;
-                StopRecordPanle = Visibility.Visible;
                 // The score request goes out before recording starts. It carries the instance
                 // token and the wave file name that the recording will write to.
                 UpdateAnswer();
+                RecordPanle = Visibility.Collapsed;
+                StopRecordPanle = Visibility.Visible;
                 PlayRecorder1();
                 RecordingEnable = true;
             }
@@ -879,7 +879,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
         private void AutoGoonNextone()
         {
             // The last item never auto-advances. Otherwise it advances only while AutoGoOn is
-            // still set; pressing next or playing the best audio clears it.
+            // still set after the wait; pressing next or playing the best audio clears it.
             if (IsLatestItem)
             {
                 AutoGoOn = false;
@@ -895,6 +895,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             Task.Factory.StartNew(() =>
             {
                 Thread.Sleep(SucceedSleepMillisecond);
+                if (!AutoGoOn || SoundMarkView == null) return;
                 SoundMarkView.Dispatcher.Invoke(() => { PlayNextOne(); });
             });
         }
@@ -923,7 +924,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
 
             // Advances one tick per 100 ms. Once PlayTime reaches TotalTime, CleanUp ends the
             // recording. If the answering flag has been cleared, the timer is stopped and dropped
-            // instead, so later uses of _dTimer here must expect it may be null.
+            // instead, so every later use of _dTimer here is null-safe.
             if (PlayTime < TotalTime)
             {
                 PlayTime++;
@@ -949,7 +950,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                 GlobalUser.Recorder = null;
 
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
 
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
@@ -1028,7 +1029,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             // updated through the application dispatcher.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                if (_dTimer.IsEnabled)
+                if (_dTimer != null && _dTimer.IsEnabled)
                     _dTimer.Stop();
 
                 TxtPlayingTime = PlayTime = 0;

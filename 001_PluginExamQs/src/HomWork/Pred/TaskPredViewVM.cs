@@ -406,7 +406,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 PlayTime = TotalTime;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
             }
 
@@ -482,13 +482,15 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         protected override void OnPlaybackStopped1(object sender, StoppedEventArgs e)
         {
             base.OnPlaybackStopped1(sender, e);
-            // In auto-continue mode, recording starts 1.5 seconds after the model audio ends. The
-            // wait runs off the UI thread, and the work then returns to the dispatcher.
+            // In auto-continue mode, recording starts 1.5 seconds after the model audio ends, unless
+            // auto mode was turned off or the item was left meanwhile. The wait runs off the UI
+            // thread, and the work then returns to the dispatcher.
             if (AutoGoOn)
             {
                 Task.Factory.StartNew(() =>
                 {
                     System.Threading.Thread.Sleep(1500);
+                    if (!AutoGoOn || PredView == null) return;
 
                     PredView.Dispatcher.Invoke(new Action(() =>
                     {
@@ -776,7 +778,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                     if (!string.IsNullOrEmpty(HistoryItem.score_result))
                     {
                         // Backslashes are removed from the stored JSON before parsing. The word
-                        // list below is parsed again from the raw string without this step.
+                        // list below is read from the same parsed result.
                         ScoreRoot root = JsonHelper.FromJson<ScoreRoot>(HistoryItem.score_result.Replace("\\", ""));
                         #region 新版评分柱
                         HistoryScoreItemView item = PredView.ScoreBoxView.Children[0] as HistoryScoreItemView;
@@ -791,8 +793,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                         }
                         PredView.ScoreBoxView.Visibility = Visibility.Visible;
                         #endregion
-                        BindUserAnswerContent(JsonHelper.FromJson<ScoreRoot>(
-                        HistoryItem.score_result).result.words.ToJson());
+                        BindUserAnswerContent(root.result.words.ToJson());
 
                         BindFiveStarUc(root);
                     }
@@ -882,7 +883,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -965,7 +966,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         private void DTimerOnTick(object sender, EventArgs e)
         {
             // When answering is switched off, the timer is stopped and dropped. Every later use of
-            // _dTimer has to allow for it being null.
+            // _dTimer allows for it being null.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1006,7 +1007,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             PredView.Dispatcher.Invoke(new Action(() =>
            {
                #region  设置一个计时器暂停
-               if (_dTimer.IsEnabled)
+               if (_dTimer != null && _dTimer.IsEnabled)
                {
                    _dTimer.Stop();
                }
@@ -1307,6 +1308,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, QsBaseViewModel.FirstPlayAudioModelTarget);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, QsBaseViewModel.FirstPlayAudioModelTarget_Self);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MisSentencesPopupModel.CloseMessageModelTarget);
+            Messenger.Default.Unregister<string>(this, MisSentencesPopupModel.CloseMessageModelTarget);
 
             this.PredView = null;
             this._QsItemContent = null;

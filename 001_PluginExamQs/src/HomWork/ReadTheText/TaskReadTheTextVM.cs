@@ -227,11 +227,11 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             if (string.IsNullOrEmpty(m_questionContentAudio)) return;
             TotalTime = TxtTotalTime;
             PlayTime = TxtPlayingTime = 0;
-            RecordPanle = Visibility.Collapsed;
-            StopRecordPanle = Visibility.Visible;
             // The scoring request is sent before the recorder starts, so realtime feedback can
             // flow while the student reads.
             UpdateAnswer();
+            RecordPanle = Visibility.Collapsed;
+            StopRecordPanle = Visibility.Visible;
 
             // All words go back to the default colour so live feedback starts from a blank
             // passage; translation pieces are skipped.
@@ -714,7 +714,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         PlayTime = TxtPlayingTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
                         StopRecordPanle = Visibility.Collapsed;
@@ -759,7 +759,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         PlayTime = TxtPlayingTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
                         StopRecordPanle = Visibility.Collapsed;
@@ -1028,7 +1028,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             {
                 if (msg == null) return;
                 // Stops the recording timer so a second recording starts its count from zero.
-                _dTimer.Stop();//首次答题完成后第二次点击开始录音  时间清零
+                _dTimer?.Stop();//首次答题完成后第二次点击开始录音  时间清零
                 TxtPlayingTime = PlayTime = 0;
                 FlickerVisibility = Visibility.Visible;
                 // The feedback sound is picked from the overall score on a 0–100 scale.
@@ -1074,7 +1074,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
         private void DTimerOnTick(object sender, EventArgs e)
         {
             // Once answering has ended globally, the timer stops and is released for good, so
-            // later calls that use _dTimer need it to exist.
+            // later calls that use _dTimer allow for it being null.
             if (!GlobalUser.DoAnswer)
             { _dTimer?.Stop(); _dTimer = null; return; }
             // When the count reaches the limit, CleanUp ends the recording.
@@ -1094,7 +1094,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1124,7 +1124,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1406,6 +1406,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, "UnLoadNaviagteControlMessage");
 
             DeleteTempWavefile();
+            _Play3Timer?.Stop();
 
             // The view is dropped first, so a later dispatcher call through it throws, e.g. a
             // delayed auto-play or a score callback arriving after this.

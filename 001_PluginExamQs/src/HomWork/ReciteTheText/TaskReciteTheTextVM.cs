@@ -557,12 +557,12 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                 GenerateEmptyTextHub();//一开始录音时创建一个所有单词都是灰色的色块
                 TotalTime = TxtTotalTime;
                 PlayTime = TxtPlayingTime = 0;
-                RecordPanle = Visibility.Collapsed;
-                StopRecordPanle = Visibility.Visible;
-                StopPlay3Audio();
                 // The scoring request is sent before recording starts. It carries _waveFileName
                 // and the realtime token, so word feedback can arrive while the pupil is speaking.
                 UpdateAnswer();
+                RecordPanle = Visibility.Collapsed;
+                StopRecordPanle = Visibility.Visible;
+                StopPlay3Audio();
                 PlayRecorder1();
                 RecordingEnable = true;
             }
@@ -589,10 +589,11 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             if (AutoGoOn)
             {
                 // After the model audio ends in auto mode, the app waits 1.5 s and then starts
-                // recording on the UI thread.
+                // recording on the UI thread, unless a user action turned auto mode off meanwhile.
                 Task.Factory.StartNew(() =>
                 {
                     Thread.Sleep(1500);
+                    if (!AutoGoOn) return;
                     TaskReciteTheTextView.Dispatcher.Invoke(new Action(() =>
                     {
                         GlobalUser.WavePlayer?.Stop();
@@ -682,7 +683,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                             GlobalUser.Recorder?.Stop();
                             GlobalUser.Recorder = null;
                             TxtPlayingTime = PlayTime = 0;
-                            _dTimer.Stop();
+                            _dTimer?.Stop();
                             RecordingEnable = false;
                             RecordPanle = Visibility.Visible;
                             StopRecordPanle = Visibility.Collapsed;
@@ -1042,7 +1043,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
         {
             try
             {
-                _dTimer.Stop();
+                _dTimer?.Stop();
 
                 if (msg != null)
                 {
@@ -1125,8 +1126,8 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
 
         private void DTimerOnTick(object sender, EventArgs e)
         {
-            // If answering has stopped globally, the timer is stopped and dropped. After this, any
-            // later call to _dTimer.Stop() in this class would be made on null.
+            // If answering has stopped globally, the timer is stopped and dropped. After this, the
+            // later calls to _dTimer in this class allow for it being null.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1154,7 +1155,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1185,7 +1186,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;

@@ -606,13 +606,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                 {
                     TotalTime = TxtTotalTime;
                     TxtPlayingTime = PlayTime = 0;
-                    RecordPanle = Visibility.Collapsed;
-                    StopRecordPanle = Visibility.Visible;
-                    ScoreVisibility = EnglishVisible = Visibility.Visible;
                     // UpdateAnswer sends the scoring request before the recorder starts. The
                     // real-time message carries the tag and the wave file name the recorder will
                     // write.
                     UpdateAnswer();
+                    RecordPanle = Visibility.Collapsed;
+                    StopRecordPanle = Visibility.Visible;
+                    ScoreVisibility = EnglishVisible = Visibility.Visible;
                     PlayRecorder1();
                     RecordingEnable = true;
                 }
@@ -744,7 +744,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                                    GlobalUser.Recorder?.Stop();
                                    GlobalUser.Recorder = null;
                                    TxtPlayingTime = PlayTime = 0;
-                                   _dTimer.Stop();
+                                   _dTimer?.Stop();
                                    RecordingEnable = false;
                                    RecordPanle = Visibility.Visible;
                                    StopRecordPanle = Visibility.Collapsed;
@@ -779,7 +779,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                                    GlobalUser.Recorder?.Stop();
                                    GlobalUser.Recorder = null;
                                    TxtPlayingTime = PlayTime = 0;
-                                   _dTimer.Stop();
+                                   _dTimer?.Stop();
                                    RecordingEnable = false;
                                    RecordPanle = Visibility.Visible;
                                    StopRecordPanle = Visibility.Collapsed;
@@ -1124,8 +1124,8 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
         #region 按好的间隔调用
         private void DTimerOnTick(object sender, EventArgs e)
         {
-            // When answering ends, the timer stops and is released. Later uses of _dTimer
-            // elsewhere then see null.
+            // When answering ends, the timer stops and is released, so the later uses of
+            // _dTimer allow for null.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1154,7 +1154,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;

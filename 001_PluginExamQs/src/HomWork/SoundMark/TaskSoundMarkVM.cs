@@ -428,11 +428,11 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 this.TotalTime = TxtTotalTime;
                 PlayTime = 0;
                 TxtPlayingTime = 0;                
-                RecordPanle = Visibility.Collapsed;
-                StopRecordPanle = Visibility.Visible;
                 // The scoring request, carrying the wave file name and this instance's tag, is
                 // sent before recording starts.
                 this.UpdateAnswer();
+                RecordPanle = Visibility.Collapsed;
+                StopRecordPanle = Visibility.Visible;
                 this.PlayRecorder1();
                 this.RecordingEnable = true;
             }
@@ -527,7 +527,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
                         this.RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
                         StopRecordPanle = Visibility.Collapsed;
@@ -687,7 +687,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 // The wait runs on a worker thread so the UI stays responsive. AutoGoOn is checked
                 // again afterwards because any user command clears it during the wait.
                 Thread.Sleep(SucceedSleepMillisecond);
-                if (!AutoGoOn)
+                if (!AutoGoOn || SoundMarkView == null)
                     return;
 
                 // Recording touches view-bound state, so it is marshalled back onto the view's
@@ -716,6 +716,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             Task.Factory.StartNew(() =>
             {
                 Thread.Sleep(SucceedSleepMillisecond);
+                if (!AutoGoOn || SoundMarkView == null)
+                    return;
                 SoundMarkView.Dispatcher.Invoke(new Action(() =>
                 {
                     PlayNextOne();
@@ -763,7 +765,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 this.RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;

@@ -531,14 +531,14 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 {
                     TotalTime = TxtTotalTime;
                     TxtPlayingTime = PlayTime = 0;
+                    // UpdateAnswer sends the scoring request before PlayRecorder1 runs, and the
+                    // request carries _waveFileName.
+                    UpdateAnswer();
                     RecordPanle = Visibility.Collapsed;
                     StopRecordPanle = Visibility.Visible;
 
                     m_mispronPopupModel?.OnRecordAction(true);
 
-                    // UpdateAnswer sends the scoring request before PlayRecorder1 runs, and the
-                    // request carries _waveFileName.
-                    UpdateAnswer();
                     PlayRecorder1();
                     RecordingEnable = true;
                 }
@@ -673,7 +673,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                         GlobalUser.Recorder?.Stop();
                         GlobalUser.Recorder = null;
                         TxtPlayingTime = PlayTime = 0;
-                        _dTimer.Stop();
+                        _dTimer?.Stop();
                         RecordingEnable = false;
                         RecordPanle = Visibility.Visible;
                         StopRecordPanle = Visibility.Collapsed;
@@ -1018,8 +1018,9 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// <param name="result"></param>
         public override void ShowPlayingResult(string result)
         {
-            // An empty "stress" array is rewritten to null before parsing. The text match is
-            // exact, so a variant with whitespace inside the brackets is not rewritten.
+            // An empty "stress" array is rewritten to null before parsing (the phonetic binder
+            // skips a null stress list). The text match is exact, so a variant with whitespace
+            // inside the brackets is not rewritten.
             var scoreResult = JsonConvert.FromJson<ST.Models.Score.ScoreRoot>(result.Replace("\"stress\":[]", "\"stress\":null"));
             if (_IsSpell)
             {
@@ -1034,7 +1035,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         private void DTimerOnTick(object sender, EventArgs e)
         {
             // Once answering is turned off, the timer is stopped and dropped. Later paths that
-            // call _dTimer.Stop() then meet a null field.
+            // use _dTimer allow for the null field.
             if (!GlobalUser.DoAnswer)
             {
                 _dTimer?.Stop();
@@ -1064,7 +1065,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1100,7 +1101,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 GlobalUser.Recorder?.Stop();
                 GlobalUser.Recorder = null;
                 TxtPlayingTime = PlayTime = 0;
-                _dTimer.Stop();
+                _dTimer?.Stop();
                 RecordingEnable = false;
                 RecordPanle = Visibility.Visible;
                 StopRecordPanle = Visibility.Collapsed;
@@ -1198,7 +1199,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             // callback is not known to run on the UI thread.
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var timerIsEnabled = _dTimer.IsEnabled;
+                var timerIsEnabled = _dTimer?.IsEnabled == true;
                 if (timerIsEnabled)
                 {
                     _dTimer.Stop();
@@ -1357,7 +1358,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 var item_subject = new TextBlock();
                 for (int i = 0; i < wordsList.Count; i++)
                 {
-                    if (wordsList[i].scores != null)
+                    if (wordsList[i].scores?.stress != null)
                     {
                         // Only stress entries with a non-zero ref_stress get a marker; each is
                         // inserted before the phoneme at phoneme_offset and takes that phoneme's
@@ -1464,8 +1465,8 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// </summary>
         private void UpdateAnswer()
         {
-            // Restores the record panel that Recording collapsed just before this call, so the
-            // Record button shows again.
+            // Resets the panels to the record state; Recording switches them to the stop state
+            // right after this call.
             RecordPanle = Visibility.Visible;
             StopRecordPanle = Visibility.Collapsed;
 
@@ -1524,6 +1525,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, $"AutoPlayAudio_{ViewName}");
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, $"{ViewName}");
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, NavigatorToken.closeMispronPopup);
+            Messenger.Default.Unregister<string>(this, NavigatorToken.closeMispronPopup);
             // The view is dropped after unregistering, so handlers that touch WordView should not
             // run after this point.
             WordView = null;

@@ -521,6 +521,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
                 focusedItem.Character = keyBoardKey;
                 if (focusedItem.NextModel == null)
                 {
+                    focusedItem.Focused = false;
                     Task.Factory.StartNew(() =>
                     {
                         Thread.Sleep(100);
@@ -666,6 +667,8 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             Task.Factory.StartNew(() =>
             {
                 Thread.Sleep(WaitForFirstPlayAudio);
+                if (WordWriteView == null)
+                    return;
                 WordWriteView.Dispatcher.Invoke(() =>
                 {
                     PlayBestBugle = Visibility.Collapsed;
@@ -685,7 +688,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             {
                 Thread.Sleep(SucceedSleepMillisecond);
 
-                if (AutoGoOn == false)
+                if (AutoGoOn == false || WordWriteView == null)
                 {
                     return;
                 }

@@ -306,10 +306,14 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
                 // Runs on a worker thread, so Word must already be set above because the request
                 // reads it.
                 GetTranslate();//获取数据
-                // A failed request or a non-zero return code leaves the model null, and no
-                // translation text is ever shown.
+                // A failed request, a non-zero return code, no data or unparsable data leaves the
+                // model null, and the no-translation hint is shown instead.
                 if (m_getTranslateModel == null)
+                {
+                    this.NoneTranslationVisible = Visibility.Visible;
+                    this.TransLateVisible = Visibility.Hidden;
                     return;
+                }
                 //主线程中显示数据
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
