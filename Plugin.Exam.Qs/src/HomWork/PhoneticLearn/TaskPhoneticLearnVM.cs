@@ -741,11 +741,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             // in place of the phonetic line.
             if (m_examQuestionNavigate.IsHead)
             {
-                englishOriText.FontSize = (double) FontSizeStrings.BigWordSize;
+                englishOriText.FontSize = FontSizeStrings.BigWordSize;
             }
             else
             {
-                englishOriText.FontSize = (double) FontSizeStrings.SmallSoundMarSize;
+                englishOriText.FontSize = FontSizeStrings.SmallSoundMarSize;
             }
             englishOriText.Margin = new Thickness(0, 0, 6, 0);
             englishOriText.Foreground =
@@ -775,7 +775,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             {
                 Text = EnglishSoundmark,
                 TextWrapping = TextWrapping.Wrap,
-                FontSize = 28,
+                FontSize = FontSizeStrings.SmallSoundMarSize,
                 Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#82CDEE"))
             };
             SoundMarkView.QsPhonetic.Children.Add(phetic);
@@ -1082,11 +1082,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         //设置文字大小
                         if (m_examQuestionNavigate.IsHead)
                         {
-                            workTextBlock.FontSize = (double) FontSizeStrings.BigWordSize;
+                            workTextBlock.FontSize = FontSizeStrings.BigWordSize;
                         }
                         else
                         {
-                            workTextBlock.FontSize = (double) FontSizeStrings.SmallSoundMarSize;
+                            workTextBlock.FontSize = FontSizeStrings.SmallSoundMarSize;
                         }
                         panel.Children.Add(workTextBlock);
                     }
@@ -1113,7 +1113,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                 TextBlock WTextBlock = new TextBlock();
                 WTextBlock.Text = "[";
                 WTextBlock.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#82CDEE"));
-                WTextBlock.FontSize = (double) FontSizeStrings.BigWordSize;
+                WTextBlock.FontSize = FontSizeStrings.BigWordSize;
                 panel.Children.Add(WTextBlock);
                 for (int i = 0; i < wordsList.Count; i++)
                 {
@@ -1168,14 +1168,14 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         }
 
                         //设置文字大小
-                        workTextBlock.FontSize = (double) FontSizeStrings.BigWordSize;
+                        workTextBlock.FontSize = FontSizeStrings.BigWordSize;
                         panel.Children.Add(workTextBlock);
                     }
                 }
                 WTextBlock = new TextBlock();
                 WTextBlock.Text = "]";
                 WTextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#82CDEE"));
-                WTextBlock.FontSize = (double)FontSizeStrings.BigWordSize;
+                WTextBlock.FontSize = FontSizeStrings.BigWordSize;
                 panel.Children.Add(WTextBlock);
                 SoundMarkView.QsPhonetic.Children.Add(panel);
             }
