@@ -771,14 +771,14 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
 
 
             SoundMarkView.QsPhonetic.Children.Clear();
-            TextBlock phetic = new TextBlock
+            TextBlock phoneticText = new TextBlock
             {
                 Text = EnglishSoundmark,
                 TextWrapping = TextWrapping.Wrap,
                 FontSize = FontSizeStrings.SmallSoundMarSize,
                 Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#82CDEE"))
             };
-            SoundMarkView.QsPhonetic.Children.Add(phetic);
+            SoundMarkView.QsPhonetic.Children.Add(phoneticText);
             if (m_examQuestionNavigate.IsHead)
             {
                 PhoneticVisible = Visibility.Hidden;
@@ -1110,11 +1110,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             {
                 SoundMarkView.QsPhonetic.Children.Clear();
                 WrapPanel panel = new WrapPanel();
-                TextBlock WTextBlock = new TextBlock();
-                WTextBlock.Text = "[";
-                WTextBlock.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#82CDEE"));
-                WTextBlock.FontSize = FontSizeStrings.BigWordSize;
-                panel.Children.Add(WTextBlock);
+                TextBlock bracketTextBlock = new TextBlock();
+                bracketTextBlock.Text = "[";
+                bracketTextBlock.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#82CDEE"));
+                bracketTextBlock.FontSize = FontSizeStrings.BigWordSize;
+                panel.Children.Add(bracketTextBlock);
                 for (int i = 0; i < wordsList.Count; i++)
                 {
                     //add Stress mark
@@ -1172,11 +1172,11 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                         panel.Children.Add(workTextBlock);
                     }
                 }
-                WTextBlock = new TextBlock();
-                WTextBlock.Text = "]";
-                WTextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#82CDEE"));
-                WTextBlock.FontSize = FontSizeStrings.BigWordSize;
-                panel.Children.Add(WTextBlock);
+                bracketTextBlock = new TextBlock();
+                bracketTextBlock.Text = "]";
+                bracketTextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#82CDEE"));
+                bracketTextBlock.FontSize = FontSizeStrings.BigWordSize;
+                panel.Children.Add(bracketTextBlock);
                 SoundMarkView.QsPhonetic.Children.Add(panel);
             }
             catch (Exception ex)
@@ -1251,8 +1251,6 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             RecordPanle = Visibility.Visible;
             StopRecordPanle = Visibility.Collapsed;
             var item = PaperInfoItem.items[0];
-            float score = 0;
-            string user_answer = "";
             if (item.answers[0].answer_content != null)
             {
                 // A trailing "·" in the answer turns every "·" in it into a space; answers with
@@ -1270,8 +1268,8 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = item.item_id,
                 item_score = 100,
-                exam_score = score,
-                user_answer = user_answer,
+                exam_score = 0,
+                user_answer = "",
                 item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(item.answers[0].answer_content)),
                 item_answer_type = 2,
                 precision = 1,
