@@ -26,7 +26,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         {
             // The token from StringResources.Get(734) limits delivery to recipients registered
             // with that same token.
-            Messenger.Default.Send(new FirstPlayAudioMessage(""), (object)StringResources.Get(734));
+            Messenger.Default.Send(new FirstPlayAudioMessage(""), StringResources.Get(734));
             this.Focusable = true;
             this.Focus();
         }

@@ -286,7 +286,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                         this.ResetAudioButtonStatus();
                         // The local recording is preferred. The stored answer URL is used when
                         // that file no longer exists.
-                        string audiopath = System.IO.File.Exists(_waveFileName) == true ? _waveFileName : this.HistoryItem.user_answer;
+                        string audiopath = File.Exists(_waveFileName) ? _waveFileName : this.HistoryItem.user_answer;
 
                         MisSentencesPopupModel popupModel = new MisSentencesPopupModel(this.m_wordsItem, this.m_phonics, this.m_paperMispron, 1);
                         popupModel.FinishedCallback = this.OnmisSentencesFinished;
@@ -566,7 +566,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         {
             // The tag is unique per instance. Score callbacks are registered and filtered under
             // it, so a result for another item's view model is never applied here.
-            this.tagUrl = String.Format($"TaskPredViewVM_{Guid.NewGuid()}");
+            this.tagUrl = $"TaskPredViewVM_{Guid.NewGuid()}";
 
             // Old registrations are removed before new ones are added, so a handler never runs
             // twice for one message.
@@ -707,8 +707,8 @@ namespace Plugin.Exam.Qs.HomWork.Pred
 
             TextBlock item = new TextBlock();
             item.Text = SyncQsContent;
-            item.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            item.TextWrapping = System.Windows.TextWrapping.Wrap;
+            item.HorizontalAlignment = HorizontalAlignment.Center;
+            item.TextWrapping = TextWrapping.Wrap;
             item.FontSize = 28;
             item.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#ff333333"));
             this.PredView.QsItemContent.Children.Add(item);
@@ -751,9 +751,9 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                     HistoryScoreItemView item = PredView.ScoreBoxView.Children[0] as HistoryScoreItemView;
                     if (null != item)
                     {
-                        if (item.Visibility != System.Windows.Visibility.Visible)
+                        if (item.Visibility != Visibility.Visible)
                         {
-                            item.Visibility = System.Windows.Visibility.Visible;
+                            item.Visibility = Visibility.Visible;
                         }
                         m_currentScoreItemModel = new HistoryScoreItemViewModel(this, this.tagUrl, msg.ScoreResult, 1);
                         item.DataContext = m_currentScoreItemModel;
@@ -784,9 +784,9 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                         HistoryScoreItemView item = PredView.ScoreBoxView.Children[0] as HistoryScoreItemView;
                         if (null != item)
                         {
-                            if (item.Visibility != System.Windows.Visibility.Visible)
+                            if (item.Visibility != Visibility.Visible)
                             {
-                                item.Visibility = System.Windows.Visibility.Visible;
+                                item.Visibility = Visibility.Visible;
                             }
                             m_currentScoreItemModel = new HistoryScoreItemViewModel(this, this.tagUrl, root, 1);
                             item.DataContext = m_currentScoreItemModel;
@@ -847,7 +847,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
 
         private void BeginMispron(SyncScoreCallbckMessage msg)
         {
-            SentencesDiagnosisWork sentenceDiagnosisWork = new SentencesDiagnosisWork(msg.ScoreResult, this.OnSentencesDiagnosisWorkCallback, 1);
+            new SentencesDiagnosisWork(msg.ScoreResult, this.OnSentencesDiagnosisWorkCallback, 1);
         }
 
         private void OnSentencesDiagnosisWorkCallback(WordsItem wordsItem, Phonics phonics, PaperMispron paperMispron)
@@ -1027,7 +1027,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 var contentText = JsonHelper.FromJson<List<WordsItem>>(answerText);
                 if (contentText == null)
                 {
-                    var list = JsonHelper.FromJson<ST.Models.Another.ScoreAnother.WordB[]>(answerText);
+                    var list = JsonHelper.FromJson<WordB[]>(answerText);
 
                     BindUserAnswerContentAnother(list);
 
@@ -1210,38 +1210,38 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             switch (score)
             {
                 case 0:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._0.ChangeBitmapToImageSource();
+                    img.Source = Resources._0.ChangeBitmapToImageSource();
                     break;
                 case 1:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._1.ChangeBitmapToImageSource();
+                    img.Source = Resources._1.ChangeBitmapToImageSource();
                     break;
                 case 2:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._2.ChangeBitmapToImageSource();
+                    img.Source = Resources._2.ChangeBitmapToImageSource();
                     break;
                 case 3:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._3.ChangeBitmapToImageSource();
+                    img.Source = Resources._3.ChangeBitmapToImageSource();
                     break;
                 case 4:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._4.ChangeBitmapToImageSource();
+                    img.Source = Resources._4.ChangeBitmapToImageSource();
                     break;
                 case 5:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._5.ChangeBitmapToImageSource();
+                    img.Source = Resources._5.ChangeBitmapToImageSource();
                     break;
                 case 6:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._6.ChangeBitmapToImageSource();
+                    img.Source = Resources._6.ChangeBitmapToImageSource();
                     break;
                 case 7:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._7.ChangeBitmapToImageSource();
+                    img.Source = Resources._7.ChangeBitmapToImageSource();
                     break;
                 case 8:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._8.ChangeBitmapToImageSource();
+                    img.Source = Resources._8.ChangeBitmapToImageSource();
                     break;
                 case 9:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._9.ChangeBitmapToImageSource();
+                    img.Source = Resources._9.ChangeBitmapToImageSource();
                     break;
                 // Any value outside 0–9 is shown as a 0 image.
                 default:
-                    img.Source = Plugin.Exam.Qs.Properties.Resources._0.ChangeBitmapToImageSource();
+                    img.Source = Resources._0.ChangeBitmapToImageSource();
                     break;
             }
             return img;
@@ -1268,11 +1268,11 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 qs_id = PaperInfoItem.qs_id,
                 qs_type = PaperInfoItem.qs_type.ToString(),
                 item_no = item.item_no,
-                score_type = ScoreType.exam.GetHashCode()// 查看评分细节
+                score_type = ScoreType.exam// 查看评分细节
             };
 
             ExamScoreNavigateMessage message
-                = new ExamScoreNavigateMessage(this.tagUrl, request, this._waveFileName, Framework.Engine.EngineQsType.onePagePred, "success");
+                = new ExamScoreNavigateMessage(this.tagUrl, request, this._waveFileName, EngineQsType.onePagePred, "success");
             message.Conversion = 100;
             message.OnRealTime = true;
             Messenger.Default.Send<ExamScoreNavigateMessage>(message, SyncScoreMessage.ModelTarget);
