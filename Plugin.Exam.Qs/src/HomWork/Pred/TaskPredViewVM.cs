@@ -921,7 +921,7 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             BindUserAnswerContent(root.result.words.ToJson());
         }
 
-        private void BindFiveStarUc(ScoreRoot msg)
+        private void BindFiveStarUc(ScoreRoot scoreRoot)
         {
             try
             {
@@ -930,24 +930,24 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 PredView.FiveStarBoxBorder.Visibility = Visibility.Hidden;
                 SyncQsYsContent = "";
                 PredView.FiveStarBox.Children.Clear();
-                this.SyncQsYsContent = string.Format("朗读速度：{0} 词/分钟", msg.result.speed);
+                this.SyncQsYsContent = string.Format("朗读速度：{0} 词/分钟", scoreRoot.result.speed);
 
                 var fiveStarItem1 = new EvaluationScoreItemView();
-                var eval = new EvaluationScoreItemViewModel("流利度", Convert.ToSingle(msg.result.fluency));
+                var eval = new EvaluationScoreItemViewModel("流利度", Convert.ToSingle(scoreRoot.result.fluency));
                 fiveStarItem1.DataContext = eval;
                 fiveStarItem1.SetValue(Grid.ColumnProperty, 0);
                 fiveStarItem1.SetValue(Grid.RowProperty, 0);
                 PredView.FiveStarBox.Children.Add(fiveStarItem1);
 
                 var fiveStarItem2 = new EvaluationScoreItemView();
-                eval = new EvaluationScoreItemViewModel("发音准确度", Convert.ToSingle(msg.result.pronunciation));
+                eval = new EvaluationScoreItemViewModel("发音准确度", Convert.ToSingle(scoreRoot.result.pronunciation));
                 fiveStarItem2.DataContext = eval;
                 fiveStarItem2.SetValue(Grid.ColumnProperty, 1);
                 fiveStarItem2.SetValue(Grid.RowProperty, 0);
                 PredView.FiveStarBox.Children.Add(fiveStarItem2);
 
                 var fiveStarItem3 = new EvaluationScoreItemView();
-                eval = new EvaluationScoreItemViewModel("完整性", Convert.ToSingle(msg.result.integrity));
+                eval = new EvaluationScoreItemViewModel("完整性", Convert.ToSingle(scoreRoot.result.integrity));
                 fiveStarItem3.DataContext = eval;
                 fiveStarItem3.SetValue(Grid.ColumnProperty, 2);
                 fiveStarItem3.SetValue(Grid.RowProperty, 0);
@@ -1024,8 +1024,8 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             // score format (WordB) is tried.
             try
             {
-                var contentText = JsonHelper.FromJson<List<WordsItem>>(answerText);
-                if (contentText == null)
+                var wordsList = JsonHelper.FromJson<List<WordsItem>>(answerText);
+                if (wordsList == null)
                 {
                     var list = JsonHelper.FromJson<WordB[]>(answerText);
 
@@ -1035,12 +1035,12 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 }
                 PredView.QsItemContent.Children.Clear();
                 TextBlock item = new TextBlock();
-                for (int i = 0; i < contentText.Count; i++)
+                for (int i = 0; i < wordsList.Count; i++)
                 {
 
                     item = new TextBlock();
-                    item.Text = Regex.Replace(contentText[i].word, @"<\/?p>", "", RegexOptions.IgnoreCase);
-                    float score = contentText[i].scores.overall;
+                    item.Text = Regex.Replace(wordsList[i].word, @"<\/?p>", "", RegexOptions.IgnoreCase);
+                    float score = wordsList[i].scores.overall;
                     // Word colour bands: above 75, above 60, above 30, and everything else,
                     // including exactly 30.
                     if (score > 75)
@@ -1083,13 +1083,13 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                     {
                         return;
                     }
-                    var obj = JsonHelper.FromJson<Rootobject>(GlobalUser.LastSpecialScoreJson);
+                    var scoreRoot = JsonHelper.FromJson<Rootobject>(GlobalUser.LastSpecialScoreJson);
 
-                    if (obj == null)
+                    if (scoreRoot == null)
                     {
                         return;
                     }
-                    sentList = obj.result.words;
+                    sentList = scoreRoot.result.words;
                 }
 
                 PredView.QsItemContent.Children.Clear();
@@ -1250,8 +1250,6 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         private void UpdateAnswer()
         {
             Paper_ItemsItem item = this.PaperInfoItem.items[0];
-            float exam = 0;
-            string answer = "";
 
             // Placeholder answer data goes out with the recording. Scoring works with the item's
             // answer text converted by ToDBC and Zh2En.
@@ -1260,8 +1258,8 @@ namespace Plugin.Exam.Qs.HomWork.Pred
                 exam_attend_id = GlobalUser.AttendPaperItemId, //答卷id
                 item_id = item.item_id,//子题id(或小题id)
                 item_score = 100,
-                exam_score = exam,
-                user_answer = answer,//用户答案
+                exam_score = 0,
+                user_answer = "",//用户答案
                 item_answer = item.answers[0].answer_content.ToDBC().Zh2En(),
                 item_answer_type = 2,
                 precision = 1,//发音正确百分比（0.4）
