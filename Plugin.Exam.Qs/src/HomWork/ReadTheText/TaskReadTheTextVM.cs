@@ -33,7 +33,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
         private TaskReadTheTextView TaskReadTheTextView;
         public const string ViewName = "TaskReadTheTextView";
 
-        private ST.Common.ExamQuestionNavigate m_examQuestionNavigate;
+        private ExamQuestionNavigate m_examQuestionNavigate;
         private string m_realtimeFeedbackMessageToken;
         private bool m_showName = false;//是否显示名称
 
@@ -68,7 +68,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
         {
             QsIndex = qsIndex;
             QsCount = qsCount;
-            _dTimer = new System.Windows.Threading.DispatcherTimer();
+            _dTimer = new DispatcherTimer();
             // Ticks every 100 ms, so TotalTime and PlayTime count tenths of a second.
             _dTimer.Interval = TimeSpan.FromMilliseconds(100);
             _dTimer.Tick += DTimerOnTick;
@@ -156,7 +156,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             m_lastPressKeyTime = DateTime.Now;
             // Input may arrive off the UI thread, and the commands change bound properties, so
             // they run on the view's dispatcher.
-            TaskReadTheTextView.Dispatcher.Invoke((Action) (() => { ExcuteKeyboardInputCommend(message); }));
+            TaskReadTheTextView.Dispatcher.Invoke(() => { ExcuteKeyboardInputCommend(message); });
         }
         private void ExcuteKeyboardInputCommend(string message)
         {
@@ -425,7 +425,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             {
                 if (_ChineseBgLock == value) return;
                 _ChineseBgLock = value;
-                ST.Common.GlobalUser.ShowChineseTip = value;
+                GlobalUser.ShowChineseTip = value;
                 RefreshQuestionContent();
                 RaisePropertyChanged(() => ChineseBgLock);
             }
@@ -739,7 +739,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                         PlayingLastBugle = Visibility.Visible;
 
                         PlayBestOrLastAudio(LastAudioUrl,
-                            ST.Common.ConstKey.StringKey_AudioLocalPaht_PlayLatestAudio);
+                            ConstKey.StringKey_AudioLocalPaht_PlayLatestAudio);
                         // The stars are refreshed from the history item whose recording is about
                         // to play.
                         GenerateScoreStar(HistoryItem);
@@ -782,7 +782,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                         PlayingBestBugle = Visibility.Visible;
 
                         PlayBestOrLastAudio(BestAudioUrl,
-                            ST.Common.ConstKey.StringKey_AudioLocalPaht_PlayBestAudio);
+                            ConstKey.StringKey_AudioLocalPaht_PlayBestAudio);
                         GenerateScoreStar(HistoryItem);
                     }
                 }));
@@ -828,7 +828,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 // GenerateRealTimeFeedbackTextHub.
                 var detail = wordDetail.Split(r_spliteSymbol);
                 if (detail.Count() < 2) return;                
-                string word = ST.Common.ToolsHelper.ConvertHelper.TrimEndPunctuation(detail[0]);
+                string word = ConvertHelper.TrimEndPunctuation(detail[0]);
                 double overall;
                 // An unparsable score stays 0; it is shown rounded, e.g. "87.6" gives "88".
                 double.TryParse(detail[1], out overall);
@@ -874,7 +874,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             {
                 System.Threading.Thread.Sleep(this.WaitForFirstPlayAudio);
 
-                this.TaskReadTheTextView.Dispatcher.Invoke((Action)(() => PlayAudio()));
+                this.TaskReadTheTextView.Dispatcher.Invoke(() => PlayAudio());
             });
         }
 
@@ -1048,7 +1048,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             History = Visibility.Visible;
             //得分
             LastScore =
-                $"{System.Convert.ToInt32(HistoryItem.exam_score * 100)}";
+                $"{Convert.ToInt32(HistoryItem.exam_score * 100)}";
             LastAudioUrl = HistoryItem.user_answer;
             GenerateScoreStar(HistoryItem);
             GenerateTextHub(true);
@@ -1065,9 +1065,9 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             if (syncScoreDetailItem == null) return;
             var scoreRoot = JsonHelper.FromJson<ScoreRoot>(syncScoreDetailItem.score_result);
             if (scoreRoot == null || scoreRoot.result == null) return;
-            FluencyStarImage = Common.QuestionPageHelper.GetStartByScore(scoreRoot.result.fluency);
-            AccuracyStarImage = Common.QuestionPageHelper.GetStartByScore(scoreRoot.result.pronunciation);
-            IntegrityStarImage = Common.QuestionPageHelper.GetStartByScore(scoreRoot.result.integrity);
+            FluencyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.fluency);
+            AccuracyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.pronunciation);
+            IntegrityStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.integrity);
             SpeakSpeed = $"语速：{scoreRoot.result.speed}";
         }
 
@@ -1168,7 +1168,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             PalyNumber = 0;
             Paly3BgLock = true;
             PlayAudio();
-            _Play3Timer = new System.Windows.Threading.DispatcherTimer();
+            _Play3Timer = new DispatcherTimer();
             _Play3Timer.Interval = TimeSpan.FromMilliseconds(100);
             _Play3Timer.Tick += _Play3Timer_Tick;
             _Play3Timer.Start();
@@ -1216,21 +1216,21 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             // Bands: under 60, 60–79.99, 80–89.99, and 90 or more.
             if (Score < 60.00)
             {
-                soundFileName = ST.Common.ConstKey.StringKey_AudioLocalPaht_ScoreBelow60;
+                soundFileName = ConstKey.StringKey_AudioLocalPaht_ScoreBelow60;
             }
             else if (Score < 80.00)
             {
-                soundFileName = ST.Common.ConstKey.StringKey_AudioLocalPaht_ScoreBelow80;
+                soundFileName = ConstKey.StringKey_AudioLocalPaht_ScoreBelow80;
             }
             else if (Score < 90.00)
             {
-                soundFileName = ST.Common.ConstKey.StringKey_AudioLocalPaht_ScoreBelow90;
+                soundFileName = ConstKey.StringKey_AudioLocalPaht_ScoreBelow90;
             }
             else
             {
-                soundFileName = ST.Common.ConstKey.StringKey_AudioLocalPaht_ScoreBeyond90;
+                soundFileName = ConstKey.StringKey_AudioLocalPaht_ScoreBeyond90;
             }
-            PlaySysAudio(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources/Sounds", soundFileName));
+            PlaySysAudio(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/Sounds", soundFileName));
         }
 
         public override void BeginExam(ExamFlowType nextFlowType)
@@ -1249,7 +1249,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 });
             }
             // Both steps update bound state on the UI thread through the view's dispatcher.
-            TaskReadTheTextView.Dispatcher.Invoke((Action)(() => BindUserScoreBox(msg)));
+            TaskReadTheTextView.Dispatcher.Invoke(() => BindUserScoreBox(msg));
             RefreshHistory(msg);
 
         }
@@ -1259,7 +1259,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             var questionID = GlobalUser.SelectPaperInfo.paper_detail[0].qs_id;
             // The result goes into the local attempt list with a full mark of 100 before
             // HistoryItem is looked up there.
-            ST.Common.ToolsHelper.SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(msg, InfoParagraphModel.group_id, questionID, 100);
+            SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(msg, InfoParagraphModel.group_id, questionID, 100);
             if (HistoryItem == null)
                 HistoryItem = GlobalUser.SelectExamAttendResult.FirstOrDefault(e =>
                     e.qs_id == questionID && e.item_id == InfoParagraphModel.group_id);
@@ -1268,9 +1268,9 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 // Overall is 0–100 and is stored as a fraction to match BindHistory's ×100.
                 HistoryItem.exam_score = msg.ScoreResult.result.overall / 100;
                 HistoryItem.user_answer = msg.ScoreResult.audioUrl;
-                HistoryItem.score_result = ST.Common.ToolsHelper.JsonHelper.ToJson(msg.ScoreResult);
+                HistoryItem.score_result = JsonHelper.ToJson(msg.ScoreResult);
             }
-            TaskReadTheTextView.Dispatcher.Invoke((Action)(() => BindHistory()));
+            TaskReadTheTextView.Dispatcher.Invoke(() => BindHistory());
 
         }
 
@@ -1310,13 +1310,13 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             };
             // Sent with this instance's tag and recorded file; realtime feedback comes back under
             // m_realtimeFeedbackMessageToken.
-            ST.Common.ExamScoreNavigateMessage temMsg = new ST.Common.ExamScoreNavigateMessage(tagUrl, bModel, _waveFileName, Framework.Engine.EngineQsType.Realtime, "NativeAppAPI-PelicanLDF/PelicanNewRealtime/StartAsync", null);
+            ExamScoreNavigateMessage temMsg = new ExamScoreNavigateMessage(tagUrl, bModel, _waveFileName, Framework.Engine.EngineQsType.Realtime, "NativeAppAPI-PelicanLDF/PelicanNewRealtime/StartAsync", null);
             temMsg.Conversion = 100;
             temMsg.OnRealTime = true;
             temMsg.OnRealTimeFeedBack = 1;
             temMsg.Agegroup = 2;
             temMsg.RealtimeFeedbackMessageToken = m_realtimeFeedbackMessageToken;
-            Messenger.Default.Send(temMsg, ST.Common.ConstKey.StringKey_ScorePageNavigateMessage);
+            Messenger.Default.Send(temMsg, ConstKey.StringKey_ScorePageNavigateMessage);
         }
 
         private void OnReceiveRealtimeFeedbackResult(RealtimeFeedbackResult message)
@@ -1368,7 +1368,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 {
                     // Skipped words keep the default colour; colours for scored words come from
                     // ConvertNumberToColor2, not the history mapping.
-                    var temWordOverAll = details[ns].skipped == 0 ? ((float)details[ns].overall).ConvertNumberToColor2() : "#7D251E";//实时反馈不返回0 单词加载完成可以取词
+                    var temWordOverAll = details[ns].skipped == 0 ? details[ns].overall.ConvertNumberToColor2() : "#7D251E";//实时反馈不返回0 单词加载完成可以取词
                     m_realtimeWordColoePairs.Enqueue(new Tuple<string, string, string>(details[ns].word, temWordOverAll, details[ns].overall.ToString()));
                 }
             }
