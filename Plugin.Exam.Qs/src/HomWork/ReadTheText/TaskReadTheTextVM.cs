@@ -76,13 +76,13 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
         private string tagUrl = "";
         private readonly char r_spliteSymbol = '&';
         public TaskReadTheTextVM(InfoParagraph infoParagraph, Exam_Attend_Result_Item historyItem,
-            TaskReadTheTextView wordView, ExamQuestionNavigate index,int qsCount) :this(index.QsIndex,qsCount)
+            TaskReadTheTextView wordView, ExamQuestionNavigate examQuestionNavigate,int qsCount) :this(examQuestionNavigate.QsIndex,qsCount)
         {
-            m_examQuestionNavigate = index;
+            m_examQuestionNavigate = examQuestionNavigate;
             InfoParagraphModel = infoParagraph;
             HistoryItem = historyItem;
             // The display index is one-based, e.g. InfoIndex 0 of 5 shows "1/5".
-            SyncTitleIndexStyle = string.Format("{0}/{1}", index.InfoIndex + 1, qsCount);
+            SyncTitleIndexStyle = string.Format("{0}/{1}", examQuestionNavigate.InfoIndex + 1, qsCount);
             TaskReadTheTextView = wordView;
             History = Visibility.Hidden;
             Paly3BgImg = "ListenAndRepeat/icon_play3.png";
@@ -832,13 +832,13 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 double overall;
                 // An unparsable score stays 0; it is shown rounded, e.g. "87.6" gives "88".
                 double.TryParse(detail[1], out overall);
-                string s2 = overall.ToString("0");
+                string score = overall.ToString("0");
 
                 // Only tokens starting with a Latin letter open the lookup popup, so numbers and
                 // Chinese text are ignored.
                 System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"^[a-zA-Z]");
                 if (!r.IsMatch(word)) return;
-                Messenger.Default.Send(new View.TransLatePopup.TransLateHub(word, s2), ConstKey.StringKey_OpenPopupWindowMessage);
+                Messenger.Default.Send(new View.TransLatePopup.TransLateHub(word, score), ConstKey.StringKey_OpenPopupWindowMessage);
             }));
         private RelayCommand<string> _OnWordClick;
         public RelayCommand<string> OpenHelpDialogCommand =>
@@ -895,16 +895,16 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             if (bindColor)
                 GetWordColorPairs(HistoryItem);
             // Keeps only this group's items from the first paper detail, in info_sort order.
-            var temStrings = GlobalUser.SelectPaperInfo.paper_detail[0].info
+            var temInfos = GlobalUser.SelectPaperInfo.paper_detail[0].info
                 .Where(i => InfoParagraphModel.item.Exists(p => p.info_id == i.info_id)).OrderBy(i => i.info_sort).ToList();
 
             List<PredsHub> temPredsHubs = new List<PredsHub>();
-            for (int i = 0; i < temStrings.Count; i++)
+            for (int i = 0; i < temInfos.Count; i++)
             {
                 List<Preds> temPreds = new List<Preds>();
                 // The capturing group keeps the punctuation marks as their own pieces, so "Hi,
                 // Tom." becomes "Hi", ",", " Tom", ".", "" and each piece is one Preds.
-                var preds = System.Text.RegularExpressions.Regex.Split((temStrings[i].items[0].answers[0].answer_content), @"(?<Trim>[,.!?;，。！？；])", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var preds = System.Text.RegularExpressions.Regex.Split((temInfos[i].items[0].answers[0].answer_content), @"(?<Trim>[,.!?;，。！？；])", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 for (int j = 0; j < preds.Count(); j++)
                 {
@@ -926,28 +926,28 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                     Thickness temThickness = new Thickness(1, 0, 1, 2);
                     // Each translation character is its own non-scored piece, with brackets added
                     // to the first and last, e.g. "你好" gives "（你" and "好）".
-                    for (int j = 0; j < temStrings[i].items[0].zh_translation.Length; j++)
+                    for (int j = 0; j < temInfos[i].items[0].zh_translation.Length; j++)
                     {
-                        string temZhTranslation = temStrings[i].items[0].zh_translation[j].ToString();
+                        string temZhTranslation = temInfos[i].items[0].zh_translation[j].ToString();
                         if (j == 0) temZhTranslation = "（" + temZhTranslation;
-                        else if (j == temStrings[i].items[0].zh_translation.Length - 1) temZhTranslation = temZhTranslation + "）";
+                        else if (j == temInfos[i].items[0].zh_translation.Length - 1) temZhTranslation = temZhTranslation + "）";
                         temPreds.Add(new Preds { Text = temZhTranslation, FontWeight = "Normal", TextForeGround = "#666C86", TextMargin = temThickness, TextFontSize = 20, IsvalidText = false });
                     }
                 }
                 //合并item_keyword Page2专用
-                if (temPredsHubs.Count > 0 && temPredsHubs[temPredsHubs.Count - 1]?.KeyWord == temStrings[i].items[0].item_keyword)
+                if (temPredsHubs.Count > 0 && temPredsHubs[temPredsHubs.Count - 1]?.KeyWord == temInfos[i].items[0].item_keyword)
                 {
                     temPredsHubs[temPredsHubs.Count - 1].PredList.AddRange(temPreds);
                 }
                 else
                 {
-                    var hasKeyWord = !string.IsNullOrEmpty(temStrings[i].items[0].item_keyword);
+                    var hasKeyWord = !string.IsNullOrEmpty(temInfos[i].items[0].item_keyword);
                     if(hasKeyWord) m_showName = true;//是否显示名称
 
                     temPredsHubs.Add(new PredsHub
                     {
                         PredList = temPreds,
-                        KeyWord = temStrings[i].items[0].item_keyword,
+                        KeyWord = temInfos[i].items[0].item_keyword,
                         KeyWordVisible = hasKeyWord ? Visibility.Visible : Visibility.Collapsed
                     });
                 }
@@ -1280,8 +1280,6 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             StopRecordPanle = Visibility.Collapsed;
             // The submission carries an empty answer and a zero score; the real score comes back
             // by callback.
-            float tempExamScore = 0;
-            string tempUserAnswer = "";
             //保存答题结果到服务器
             ST.Models.Api.SubmitRecordModel bModel = new ST.Models.Api.SubmitRecordModel
             {
@@ -1290,9 +1288,9 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
                 item_id = InfoParagraphModel.group_id,
                 //题目分组id
                 item_score = 100,
-                exam_score = tempExamScore,
+                exam_score = 0,
                 //答题得分
-                user_answer = tempUserAnswer,
+                user_answer = "",
                 //用户跟读  文件名，文件名不完整的话要服务器这边能够根据设置找到文件
                 item_answer = InfoParagraphModel.answer_content.ToDBC().Zh2En(),
                 //题目答案  文本内容，字典形式的，如{"笔记本": "笔记本电脑", "机": ""}
