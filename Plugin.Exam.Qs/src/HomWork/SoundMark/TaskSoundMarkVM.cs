@@ -227,7 +227,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             // A fresh tag per instance gives this view model its own score-callback channel.
             // UpdateAnswer passes tagUrl with every scoring request, so a result is only delivered
             // to the instance that asked for it.
-            tagUrl = string.Format("TaskSoundMarkVM_{0}", System.Guid.NewGuid());
+            tagUrl = string.Format("TaskSoundMarkVM_{0}", Guid.NewGuid());
             // Any earlier registrations are removed before registering again, so one score or
             // "playbest" message never runs the same handler twice.
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
@@ -236,8 +236,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             Messenger.Default.Register<SyncScoreCallbckMessage>(this, tagUrl, (message) => OnScoreCallback(message));
             // Any "playbest" message disposes this instance and unhooks it from the messenger.
             Messenger.Default.Register<FirstPlayAudioMessage>(this, "playbest", (message) => Dispose());
-            TipsVisible = System.Windows.Visibility.Visible;
-            HistoryVisible = System.Windows.Visibility.Hidden;
+            TipsVisible = Visibility.Visible;
+            HistoryVisible = Visibility.Hidden;
         }
 
         public TaskSoundMarkVM(int qsIndex, int qsCount)
@@ -245,7 +245,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
         {
             this.QsIndex = qsIndex;
             this.QsCount = qsCount;
-            this._dTimer = new System.Windows.Threading.DispatcherTimer();
+            this._dTimer = new DispatcherTimer();
             this._dTimer.Interval = TimeSpan.FromMilliseconds(100);
             this._dTimer.Tick += DTimerOnTick;
         }
@@ -280,7 +280,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 TitleText = "帮助",
                 DialogConfirmContent = "返回",
                 ContentList = new List<string> { "看单词上方的音标图片", "出题人叫什么请跟我念什么" },
-                CancelButtonVisible = System.Windows.Visibility.Collapsed,
+                CancelButtonVisible = Visibility.Collapsed,
                 ConfirmAction = () => HelpDialogConfirmAction()
             };
 
@@ -290,7 +290,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 DialogConfirmContent = "重跟",
                 DialogCancleContent = "取消",
                 ContentList = new List<string> { "你现有的跟读将不会保存" },
-                CancelButtonVisible = System.Windows.Visibility.Visible,
+                CancelButtonVisible = Visibility.Visible,
                 CancelAction = () => RestartDialogCancelAction(),
                 ConfirmAction = () => RestartDialogConfirmAction()
             };
@@ -367,7 +367,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                     AutoGoOn = false;
                     this.DialogVm = RestartDialog;
                     IsPageEnabled = false;
-                    this.DialogVm.DialogVisible = System.Windows.Visibility.Visible;
+                    this.DialogVm.DialogVisible = Visibility.Visible;
                 }));
             }
         }
@@ -384,7 +384,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                     AutoGoOn = false;
                     this.DialogVm = HelpDialog;
                     IsPageEnabled = false;
-                    this.DialogVm.DialogVisible = System.Windows.Visibility.Visible;
+                    this.DialogVm.DialogVisible = Visibility.Visible;
                 }));
             }
         }
@@ -407,10 +407,10 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
 
         private void Recording()
         {
-            PlayAnswerBugle = System.Windows.Visibility.Visible;
-            PlayingAnswerBugle = System.Windows.Visibility.Collapsed;
-            PlayLastBugle = System.Windows.Visibility.Visible;
-            PlayingLastBugle = System.Windows.Visibility.Collapsed;
+            PlayAnswerBugle = Visibility.Visible;
+            PlayingAnswerBugle = Visibility.Collapsed;
+            PlayLastBugle = Visibility.Visible;
+            PlayingLastBugle = Visibility.Collapsed;
             // The same command toggles recording. While recording it stops, and otherwise it
             // starts, but only when the item has reference audio.
             if (GlobalUser.Recorder?.RecordingState == RecordingState.Recording)
@@ -573,10 +573,10 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             SoundMarkView.QuestionEnglishTextHub.Children.Clear();
             var tbEnt = new TextBlock();
             tbEnt.Text = QuestionEnglish;
-            tbEnt.TextWrapping = System.Windows.TextWrapping.Wrap;
+            tbEnt.TextWrapping = TextWrapping.Wrap;
             tbEnt.FontSize = 16;
             tbEnt.Margin = new Thickness(0, 0, 6, 0);
-            tbEnt.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#18be84"));
+            tbEnt.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#18be84"));
             SoundMarkView.QuestionEnglishTextHub.Children.Add(tbEnt);
 
             try
@@ -608,9 +608,9 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             SoundMarkView.QsPhonetic.Children.Clear();
             var txtPhont = new TextBlock();
             txtPhont.Text = EnglishSoundmark;
-            txtPhont.TextWrapping = System.Windows.TextWrapping.Wrap;
+            txtPhont.TextWrapping = TextWrapping.Wrap;
             txtPhont.FontSize = 28;
-            txtPhont.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#a0a0a0"));
+            txtPhont.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
             SoundMarkView.QsPhonetic.Children.Add(txtPhont);
 
             BindUserScoreBox();
@@ -647,8 +647,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                     var tmparams = curScoreDetail.ScoreResult.result.overall;
                     LastScore = tmparams.ToString();
                     LastAudioUrl = curScoreDetail.ScoreResult.audioUrl;
-                    PlayLastBugle = System.Windows.Visibility.Visible;
-                    HistoryVisible = System.Windows.Visibility.Visible;
+                    PlayLastBugle = Visibility.Visible;
+                    HistoryVisible = Visibility.Visible;
 
                     if (HistoryItem != null)
                     {
@@ -663,8 +663,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 }
                 else if (HistoryItem != null)
                 {
-                    TipsVisible = System.Windows.Visibility.Hidden;
-                    HistoryVisible = System.Windows.Visibility.Visible;
+                    TipsVisible = Visibility.Hidden;
+                    HistoryVisible = Visibility.Visible;
                     LastScore = string.Format("挑战 {0} 分", Convert.ToInt32(HistoryItem.exam_score * 100));
                     LastAudioUrl = HistoryItem.user_answer;
                     // A stored result is always used to colour the letters, whatever _IsSpell is.
@@ -786,8 +786,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
         protected override void OnPlaybackStopped1(object sender, StoppedEventArgs e)
         {
             base.OnPlaybackStopped1(sender, e);
-            PlayBestBugle = System.Windows.Visibility.Visible;
-            PlayingBestBugle = System.Windows.Visibility.Collapsed;
+            PlayBestBugle = Visibility.Visible;
+            PlayingBestBugle = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -860,10 +860,10 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 });
             }
 
-            PlayBestBugle = System.Windows.Visibility.Visible;
-            PlayingBestBugle = System.Windows.Visibility.Collapsed;
-            PlayAnswerBugle = System.Windows.Visibility.Visible;
-            PlayingAnswerBugle = System.Windows.Visibility.Collapsed;
+            PlayBestBugle = Visibility.Visible;
+            PlayingBestBugle = Visibility.Collapsed;
+            PlayAnswerBugle = Visibility.Visible;
+            PlayingAnswerBugle = Visibility.Collapsed;
 
             // This is null when no paper question contains this info item. The lookup below then
             // matches only entries whose qs_id is null.
@@ -913,19 +913,19 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                         // is yellow, above 30 up to 60 is orange, and 30 or below is red.
                         if (wordsList[i].phonics[j].overall > 75)
                         {
-                            spell.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#11d3aa"));
+                            spell.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#11d3aa"));
                         }
                         else if (wordsList[i].phonics[j].overall > 60 && wordsList[i].phonics[j].overall <= 75)
                         {
-                            spell.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#fcc900"));
+                            spell.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#fcc900"));
                         }
                         else if (wordsList[i].phonics[j].overall > 30 && wordsList[i].phonics[j].overall <= 60)
                         {
-                            spell.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#fe6502"));
+                            spell.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#fe6502"));
                         }
                         else
                         {
-                            spell.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#ff2a25"));
+                            spell.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff2a25"));
                         }
                         spell.FontSize = FontSizeStrings.SmallSoundMarSize;
                         wrappanel.Children.Add(spell);
@@ -950,7 +950,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 var wrappanel = new WrapPanel();
                 var letter = new TextBlock();
                 letter.Text = "/";
-                letter.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#a0a0a0"));
+                letter.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
                 letter.FontSize = FontSizeStrings.BigWordSize;
                 wrappanel.Children.Add(letter);
 
@@ -982,19 +982,19 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                         // phoneme's pronunciation score.
                         if (wordsList[i].phonemes[j].pronunciation > 75)
                         {
-                            pronunciation.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#11d3aa"));
+                            pronunciation.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#11d3aa"));
                         }
                         else if (wordsList[i].phonemes[j].pronunciation > 60 && wordsList[i].phonemes[j].pronunciation <= 75)
                         {
-                            pronunciation.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#fcc900"));
+                            pronunciation.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#fcc900"));
                         }
                         else if (wordsList[i].phonemes[j].pronunciation > 30 && wordsList[i].phonemes[j].pronunciation <= 60)
                         {
-                            pronunciation.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#fe6502"));
+                            pronunciation.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#fe6502"));
                         }
                         else
                         {
-                            pronunciation.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#ff2a25"));
+                            pronunciation.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff2a25"));
                         }
                         pronunciation.FontSize = FontSizeStrings.BigWordSize;
                         wrappanel.Children.Add(pronunciation);
@@ -1003,7 +1003,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
 
                 letter = new TextBlock();
                 letter.Text = "/";
-                letter.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#a0a0a0"));
+                letter.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
                 letter.FontSize = FontSizeStrings.BigWordSize;
                 wrappanel.Children.Add(letter);
 
@@ -1056,7 +1056,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 item_score = 100,
                 exam_score = item_score,
                 user_answer = user_answer,
-                item_answer = ST.Common.ToolsHelper.ConvertHelper.Zh2En(ConvertHelper.ToDBC(item.answers[0].answer_content)),
+                item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(item.answers[0].answer_content)),
                 item_answer_type = 2,
                 precision = 1,
                 qs_id = PaperInfoItem.qs_id,
