@@ -601,8 +601,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             if (!string.IsNullOrEmpty(PaperInfoItem.items[0].img_source_content) &&
     ".JPEG.JPG.BMP.GIF.PNG".Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
             {
-                var localeImage = WebApiProxy.GetRedirectUrl(ApiConfig.ApiGetInfoImage + PaperInfoItem.items[0].img_source_content);
-                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(localeImage));
+                var imageUrl = WebApiProxy.GetRedirectUrl(ApiConfig.ApiGetInfoImage + PaperInfoItem.items[0].img_source_content);
+                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(imageUrl));
             }
 
             SoundMarkView.QsPhonetic.Children.Clear();
@@ -644,8 +644,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                             AutoGoonNextone();
                         };
                     };
-                    var tmparams = curScoreDetail.ScoreResult.result.overall;
-                    LastScore = tmparams.ToString();
+                    LastScore = curScoreDetail.ScoreResult.result.overall.ToString();
                     LastAudioUrl = curScoreDetail.ScoreResult.audioUrl;
                     PlayLastBugle = Visibility.Visible;
                     HistoryVisible = Visibility.Visible;
@@ -795,20 +794,19 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
         /// </summary>
         private void PlayScoreAudio(float score)
         {
-            var _score = score;
             var sound = string.Empty;
 
             // Score bands are: below 60 is bad, 60–79 is normal, 80–89 is well, and 90 or more is
             // excellent.
-            if (_score < 60)
+            if (score < 60)
             {
                 sound = "test_result_bad002.mp3";
             }
-            else if (_score < 80)
+            else if (score < 80)
             {
                 sound = "test_result_normal002.mp3";
             }
-            else if (_score < 90)
+            else if (score < 90)
             {
                 sound = "test_result_well002.mp3";
             }
@@ -948,11 +946,11 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 SoundMarkView.QsPhonetic.Children.Clear();
 
                 var wrappanel = new WrapPanel();
-                var letter = new TextBlock();
-                letter.Text = "/";
-                letter.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
-                letter.FontSize = FontSizeStrings.BigWordSize;
-                wrappanel.Children.Add(letter);
+                var slash = new TextBlock();
+                slash.Text = "/";
+                slash.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
+                slash.FontSize = FontSizeStrings.BigWordSize;
+                wrappanel.Children.Add(slash);
 
 
                 TextBlock pronunciation;
@@ -1001,11 +999,11 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                     }
                 }
 
-                letter = new TextBlock();
-                letter.Text = "/";
-                letter.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
-                letter.FontSize = FontSizeStrings.BigWordSize;
-                wrappanel.Children.Add(letter);
+                slash = new TextBlock();
+                slash.Text = "/";
+                slash.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a0a0a0"));
+                slash.FontSize = FontSizeStrings.BigWordSize;
+                wrappanel.Children.Add(slash);
 
                 SoundMarkView.QsPhonetic.Children.Add(wrappanel);
             }
@@ -1045,8 +1043,6 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             StopRecordPanle = Visibility.Collapsed;
             var item = PaperInfoItem.items[0];
 
-            float item_score = 0;
-            string user_answer = "";
             // The exam score and user answer are sent empty. The score arrives later through the
             // tagged callback.
             var param = new SubmitRecordModel
@@ -1054,8 +1050,8 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = item.item_id,
                 item_score = 100,
-                exam_score = item_score,
-                user_answer = user_answer,
+                exam_score = 0,
+                user_answer = "",
                 item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(item.answers[0].answer_content)),
                 item_answer_type = 2,
                 precision = 1,
