@@ -1053,19 +1053,19 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
         /// </summary>
         private void PlaySucceedAnimation()
         {
-            var ianimation = new DoubleAnimation(0.01, 1, 800, v =>
+            var fadeIn = new DoubleAnimation(0.01, 1, 800, v =>
             {
                 FlickerOpacity = v;
             });
-            ianimation.BeginAnimation();
-            ianimation.Completed += () =>
+            fadeIn.BeginAnimation();
+            fadeIn.Completed += () =>
             {
-                var ianimation1 = new DoubleAnimation(1, 0, 200, v =>
+                var fadeOut = new DoubleAnimation(1, 0, 200, v =>
                 {
                     FlickerOpacity = v;
                 });
-                ianimation1.BeginAnimation();
-                ianimation1.Completed += () =>
+                fadeOut.BeginAnimation();
+                fadeOut.Completed += () =>
                 {
                     // Success moves to the next item only while auto-continue is still on. On the
                     // last item it is turned off after this final move, so no further automatic
@@ -1340,13 +1340,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
             {
                 ReciteWordView.QsPhonetic.Children.Clear();
                 WrapPanel wrapPanel = new WrapPanel();
-                TextBlock textBlock1 = new TextBlock
+                TextBlock openBracket = new TextBlock
                 {
                     Text = "[",
                     Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e95d3e")),
                     FontSize = FontSizeStrings.SmallSoundMarSize
                 };
-                wrapPanel.Children.Add(textBlock1);
+                wrapPanel.Children.Add(openBracket);
                 for (int i = 0; i < wordsList.Count; i++)
                 {
                     //此处是添加 重音
@@ -1359,13 +1359,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                         // score, so it is coloured like the sound it precedes.
                         foreach (var item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
-                            Phonemes phonemes = new Phonemes();
-                            phonemes.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";
+                            Phonemes stressMark = new Phonemes();
+                            stressMark.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";
                             // The score is read before the Insert on the next line. At that point
                             // the offset still points at the scored phoneme and not at a mark
                             // inserted earlier.
-                            phonemes.pronunciation = wordsList[i].phonemes[item.phoneme_offset].pronunciation;
-                            wordsList[i].phonemes.Insert(item.phoneme_offset, phonemes);
+                            stressMark.pronunciation = wordsList[i].phonemes[item.phoneme_offset].pronunciation;
+                            wordsList[i].phonemes.Insert(item.phoneme_offset, stressMark);
                         }
                     }
                     for (int j = 0; j < wordsList[i].phonemes.Count; j++)
@@ -1398,14 +1398,14 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                         wrapPanel.Children.Add(textBlock);
                     }
                 }
-                TextBlock textBlock2 = new TextBlock
+                TextBlock closeBracket = new TextBlock
                 {
                     Text = "]",
                     Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e95d3e")),
                     FontSize = FontSizeStrings.SmallSoundMarSize
                 };
 
-                wrapPanel.Children.Add(textBlock2);
+                wrapPanel.Children.Add(closeBracket);
                 ReciteWordView.QsPhonetic.Children.Add(wrapPanel);
             }
             catch (Exception e)
