@@ -16,7 +16,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
         public TaskReciteTheTextView()
         {
             InitializeComponent();
-            this.MouseEnter += new System.Windows.Input.MouseEventHandler(SyncWordView_MouseEnter);
+            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
             this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
             // This handler also fires when focus leaves, so it pulls focus back to the view.
             this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(SyncWordView_IsKeyboardFocusedChanged);
@@ -30,13 +30,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             this.Focus();
         }
 
-        void SyncWordView_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_MouseEnter(object sender, System.Windows.RoutedEventArgs e)
+        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
