@@ -211,7 +211,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             {
                 if (_SyncQsExZContent == value) return;
                 _SyncQsExZContent = value;
-                RaisePropertyChanged("SyncQsExZContent"); ;
+                RaisePropertyChanged("SyncQsExZContent");
             }
         }
 
@@ -953,11 +953,11 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
                 ReciteStatusTipsText = r_reciteThePredTips;
                 return;
             }
-            // Despite its name, this flag is true when no scorable word has passed, meaning
-            // nothing has been recited yet or every word scored at or below the minimum. In that
-            // case the first-attempt tip is shown.
-            var hasHistory = !PredsHubs.Exists(h => h.PredList.Count(p => p.IsvalidText && p.Passed) > 0);
-            if (hasHistory)
+            // This flag is true when no scorable word has passed, meaning nothing has been recited
+            // yet or every word scored at or below the minimum. In that case the first-attempt tip
+            // is shown.
+            var nonePassed = !PredsHubs.Exists(h => h.PredList.Count(p => p.IsvalidText && p.Passed) > 0);
+            if (nonePassed)
             {
                 PlayScoreAudioPrepare(false);
                 History = Visibility.Hidden;
@@ -1230,25 +1230,25 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
 
         void PlayScoreAudio(float Score)
         {
-            string Rmobi = string.Empty;
+            string fileName = string.Empty;
             // The thresholds are 60, 80 and 90. For example, a score of 75 plays the second clip.
             if (Score < 60)
             {
-                Rmobi = "encourage001.mp3";
+                fileName = "encourage001.mp3";
             }
             else if (Score < 80)
             {
-                Rmobi = "encourage002.mp3";
+                fileName = "encourage002.mp3";
             }
             else if (Score < 90)
             {
-                Rmobi = "encourage003.mp3";
+                fileName = "encourage003.mp3";
             }
             else
             {
-                Rmobi = "encourage004.mp3";
+                fileName = "encourage004.mp3";
             }
-            PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"VoiceFile//", Rmobi));
+            PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"VoiceFile//", fileName));
         }
 
         public override void BeginExam(ExamFlowType nextFlowType)
@@ -1308,15 +1308,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             RecordPanle = Visibility.Visible;
             StopRecordPanle = Visibility.Collapsed;//stop面板
             //提交评分
-            float exam_score = 0;
-            string item_user_answer = "";
             SubmitRecordModel item = new SubmitRecordModel()
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = PaperInfoItem.items[0].item_id,
                 item_score = 100,
-                exam_score = exam_score  /*  提交时自己计算的分数 */,
-                user_answer = item_user_answer,
+                exam_score = 0  /*  提交时自己计算的分数 */,
+                user_answer = "",
                 item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(PaperInfoItem.items[0].answers[0].answer_content)),
                 item_answer_type = 2,
                 precision = 1,
