@@ -26,8 +26,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Documents;
 using Plugin.Exam.Qs.UtilityModels;
-using DataManager = ST.Common.ToolsHelper.DataManager;
-using JsonConvert = ST.Common.ToolsHelper.JsonHelper;
 using IOPath = System.IO.Path;
 
 namespace Plugin.Exam.Qs.HomWork.WordRead
@@ -859,7 +857,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             
             try
             {
-                var keyWordEx = JsonConvert.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
+                var keyWordEx = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
                 SyncQsYbContent = $"/ { keyWordEx.yb } /";
                 SyncQsZhContent = keyWordEx.desc;
                 SyncQsExEContent = keyWordEx.ex_en;
@@ -876,7 +874,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             //加载试题图片
             if (!string.IsNullOrEmpty(PaperInfoItem.items[0].img_source_content) && "JPG BMP PNG GIF".Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
             {
-                var imageSource = WebApiProxy.GetRedirectUrl($"{ST.Common.ToolsHelper.DataManager.ListenSpeakPictureUrl}?fileurl={PaperInfoItem.items[0].img_source_content }");
+                var imageSource = WebApiProxy.GetRedirectUrl($"{DataManager.ListenSpeakPictureUrl}?fileurl={PaperInfoItem.items[0].img_source_content }");
                 SyncQsInfoImage = new BitmapImage(new Uri(imageSource));
             }
 
@@ -921,14 +919,14 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                         // 0.85. The popup calls multiply by 100 to get back to 85.
                         HistoryItems.exam_score = msg.ScoreResult.result.overall / 100.0f;
                         HistoryItems.user_answer = msg.ScoreResult.audioUrl;
-                        HistoryItems.score_result = JsonConvert.ToJson(msg.ScoreResult);
+                        HistoryItems.score_result = JsonHelper.ToJson(msg.ScoreResult);
                     }
 
                     DealWithAutoGoonAndMispron(msg);
                 }
                 else if (this.HistoryItems != null)
                 {
-                    var score_result = JsonConvert.FromJson<ScoreRoot>(HistoryItems.score_result);
+                    var score_result = JsonHelper.FromJson<ScoreRoot>(HistoryItems.score_result);
                     LastScore = score_result.result.overall.ToString();
                     LastAudioUrl = HistoryItems.user_answer;
                     PlayLastBugle = Visibility.Visible;
@@ -1021,7 +1019,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             // An empty "stress" array is rewritten to null before parsing (the phonetic binder
             // skips a null stress list). The text match is exact, so a variant with whitespace
             // inside the brackets is not rewritten.
-            var scoreResult = JsonConvert.FromJson<ST.Models.Score.ScoreRoot>(result.Replace("\"stress\":[]", "\"stress\":null"));
+            var scoreResult = JsonHelper.FromJson<ScoreRoot>(result.Replace("\"stress\":[]", "\"stress\":null"));
             if (_IsSpell)
             {
                 BindUserAnswerContent(scoreResult.result.words.ToString());
@@ -1193,11 +1191,11 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             // callback.
             if (IsLatestItem && HistoryItems == null)
             {
-                System.Threading.Tasks.Task.Factory.StartNew(FinishedTask);
+                Task.Factory.StartNew(FinishedTask);
             }
             // Timer and playing state are reset through the application dispatcher, because this
             // callback is not known to run on the UI thread.
-            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 var timerIsEnabled = _dTimer?.IsEnabled == true;
                 if (timerIsEnabled)
@@ -1213,7 +1211,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             // this info_id. It is null if no such detail exists, and that null is passed on to the
             // local store and the lookup below.
             var questionID = GlobalUser.SelectPaperInfo.paper_detail?.FirstOrDefault(d => d.info.Exists(i => i.info_id == PaperInfoItem.info_id))?.qs_id;
-            ST.Common.ToolsHelper.SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(msg, PaperInfoItem.items[0].item_id, questionID, 100);
+            SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(msg, PaperInfoItem.items[0].item_id, questionID, 100);
 
             // On a first attempt the freshly stored result is adopted as the history item.
             // BindUserScoreBox then writes the score into it, and later attempts skip the lookup.
@@ -1221,7 +1219,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 HistoryItems = GlobalUser.SelectExamAttendResult.FirstOrDefault(e => e.qs_id == questionID && e.item_id == PaperInfoItem.items[0].item_id);
 
             // The score box builds the coloured letters, so it runs on the UI thread too.
-            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => BindUserScoreBox(msg)));
+            Application.Current.Dispatcher.Invoke(new Action(() => BindUserScoreBox(msg)));
         }
 
         /// <summary>
@@ -1292,7 +1290,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         {
             try
             {
-                var wordsList = ST.Common.ToolsHelper.JsonHelper.FromJson<List<WordsItem>>(answerText);
+                var wordsList = JsonHelper.FromJson<List<WordsItem>>(answerText);
                 if (wordsList == null)
                     return;
 
