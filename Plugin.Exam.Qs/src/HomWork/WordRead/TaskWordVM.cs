@@ -1237,46 +1237,45 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// <param name="score">用户评分</param>
         private void BindUserScore(int score)
         {
-            int num1, num2, num3;
-            int num4 = 0;
+            int hundreds, tens, units;
 
-            // The score is split into decimal digits, so 87 gives num1 0, num2 8, num3 7, and 100
-            // gives 1, 0, 0.
-            num1 = score / 100;
+            // The score is split into decimal digits, so 87 gives hundreds 0, tens 8, units 7, and
+            // 100 gives 1, 0, 0.
+            hundreds = score / 100;
             score %= 100;
-            num2 = score / 10;
+            tens = score / 10;
             score %= 10;
-            num3 = score / 1;
+            units = score;
 
             WordView.ScorePanel.Visibility = Visibility.Hidden;
             WordView.ScoreInfopanel.Children.Clear();
             Image img;
-            if (num1 != 0)
+            if (hundreds != 0)
             {
-                img = GetScoreImage(num1);
+                img = GetScoreImage(hundreds);
                 img.Width = 36;
                 img.Height = 56;
                 WordView.ScoreInfopanel.Children.Add(img);
             }
             // The tens digit is shown when it is non-zero, or when it is 0 and a hundreds digit
             // exists, so 100 shows three images while 7 shows one.
-            if (num2 != 0 || (num1 > 0 && num2 == 0))
+            if (tens != 0 || (hundreds > 0 && tens == 0))
             {
-                img = GetScoreImage(num2);
+                img = GetScoreImage(tens);
                 img.Width = 36;
                 img.Height = 56;
                 WordView.ScoreInfopanel.Children.Add(img);
             }
             // The units digit is always shown for scores from 0 up, so a score of 0 still shows
             // one "0" image.
-            if (!(num3 < 0))
+            if (!(units < 0))
             {
-                img = GetScoreImage(num3);
+                img = GetScoreImage(units);
                 img.Width = 36;
                 img.Height = 56;
                 WordView.ScoreInfopanel.Children.Add(img);
             }
-            if (!(num1 + num2 + num3 < 0))
+            if (!(hundreds + tens + units < 0))
             {
                 WordView.ScorePanel.Visibility = Visibility.Visible;
             }
