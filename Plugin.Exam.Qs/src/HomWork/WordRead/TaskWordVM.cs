@@ -364,7 +364,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             set
             {
                 _MisPronText = value;
-                RaisePropertyChanged("MisPronText"); ;
+                RaisePropertyChanged("MisPronText");
             }
         }
 
@@ -718,7 +718,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             // register handlers twice.
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, $"{ViewName}");
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ViewName);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, NavigatorToken.closeMispronPopup);
 
             Messenger.Default.Register<SyncScoreCallbckMessage>(this, tagUrl, message => OnScoreCallback(message));
@@ -728,7 +728,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
 
             // A FirstPlayAudioMessage on the plain view-name token disposes this instance. The
             // AutoPlayAudio_ token starts playback instead.
-            Messenger.Default.Register<FirstPlayAudioMessage>(this, $"{ViewName}", message => Dispose());
+            Messenger.Default.Register<FirstPlayAudioMessage>(this, ViewName, message => Dispose());
 
             Messenger.Default.Register<string>(this, NavigatorToken.closeMispronPopup, message => CloseMispronPopup(message));
 
@@ -974,8 +974,8 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             m_currentPaperMispron = paperMispron;
             m_currentWordsItems = wordsItems;
 
-            // The marker strings around the phonetics are kept as they are; the view's text
-            // handling is not shown here.
+            // The marker strings around the phonetics are kept as they are; the view strips them
+            // through PhoneticMarkerConverter.
             TargetPronText = "%#^23K5%" + m_currentPaperMispron.target_phonetic + "%#^23P5%";
             MisPronText = "&" + m_currentPaperMispron.original_phonetic + "&";
 
@@ -1520,7 +1520,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, $"AutoPlayAudio_{ViewName}");
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, $"{ViewName}");
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ViewName);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, NavigatorToken.closeMispronPopup);
             Messenger.Default.Unregister<string>(this, NavigatorToken.closeMispronPopup);
             // The view is dropped after unregistering, so handlers that touch WordView should not
