@@ -33,7 +33,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
 
         }
 
-        #region 优化1.1.5.6
+        #region 加载
         /// <summary>
         /// 加载事件：通知播放首段音频并获取焦点
         /// </summary>
@@ -50,7 +50,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         }
         #endregion
 
-        #region 优化 1.1.5.9
+        #region 焦点
         /// <summary>
         /// 获得焦点事件
         /// </summary>
