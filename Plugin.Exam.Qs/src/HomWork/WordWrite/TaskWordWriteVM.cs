@@ -420,7 +420,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
                 TitleText = "小朋友，你确定要重新开始么？",
                 DialogConfirmContent = "重新开始",
                 DialogCancleContent = "取消",
-                ContentList = new System.Collections.Generic.List<string>() { "重新开始，当前作业的成绩将被清空，请确认是否需要清空重写。" },
+                ContentList = new List<string>() { "重新开始，当前作业的成绩将被清空，请确认是否需要清空重写。" },
                 CancelButtonVisible = Visibility.Visible,
                 CancelAction = RestartDialogCancelAction,
                 ConfirmAction = RestartDialogConfirmAction
@@ -525,7 +525,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
                     Task.Factory.StartNew(() =>
                     {
                         Thread.Sleep(100);
-                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
                             InputHubVisible = Visibility.Hidden;
                             UpdateAnswer();
@@ -563,7 +563,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
 
             try
             {
-                KeyWordEx keys = ST.Common.ToolsHelper.JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
+                KeyWordEx keys = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
 
                 QuestionChinese = keys.desc;
             }
@@ -632,7 +632,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             }
             else
             {
-                ST.Common.ToolsHelper.SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(curScoreDetail, PaperInfoItem.items[0].item_id, qs_id, 1);
+                SelectedPaperHelper.AddLocalDataToSelectExamAttendResult(curScoreDetail, PaperInfoItem.items[0].item_id, qs_id, 1);
             }
 
             m_anwserSucceed = curScoreDetail.ScoreResult.result.overall == PaperInfoItem.items[0].item_score;
@@ -842,7 +842,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             }
 
             NextButtonVisible = Visibility.Visible;
-            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 BindUserScoreBox(msg);
                 ResetAudioButtonStatus();
