@@ -434,13 +434,13 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             if (string.IsNullOrEmpty(questionEnglish)) return;
 
             var characterList = new Queue<CharacterModel>();
-            var services = questionEnglish.ToArray();
-            for (int i = 0; i < services.Count(); i++)
+            var characters = questionEnglish.ToArray();
+            for (int i = 0; i < characters.Count(); i++)
             {
                 var characterModel = new CharacterModel()
                 {
                     Character = string.Empty,
-                    CorrectCharacter = services[i].ToString(),
+                    CorrectCharacter = characters[i].ToString(),
                     Index = i
                 };
 
@@ -871,7 +871,6 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
 
                 for (int i = 0; i < answerChar.Length; i++)
                 {
-                    var item = answerChar[i];
                     bool isBingo = false;
                     if (!( questionChar.Count() <= i))
                     {
@@ -943,7 +942,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             var paper_ItemInfos = PaperInfoItem.items[0];
             var score = GetAnwserScore(paper_ItemInfos);
 
-            string w = GetAnwserString();
+            string userAnswer = GetAnwserString();
 
             var PaperAttendInfo = new SubmitRecordModel()
             {
@@ -951,13 +950,13 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
                 item_id = paper_ItemInfos.item_id,
                 item_score = paper_ItemInfos.item_score,
                 exam_score = score,
-                user_answer = w,
+                user_answer = userAnswer,
                 item_answer = ConvertHelper.Zh2En(paper_ItemInfos.answers[0].answer_content.ToDBC()),
                 item_answer_type = 3,
                 qs_id = PaperInfoItem.qs_id,
                 qs_type = PaperInfoItem.qs_type.ToString(),
                 item_no = paper_ItemInfos.item_no,
-                score_type=1
+                score_type = PaperScoreType.SingleScore.Value()
             };
             var examScoreNavigateMessage = new ExamScoreNavigateMessage(tagUrl, PaperAttendInfo, _waveFileName, Framework.Engine.EngineQsType.Undefined,Name) { Conversion = 100 };
             Messenger.Default.Send(examScoreNavigateMessage, "ExamScoreNavigateMessage");
@@ -970,24 +969,22 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
             if (CharacterListStack == null)
                 return r_poorMark;
 
-            var td = string.Empty;
-            td = GetAnwserString();
+            var answerText = GetAnwserString();
 
-            if (td.ToLower() == QuestionEnglish.ToLower())
+            if (answerText.ToLower() == QuestionEnglish.ToLower())
             {
                 return paper_ItemsItem.item_score;
             }
-            return 0;
+            return r_poorMark;
         }
 
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ViewName);
             Messenger.Default.Unregister<string>(this, "WordWirteViewKeyEvent");
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ViewName);
             WordWriteView = null;
             base.Dispose();
         }
