@@ -63,7 +63,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 RaisePropertyChanged("DialogVm");
             }
         }
-        private System.Windows.Visibility _AnwserVisible = Visibility.Hidden;
+        private Visibility _AnwserVisible = Visibility.Hidden;
         public Visibility AnwserVisible
         {
             get
@@ -332,8 +332,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 RaisePropertyChanged("AutoPlayAnwser");
                 if (GlobalUser.AutoPlayAnswerAudio)
                 {
-                    PlayBestBugle = System.Windows.Visibility.Collapsed;
-                    PlayingBestBugle = System.Windows.Visibility.Visible;
+                    PlayBestBugle = Visibility.Collapsed;
+                    PlayingBestBugle = Visibility.Visible;
                     PlayAudio();
                 }
             }
@@ -376,7 +376,7 @@ namespace Plugin.Exam.Qs.ViewModel
             HistoryItem = historyItem;
             SyncTitleIndexStyle = string.Format("第{0}题/共{1}题", qsIndex, qsCount);
             WordWriteView = wordView;
-            WordWriteView.ScorePanel.Visibility = System.Windows.Visibility.Collapsed;
+            WordWriteView.ScorePanel.Visibility = Visibility.Collapsed;
             ReminderImg = "/Resources/Flicker_Click.png";
             TipsForeGround = m_normalTipsForeground;
             // Order matters: visibility is reset before binding the item, because BindQsItemInfo
@@ -409,7 +409,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 DialogConfirmContent = "重练",//确认按钮内容
                 DialogCancleContent = "返回",//取消按钮内容
                 ContentList = new List<string>() { "当前练习项练习未结束，是否确定推出？" },
-                CancelButtonVisible = System.Windows.Visibility.Visible,
+                CancelButtonVisible = Visibility.Visible,
                 CancelAction = RestartDialogCancelAction,
                 ConfirmAction = RestartDialogConfirmAction
             };
@@ -513,8 +513,8 @@ namespace Plugin.Exam.Qs.ViewModel
         public RelayCommand<string> PlayAnwserCommand => _PlayAnwserCommand
            ?? (_PlayAnwserCommand = new RelayCommand<string>(s =>
            {
-               PlayBestBugle = System.Windows.Visibility.Collapsed;
-               PlayingBestBugle = System.Windows.Visibility.Visible;
+               PlayBestBugle = Visibility.Collapsed;
+               PlayingBestBugle = Visibility.Visible;
                PlayAudio();
            }));
         private RelayCommand<string> _PlayAnwserCommand;
@@ -527,7 +527,7 @@ namespace Plugin.Exam.Qs.ViewModel
                AutoGoOn = false;
                DialogVm = RestartDialog;
                IsPageEnabled = false;
-               DialogVm.DialogVisible = System.Windows.Visibility.Visible;
+               DialogVm.DialogVisible = Visibility.Visible;
            }));
         private RelayCommand<string> _RestartCommand;
 
@@ -590,9 +590,9 @@ namespace Plugin.Exam.Qs.ViewModel
               // PropertyChanged.
               Task.Factory.StartNew(() =>
               {
-                  QuestionEnglishSingleVisible = System.Windows.Visibility.Visible;
+                  QuestionEnglishSingleVisible = Visibility.Visible;
                   Thread.Sleep(ReminderSleepMillisecond);
-                  QuestionEnglishSingleVisible = System.Windows.Visibility.Hidden;
+                  QuestionEnglishSingleVisible = Visibility.Hidden;
               });
           }));
         private RelayCommand<string> _AnswerReminderCommand;
@@ -636,7 +636,7 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 return;
             }
-            if (InputHubVisible != System.Windows.Visibility.Visible)
+            if (InputHubVisible != Visibility.Visible)
             {
                 return;
             }
@@ -661,7 +661,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
 
-                            InputHubVisible = System.Windows.Visibility.Hidden;
+                            InputHubVisible = Visibility.Hidden;
                             UpdateAnswer();
 
                         }));
@@ -694,7 +694,7 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 Text = QuestionEnglish,
                 TextWrapping = TextWrapping.Wrap,
-                FontSize = (double)FontSizeStrings.SmallWordSize,
+                FontSize = FontSizeStrings.SmallWordSize,
                 Margin = new Thickness(0, 0, 6, 0),
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a6a6a6"))
             };
@@ -749,9 +749,9 @@ namespace Plugin.Exam.Qs.ViewModel
 
         private void BindUserCurScore(SyncScoreCallbckMessage curScoreDetail)
         {
-            QuestionEnglishSingleVisible = System.Windows.Visibility.Hidden;
-            InputHubVisible = System.Windows.Visibility.Hidden;
-            AnwserVisible = System.Windows.Visibility.Visible;
+            QuestionEnglishSingleVisible = Visibility.Hidden;
+            InputHubVisible = Visibility.Hidden;
+            AnwserVisible = Visibility.Visible;
             PlayScoreAudio(curScoreDetail.ScoreResult.result.overall);
             BindUserAnswerContent(GetAnwserString());
             // Only an exact 100 counts as success and may trigger auto-advance; any lower score
@@ -807,8 +807,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 }
                 WordWriteView.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.PlayBestBugle = System.Windows.Visibility.Collapsed;
-                    PlayingBestBugle = System.Windows.Visibility.Visible;
+                    this.PlayBestBugle = Visibility.Collapsed;
+                    PlayingBestBugle = Visibility.Visible;
                     PlayAudio();
                 }));
             });
@@ -859,8 +859,8 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             if (HistoryItem.last != null)
             {
-                AnwserVisible = System.Windows.Visibility.Visible;
-                InputHubVisible = System.Windows.Visibility.Hidden;
+                AnwserVisible = Visibility.Visible;
+                InputHubVisible = Visibility.Hidden;
                 // History counts as correct at 100 or more, while the live path requires exactly
                 // 100.
                 if (HistoryItem.last.exam_score >= 100)
@@ -886,8 +886,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 TxtPlayingTime = PlayTime = 0;
                 _dTimer.Stop();
                 RecordingEnable = false;
-                RecordPanle = System.Windows.Visibility.Visible;
-                StopRecordPanle = System.Windows.Visibility.Collapsed;
+                RecordPanle = Visibility.Visible;
+                StopRecordPanle = Visibility.Collapsed;
             }
             // The play button toggles: if audio is already playing, the press stops it and starts
             // nothing new.
@@ -907,8 +907,8 @@ namespace Plugin.Exam.Qs.ViewModel
         protected override void OnPlaybackStopped1(object sender, StoppedEventArgs e)
         {
             base.OnPlaybackStopped1(sender, e);
-            this.PlayBestBugle = System.Windows.Visibility.Visible;
-            PlayingBestBugle = System.Windows.Visibility.Collapsed;
+            this.PlayBestBugle = Visibility.Visible;
+            PlayingBestBugle = Visibility.Collapsed;
         }
 
         private void ChineseMouseEnter()
@@ -1045,7 +1045,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     {
                         Text = isMatch ? correctChar[i].ToString() : userChar[i].ToString(),
                         Foreground = isMatch ? correctBrush : wroungBrush,
-                        FontSize = (double)FontSizeStrings.BigWordSize
+                        FontSize = FontSizeStrings.BigWordSize
                     };
                     contentPanel.Children.Add(singleWord);
                 }
@@ -1063,9 +1063,9 @@ namespace Plugin.Exam.Qs.ViewModel
         /// </summary>
         /// <param name="score"></param>
         /// <returns></returns>
-        private System.Windows.Controls.Image GetScoreImage(int score)
+        private Image GetScoreImage(int score)
         {
-            var scoreImage = new System.Windows.Controls.Image();
+            var scoreImage = new Image();
             scoreImage.Height = 58;
             // Single digits 0 to 9 map to digit images; any other value falls back to the 0 image.
             switch (score)
@@ -1165,8 +1165,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 TxtPlayingTime = PlayTime = 0;
                 _dTimer.Stop();
                 RecordingEnable = false;
-                RecordPanle = System.Windows.Visibility.Visible;
-                StopRecordPanle = System.Windows.Visibility.Collapsed;
+                RecordPanle = Visibility.Visible;
+                StopRecordPanle = Visibility.Collapsed;
             }
             if (GlobalUser.WavePlayer?.PlaybackState == PlaybackState.Playing)
             {
