@@ -435,14 +435,14 @@ namespace Plugin.Exam.Qs.ViewModel
             var charArray = questionEnglish.ToArray();
             for (var i = 0; i < charArray.Count(); i++)
             {
-                var tmpModel = new CharacterModel() { Character = string.Empty, CorrectCharacter = charArray[i].ToString(), Index = i };
+                var characterModel = new CharacterModel() { Character = string.Empty, CorrectCharacter = charArray[i].ToString(), Index = i };
                 if (characterStack.Count() > 0)
                 {
-                    var tmpLast = characterStack.Last();
-                    tmpModel.LastModel = tmpLast;
-                    tmpLast.NextModel = tmpModel;
+                    var lastModel = characterStack.Last();
+                    characterModel.LastModel = lastModel;
+                    lastModel.NextModel = characterModel;
                 }
-                characterStack.Enqueue(tmpModel);
+                characterStack.Enqueue(characterModel);
             }
             CharacterListStack = characterStack;
             if (CharacterListStack.Count > 0)
@@ -641,7 +641,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 return;
             }
 
-            if (keyBoardKey == "BackUp")
+            if (keyBoardKey == ButtonCommand.BackUp)
             {
                 curFocus.BackUp();
             }
@@ -704,8 +704,8 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 // The meaning shown comes from the desc field of the keyword JSON. If parsing
                 // fails, only a log entry is written and QuestionChinese stays unset.
-                KeyWordEx hisSoundMask = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
-                QuestionChinese = hisSoundMask.desc;
+                KeyWordEx keyWord = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
+                QuestionChinese = keyWord.desc;
             }
             catch (Exception e)
             {
@@ -716,8 +716,8 @@ namespace Plugin.Exam.Qs.ViewModel
             if (!String.IsNullOrEmpty(PaperInfoItem.items[0].img_source_content)
                 && "PNG|JPG|JPEG".Contains(PaperInfoItem.items[0].img_source_content.ToUpper().Split(new[] { '.' }).LastOrDefault()))
             {
-                string tmp = WebApiProxy.GetRedirectUrl(ServerConfigInfo.DoMain + PaperInfoItem.items[0].img_source_content);
-                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(tmp));
+                string imageUrl = WebApiProxy.GetRedirectUrl(ServerConfigInfo.DoMain + PaperInfoItem.items[0].img_source_content);
+                SyncQsInfoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(imageUrl));
             }
             BindUserScoreBox();
             AutoPlayAudio();
@@ -779,14 +779,14 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             else
             {
-                StringBuilder tmpSb = new StringBuilder();
-                foreach (var tmpChar in CharacterListStack)
+                StringBuilder stringBuilder = new StringBuilder();
+                foreach (var item in CharacterListStack)
                 {
                     // A slot that was never filled adds nothing, so the string can be shorter than
                     // the word.
-                    tmpSb.Append(tmpChar.Character);
+                    stringBuilder.Append(item.Character);
                 }
-                return tmpSb.ToString();
+                return stringBuilder.ToString();
             }
         }
 
@@ -979,7 +979,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
         public override void OnScoreCallback(SyncScoreCallbckMessage msg)
         {
-            var nextReq = new HistoryItemModel
+            var historyRequest = new HistoryItemModel
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = PaperInfoItem.items[0].item_id,
@@ -987,13 +987,12 @@ namespace Plugin.Exam.Qs.ViewModel
             };
             // The history is fetched again after scoring so it reflects the new attempt. The
             // request runs on the calling thread, and only the UI update is dispatched.
-            var nextRespCode = WebApiProxy.GetHtmlRespInfo(nextReq, ApiType.GetHisScoreInfo);
-            SyncScoreHistoryItem result = new SyncScoreHistoryItem();
+            var historyResponse = WebApiProxy.GetHtmlRespInfo(historyRequest, ApiType.GetHisScoreInfo);
             try
             {
-                if (nextRespCode?.retCode == 0)
+                if (historyResponse?.retCode == 0)
                 {
-                    this.HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(nextRespCode.retData);
+                    this.HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(historyResponse.retData);
                 }
             }
             catch (Exception e)
@@ -1035,7 +1034,6 @@ namespace Plugin.Exam.Qs.ViewModel
                 // typed are not drawn.
                 for (int i = 0; i < userChar.Length; i++)
                 {
-                    var userDdx = userChar[i];
                     bool isMatch = false;
                     if (correctChar.Count() > i)
                     {
@@ -1206,7 +1204,6 @@ namespace Plugin.Exam.Qs.ViewModel
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, Constants.SyncFirstPlayAudio);
             Messenger.Default.Unregister<string>(this, AppConfig.SyncQsType.SyncWordWriteQsTypeValue);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, Constants.SyncFirstPlayAudio);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, "ExamSyncEngineAudioEnd_my");
             base.Dispose();
         }
