@@ -1,11 +1,11 @@
 using GalaSoft.MvvmLight.Messaging;
 using NAudio.Wave;
+using Plugin.Exam.Qs.Common;
 using Plugin.Exam.Qs.UtilityModels;
 using ST.Common;
 using System.Timers;
 using System.Windows;
 using System.Windows.Input;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 namespace Plugin.Exam.Qs.View
 {
@@ -30,9 +30,9 @@ namespace Plugin.Exam.Qs.View
         }
         private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
         {
-            // Each Loaded event sends the first-play signal on "FIRST_PLAY_AUDIO_TOKEN", so
+            // Each Loaded event sends the first-play signal on Constants.SyncFirstPlayAudio, so
             // re-adding the view to the tree sends it again.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), "FIRST_PLAY_AUDIO_TOKEN");
+            Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), Constants.SyncFirstPlayAudio);
             Focusable = true;
             base.Focus();
         }
