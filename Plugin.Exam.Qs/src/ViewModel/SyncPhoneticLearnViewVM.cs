@@ -54,15 +54,11 @@ namespace Plugin.Exam.Qs.ViewModel
 
         private string tagUrl = "";
 
-        private SimpleDialogVM HelpDialog = new SimpleDialogVM();
-
-        private SimpleDialogVM RestartDialog = new SimpleDialogVM();
-
         private DateTime m_lastPressKeyTime = DateTime.Now;
 
         private SyncScoreHistoryItem HistoryItem;
 
-        private SyncPhoneticLearnView SoundMarkView;
+        private SyncPhoneticLearnView PhoneticLearnView;
 
 
         private bool m_isMispronOpend = false;
@@ -146,10 +142,10 @@ namespace Plugin.Exam.Qs.ViewModel
             // Only qsIndex goes into the format; qsCount is passed but unused, so question 2 gives
             // "/Img/Tip_2.png".
             this.SyncTitleIndexStyle = string.Format("/Img/Tip_{0}.png", qsIndex, qsCount);
-            this.SoundMarkView = wordView;
+            this.PhoneticLearnView = wordView;
             // The view must be assigned before BindQsItemInfo, which clears and refills its
             // panels.
-            this.SoundMarkView.ScorePanel.Visibility = Visibility.Hidden;
+            this.PhoneticLearnView.ScorePanel.Visibility = Visibility.Hidden;
             this.BindQsItemInfo();
         }
         #endregion
@@ -392,7 +388,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
             // Input may arrive off the UI thread; the commands touch view elements, so they run on
             // the view's dispatcher.
-            SoundMarkView.Dispatcher.Invoke(
+            PhoneticLearnView.Dispatcher.Invoke(
                 () =>
                     {
                         this.ExcuteKeyboardInputCommend(message);
@@ -689,7 +685,7 @@ namespace Plugin.Exam.Qs.ViewModel
             
             #region 显示文本
 
-            SoundMarkView.QuestionEnglishTextHub.Children.Clear();
+            PhoneticLearnView.QuestionEnglishTextHub.Children.Clear();
             TextBlock textPanel = new TextBlock();
             textPanel.Text = QuestionEnglish;
             textPanel.TextWrapping = TextWrapping.Wrap;
@@ -705,7 +701,7 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             textPanel.Margin = new Thickness(0, 0, 6, 0);
             textPanel.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#FFF0FCFF"));
-            SoundMarkView.QuestionEnglishTextHub.Children.Add(textPanel);
+            PhoneticLearnView.QuestionEnglishTextHub.Children.Add(textPanel);
 
             #endregion
 
@@ -713,11 +709,11 @@ namespace Plugin.Exam.Qs.ViewModel
             // still opens.
             try
             {
-                var czarr = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
-                ChineseText = czarr.desc;
+                var keyWord = JsonHelper.FromJson<KeyWordEx>(PaperInfoItem.items[0].item_keyword);
+                ChineseText = keyWord.desc;
                 // The transcription is wrapped in square brackets to match the scored display
                 // built by BindUserAnswerPhonetic.
-                EnglishSoundmark = "[" +czarr.yb +"]";
+                EnglishSoundmark = "[" +keyWord.yb +"]";
             }
             catch (Exception ex)
             {
@@ -725,15 +721,15 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             #region 音标
 
-            SoundMarkView.QsPhonetic.Children.Clear();
+            PhoneticLearnView.QsPhonetic.Children.Clear();
             TextBlock txtpho = new TextBlock
             {
                 Text = EnglishSoundmark,
                 TextWrapping = TextWrapping.Wrap,
-                FontSize = 28,
+                FontSize = FontSizeStrings.SmallSoundMarSize,
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFF0FCFF")),
             };
-            SoundMarkView.QsPhonetic.Children.Add(txtpho);
+            PhoneticLearnView.QsPhonetic.Children.Add(txtpho);
             // For index 1 the pronunciation tips replace the phonetic line.
             if (QsIndex == 1)
             {
@@ -818,7 +814,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 // back to the dispatcher.
                 Thread.Sleep(SucceedSleepMillisecond);
                 if (!AutoGoOn) return;
-                SoundMarkView.Dispatcher.Invoke(() =>
+                PhoneticLearnView.Dispatcher.Invoke(() =>
                 {
                     PlayNextOne();
                 });
@@ -956,7 +952,7 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             // The callback can arrive on another thread, so the UI updates are marshalled to the
             // view.
-            SoundMarkView.Dispatcher.Invoke(
+            PhoneticLearnView.Dispatcher.Invoke(
                 () =>
                 {
                     try
@@ -989,7 +985,6 @@ namespace Plugin.Exam.Qs.ViewModel
                     };
                     var resp = ST.Common.WebApi.WebApiProxy.GetHtmlRespInfo(curreq, ApiType.HistoryItems, null, "FastSoundMarkStep4ViewVM");
 
-                    SyncScoreHistoryItem historyItem = new SyncScoreHistoryItem();
                     try
                     {
                         // Only a success code replaces HistoryItem; otherwise the previous history
@@ -1003,11 +998,11 @@ namespace Plugin.Exam.Qs.ViewModel
                     {
                         Log4NetHelper.Error("获取历史记录出错", ex);
                     }
-                }).ContinueWith(Task =>
+                }).ContinueWith(task =>
                 {
                     // Rebinding runs even when the request failed, showing whatever history is
                     // held.
-                    SoundMarkView.Dispatcher.Invoke(() => { BindUserScoreBox(); });
+                    PhoneticLearnView.Dispatcher.Invoke(() => { BindUserScoreBox(); });
                 });
         }
 
@@ -1022,7 +1017,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 List<WordsItem> words = JsonHelper.FromJson<List<WordsItem>>(answerText);
                 #region 文本
 
-                SoundMarkView.QuestionEnglishTextHub.Children.Clear();
+                PhoneticLearnView.QuestionEnglishTextHub.Children.Clear();
                 WrapPanel outPanel = new WrapPanel();
                 TextBlock textPanel = new TextBlock();
                 for (int i = 0; i < words.Count; i++)
@@ -1064,7 +1059,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         outPanel.Children.Add(textPanel);
                     }
                 }
-                SoundMarkView.QuestionEnglishTextHub.Children.Add(outPanel);
+                PhoneticLearnView.QuestionEnglishTextHub.Children.Add(outPanel);
 
                 #endregion
                 BindUserAnswerPhonetic(words);
@@ -1080,7 +1075,7 @@ namespace Plugin.Exam.Qs.ViewModel
             try
             {
                 #region 音标
-                SoundMarkView.QsPhonetic.Children.Clear();
+                PhoneticLearnView.QsPhonetic.Children.Clear();
                 WrapPanel outPanel = new WrapPanel();
                 TextBlock beginPanel = new TextBlock();
                 beginPanel.Text = "[";
@@ -1129,12 +1124,12 @@ namespace Plugin.Exam.Qs.ViewModel
                         outPanel.Children.Add(textPanel);
                     }
                 }
-                TextBlock ensePanel = new TextBlock();
-                ensePanel.Text = "]";
-                ensePanel.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFF0FCFF"));
-                ensePanel.FontSize = FontSizeStrings.BigWordSize;
-                outPanel.Children.Add(ensePanel);
-                SoundMarkView.QsPhonetic.Children.Add(outPanel);
+                TextBlock endPanel = new TextBlock();
+                endPanel.Text = "]";
+                endPanel.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFF0FCFF"));
+                endPanel.FontSize = FontSizeStrings.BigWordSize;
+                outPanel.Children.Add(endPanel);
+                PhoneticLearnView.QsPhonetic.Children.Add(outPanel);
                 #endregion
             }
             catch (Exception ex1)
