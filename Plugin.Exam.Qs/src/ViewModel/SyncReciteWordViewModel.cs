@@ -89,11 +89,11 @@ namespace Plugin.Exam.Qs.ViewModel
         /// <summary>
         /// 英文提示内容
         /// </summary>
-        private System.Windows.Visibility _EnglishVisible = Visibility.Hidden;
+        private Visibility _EnglishVisible = Visibility.Hidden;
         /// <summary>
         /// 英文提示内容显示状态
         /// </summary>
-        public System.Windows.Visibility EnglishVisible
+        public Visibility EnglishVisible
         {
             get
             {
@@ -647,8 +647,8 @@ namespace Plugin.Exam.Qs.ViewModel
                             this.TxtPlayingTime = this.PlayTime = 0;
                             _dTimer?.Stop();
                             RecordingEnable = false;
-                            this.RecordPanle = System.Windows.Visibility.Visible;
-                            this.StopRecordPanle = System.Windows.Visibility.Collapsed;
+                            this.RecordPanle = Visibility.Visible;
+                            this.StopRecordPanle = Visibility.Collapsed;
                         }
                         if (GlobalUser.WavePlayer != null && GlobalUser.WavePlayer.PlaybackState == NAudio.Wave.PlaybackState.Playing)
                         {
@@ -679,8 +679,8 @@ namespace Plugin.Exam.Qs.ViewModel
                             this.TxtPlayingTime = this.PlayTime = 0;
                             _dTimer?.Stop();
                             RecordingEnable = false;
-                            this.RecordPanle = System.Windows.Visibility.Visible;
-                            this.StopRecordPanle = System.Windows.Visibility.Collapsed;
+                            this.RecordPanle = Visibility.Visible;
+                            this.StopRecordPanle = Visibility.Collapsed;
                         }
                         if (GlobalUser.WavePlayer != null && GlobalUser.WavePlayer.PlaybackState == NAudio.Wave.PlaybackState.Playing)
                         {
@@ -758,8 +758,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 // UpdateAnswer sends the submit message before PlayRecorder1 runs. The order of
                 // these two calls sets which _waveFileName value goes into the message.
                 UpdateAnswer();
-                this.RecordPanle = System.Windows.Visibility.Collapsed;
-                this.StopRecordPanle = System.Windows.Visibility.Visible;
+                this.RecordPanle = Visibility.Collapsed;
+                this.StopRecordPanle = Visibility.Visible;
                 this.ScoreVisibility = this.EnglishVisible = Visibility.Hidden;
                 PlayRecorder1();
                 RecordingEnable = true;
@@ -938,8 +938,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 // single-word hint is showing, their getters still report Hidden whatever value is
                 // stored here.
                 this.ScoreVisibility = PlayAnwserTipsVisibility = EnglishVisible = visibility;
-                this.AnwserTipsVisibility = System.Windows.Visibility.Visible;
-                this.AnswerReminderVisibility = System.Windows.Visibility.Visible;
+                this.AnwserTipsVisibility = Visibility.Visible;
+                this.AnswerReminderVisibility = Visibility.Visible;
 
                 this.AnwserTipsForeground = "#FF5151";//红色
                 m_WrongNumber++;
@@ -963,9 +963,9 @@ namespace Plugin.Exam.Qs.ViewModel
                 m_WrongNumber = 0;
                 visibility = Visibility.Hidden;
                 this.AnwserTipsVisibility = this.PlayAnwserTipsVisibility = visibility;
-                this.AnswerReminderVisibility = System.Windows.Visibility.Collapsed;
-                this.ScoreVisibility = System.Windows.Visibility.Visible;
-                this.EnglishVisible = System.Windows.Visibility.Visible;
+                this.AnswerReminderVisibility = Visibility.Collapsed;
+                this.ScoreVisibility = Visibility.Visible;
+                this.EnglishVisible = Visibility.Visible;
                 // The shown score is rounded half-to-even by Convert.ToInt32, so 84.5 shows as
                 // "84分" and 85.5 shows as "86分".
                 this.BestScore = string.Format("{0}分", Convert.ToInt32(curScoreDetail.ScoreResult.result.overall));
@@ -1088,8 +1088,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 this.TxtPlayingTime = this.PlayTime = 0;
                 _dTimer?.Stop();
                 RecordingEnable = false;
-                this.RecordPanle = System.Windows.Visibility.Visible;
-                this.StopRecordPanle = System.Windows.Visibility.Collapsed;
+                this.RecordPanle = Visibility.Visible;
+                this.StopRecordPanle = Visibility.Collapsed;
             }
             if (GlobalUser.WavePlayer != null && GlobalUser.WavePlayer.PlaybackState == NAudio.Wave.PlaybackState.Playing)
             {
@@ -1338,17 +1338,17 @@ namespace Plugin.Exam.Qs.ViewModel
             // Only 0 to 9 have their own images, and any other value shows the 0 image.
             switch (score)
             {
-                case 0: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._0); break;
-                case 1: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._1); break;
-                case 2: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._2); break;
-                case 3: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._3); break;
-                case 4: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._4); break;
-                case 5: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._5); break;
-                case 6: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._6); break;
-                case 7: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._7); break;
-                case 8: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._8); break;
-                case 9: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._9); break;
-                default: img.Source = ST.Common.ToolsHelper.ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._0); break;
+                case 0: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._0); break;
+                case 1: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._1); break;
+                case 2: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._2); break;
+                case 3: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._3); break;
+                case 4: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._4); break;
+                case 5: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._5); break;
+                case 6: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._6); break;
+                case 7: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._7); break;
+                case 8: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._8); break;
+                case 9: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._9); break;
+                default: img.Source = ConvertHelper.ChangeBitmapToImageSource(Properties.Resources._0); break;
 
 
             }
@@ -1357,8 +1357,8 @@ namespace Plugin.Exam.Qs.ViewModel
 
         private void UpdateAnswer()
         {
-            this.RecordPanle = System.Windows.Visibility.Visible;
-            this.StopRecordPanle = System.Windows.Visibility.Collapsed;
+            this.RecordPanle = Visibility.Visible;
+            this.StopRecordPanle = Visibility.Collapsed;
             Paper_ItemsItem pitem = PaperInfoItem.items[0];
             float examScore = 0;
             string userAnswer = "";
@@ -1390,7 +1390,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
         #endregion
         #region public Method
-        public void Dispose()
+        public new void Dispose()
         {
             // Both the untokened and tokened registrations are removed, so no callback reaches
             // this instance after navigation.
