@@ -926,18 +926,16 @@ namespace Plugin.Exam.Qs.ViewModel
 
         bool ScanAnswer(SyncScoreCallbckMessage curScoreDetail)
         {
-            Visibility visibility;
             // A score below 60 is a fail. The counter of consecutive fails picks the hint: fails 1
             // and 2 give a generic hint, fail 3 shows the word's first letter, and fail 4 onwards
             // shows the whole word and makes the replay button visible. Any pass resets the
             // counter to 0.
             if (curScoreDetail.ScoreResult.result.overall < 60)
             {
-                visibility = Visibility.Hidden;
                 // The score, replay and English panels are hidden through their setters. While the
                 // single-word hint is showing, their getters still report Hidden whatever value is
                 // stored here.
-                this.ScoreVisibility = PlayAnwserTipsVisibility = EnglishVisible = visibility;
+                this.ScoreVisibility = PlayAnwserTipsVisibility = EnglishVisible = Visibility.Hidden;
                 this.AnwserTipsVisibility = Visibility.Visible;
                 this.AnswerReminderVisibility = Visibility.Visible;
 
@@ -961,8 +959,7 @@ namespace Plugin.Exam.Qs.ViewModel
             else
             {
                 m_WrongNumber = 0;
-                visibility = Visibility.Hidden;
-                this.AnwserTipsVisibility = this.PlayAnwserTipsVisibility = visibility;
+                this.AnwserTipsVisibility = this.PlayAnwserTipsVisibility = Visibility.Hidden;
                 this.AnswerReminderVisibility = Visibility.Collapsed;
                 this.ScoreVisibility = Visibility.Visible;
                 this.EnglishVisible = Visibility.Visible;
@@ -979,16 +976,16 @@ namespace Plugin.Exam.Qs.ViewModel
         /// </summary>
         void PlaySucceedAnimation()
         {
-            DoubleAnimation story = new DoubleAnimation(0.01, 1, 800,(value)=> 
+            DoubleAnimation fadeIn = new DoubleAnimation(0.01, 1, 800,(value)=> 
             {
                 FlickerOpacity = value;
             });
-            story.BeginAnimation();
-            story.Completed = () => 
+            fadeIn.BeginAnimation();
+            fadeIn.Completed = () => 
             { 
-                DoubleAnimation s2 = new DoubleAnimation(1, 0, 200,(value)=> { FlickerOpacity = value; });
-                s2.BeginAnimation();
-                s2.Completed = () =>
+                DoubleAnimation fadeOut = new DoubleAnimation(1, 0, 200,(value)=> { FlickerOpacity = value; });
+                fadeOut.BeginAnimation();
+                fadeOut.Completed = () =>
                 {
                     // After the animation finishes (800 ms fade in, then 200 ms fade out), auto
                     // mode moves to the next word after SucceedSleepMillisecond. On the last word,
@@ -1021,26 +1018,26 @@ namespace Plugin.Exam.Qs.ViewModel
             // isBest picks the best attempt, otherwise the last one. Only a score of 60 or more
             // switches on the score panel. Any record, passing or not, recolours the text from its
             // stored score_result.
-            SyncScoreDetailItem ruSD = isBest ? this.HistoryItem.best : this.HistoryItem.last;
+            SyncScoreDetailItem scoreDetail = isBest ? this.HistoryItem.best : this.HistoryItem.last;
             //绑定历史记录
-            if (ruSD != null)
+            if (scoreDetail != null)
             {
-                if (ruSD.exam_score >= 60)
+                if (scoreDetail.exam_score >= 60)
                 {
                     this.AnwserTipsVisibility = this.PlayAnwserTipsVisibility = Visibility.Hidden;
                     this.AnswerReminderVisibility = Visibility.Collapsed;
                     this.ScoreVisibility = Visibility.Visible;
                     this.EnglishVisible = Visibility.Visible;
-                    this.BestScore = string.Format("{0}分", Convert.ToInt32(ruSD.exam_score));
-                    this.BestAudioUrl = ruSD.user_answer;
+                    this.BestScore = string.Format("{0}分", Convert.ToInt32(scoreDetail.exam_score));
+                    this.BestAudioUrl = scoreDetail.user_answer;
                 }
             }
             //绑定最高分或者上次得分语音内容
-            if (ruSD != null)
+            if (scoreDetail != null)
             {
                 // A null score_result or result here throws, and the caller BindUserScoreBox
                 // catches and logs it.
-                this.BindUserAnswerContent(JsonHelper.FromJson<ScoreRoot>(ruSD.score_result).result.words.ToString());
+                this.BindUserAnswerContent(JsonHelper.FromJson<ScoreRoot>(scoreDetail.score_result).result.words.ToString());
             }
         }
         /// <summary>
@@ -1464,29 +1461,29 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             Task.Factory.StartNew(() =>
             {
-                HistoryItemModel RequestHistoryModel = new HistoryItemModel()
+                HistoryItemModel request = new HistoryItemModel()
                 {
                     exam_attend_id = GlobalUser.AttendPaperItemId,
                     item_id = this.PaperInfoItem.items[0].item_id,
                     token = GlobalUser.USER.Token
                 };
 
-                RespCode NewRespCode = WebApiProxy.GetHtmlRespInfo<HistoryItemModel>(RequestHistoryModel, ApiType.PaperSynchronize_getItemResult, null, "提交作答记录");
+                RespCode resp = WebApiProxy.GetHtmlRespInfo<HistoryItemModel>(request, ApiType.PaperSynchronize_getItemResult, null, "提交作答记录");
                 
                 try
                 {
                     // The history is replaced only when retCode is 0. On any other response, or
                     // when the response is null, the old HistoryItem is kept and still rebound.
-                    if (NewRespCode?.retCode == 0)
+                    if (resp?.retCode == 0)
                     {
-                        this.HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(NewRespCode.retData.ToString());
+                        this.HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(resp.retData.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     Log4NetHelper.Error("[跟读朗读单词]刷新历史记录失败", ex);
                 }
-            }).ContinueWith(Task =>
+            }).ContinueWith(task =>
             {
                 ReciteWordView.Dispatcher.Invoke(new Action(() =>
                 {
