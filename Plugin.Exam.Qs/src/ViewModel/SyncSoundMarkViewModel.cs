@@ -34,7 +34,7 @@ namespace Plugin.Exam.Qs.ViewModel
     {
         #region 成员...
 
-        public new const string ViewName = "SyncSoundMarkViewModel";
+        public const string ViewName = "SyncSoundMarkViewModel";
 
         public Paper_InfoItem PaperInfoItem;
 
@@ -283,7 +283,7 @@ namespace Plugin.Exam.Qs.ViewModel
             }
         }
 
-        private System.DateTime m_lastPressKeyTime = System.DateTime.Now;
+        private DateTime m_lastPressKeyTime = DateTime.Now;
 
         /// <summary>
         /// 首次练习
@@ -880,7 +880,7 @@ namespace Plugin.Exam.Qs.ViewModel
             var tx = new TextBlock();
             tx.Text = EnglishSoundmark;
             tx.TextWrapping = TextWrapping.Wrap;
-            tx.FontSize = 28;
+            tx.FontSize = FontSizeStrings.SmallSoundMarSize;
             tx.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#666666"));
 
             SoundMarkView.QsPhonetic.Children.Add(tx);
@@ -1446,7 +1446,7 @@ namespace Plugin.Exam.Qs.ViewModel
         /// <summary>
         /// 释放资源
         /// </summary>
-        public void Dispose()
+        public new void Dispose()
         {
             // Handlers are removed both with and without their tokens, so no registration outlives
             // this instance.
