@@ -911,21 +911,21 @@ namespace Plugin.Exam.Qs.ViewModel
 
                     // The flash fades opacity from 0.01 up to 1 over 800 and then down to 0 over
                     // 200. Only when it ends does auto-advance get a chance to run.
-                    DoubleAnimation dAnim = new DoubleAnimation(0.01, 1, 800, result =>
+                    DoubleAnimation fadeIn = new DoubleAnimation(0.01, 1, 800, result =>
                     {
                         FlickerOpacity = result;
                     });
-                    dAnim.BeginAnimation();
+                    fadeIn.BeginAnimation();
 
-                    dAnim.Completed = () =>
+                    fadeIn.Completed = () =>
                     {
-                        DoubleAnimation dAnim1 = new DoubleAnimation(1, 0, 200, result =>
+                        DoubleAnimation fadeOut = new DoubleAnimation(1, 0, 200, result =>
                         {
                             FlickerOpacity = result;
                         });
-                        dAnim1.BeginAnimation();
+                        fadeOut.BeginAnimation();
 
-                        dAnim1.Completed = AutoGoonNextone;
+                        fadeOut.Completed = AutoGoonNextone;
                     };
                 }
 
@@ -1209,30 +1209,29 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             Task.Factory.StartNew(() =>
             {
-                var historyEventArgs = new HistoryItemModel()
+                var historyRequest = new HistoryItemModel()
                 {
                     exam_attend_id = GlobalUser.AttendPaperItemId,
                     item_id = PaperInfoItem.items[0].item_id,
                     token = GlobalUser.USER.Token
                 };
-                RespCode resq = WebApiProxy.GetHtmlRespInfo(historyEventArgs,
+                RespCode resp = WebApiProxy.GetHtmlRespInfo(historyRequest,
                     ApiType.EnglishReportItemDetail);
 
-                SyncScoreHistoryItem ResponseData1 = new SyncScoreHistoryItem();
                 try
                 {
                     // HistoryItem is replaced only on retCode 0. On failure or an exception, the
                     // ContinueWith still rebinds the previous history.
-                    if (resq?.retCode == 0)
+                    if (resp?.retCode == 0)
                     {
-                        HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(resq.retData);
+                        HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(resp.retData);
                     }
                 }
                 catch (Exception ex)
                 {
                     Log4NetHelper.Error("查询历史记录出错", ex);
                 }
-            }).ContinueWith((Task) =>
+            }).ContinueWith((task) =>
             {
                 // The continuation runs whether the request succeeded or not, so the display is
                 // always rebound.
@@ -1256,7 +1255,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 List<WordsItem> wordsList = JsonHelper.FromJson<List<WordsItem>>(answerText);
 
                 SoundMarkView.QuestionEnglishTextHub.Children.Clear();
-                WrapPanel WPNeedRerecordWord = new WrapPanel();
+                WrapPanel spellPanel = new WrapPanel();
                 TextBlock tx = new TextBlock();
                 for (int i = 0; i < wordsList.Count; i++)
                 {
@@ -1285,10 +1284,10 @@ namespace Plugin.Exam.Qs.ViewModel
                             tx.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#ff506c"));
                         }
                         tx.FontSize = FontSizeStrings.SmallSoundMarSize;
-                        WPNeedRerecordWord.Children.Add(tx);
+                        spellPanel.Children.Add(tx);
                     }
                 }
-                SoundMarkView.QuestionEnglishTextHub.Children.Add(WPNeedRerecordWord);
+                SoundMarkView.QuestionEnglishTextHub.Children.Add(spellPanel);
                 BindUserAnswerPhonetic(wordsList);
             }
             catch (Exception ex)
@@ -1307,14 +1306,14 @@ namespace Plugin.Exam.Qs.ViewModel
             try
             {
                 SoundMarkView.QsPhonetic.Children.Clear();
-                WrapPanel WPNeedRerecordWord = new WrapPanel();
+                WrapPanel phonemePanel = new WrapPanel();
 
                 // Opening slash, matching the /.../ form of the unscored transcription.
-                TextBlock txAll1 = new TextBlock();
-                txAll1.Text = "/";
-                txAll1.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
-                txAll1.FontSize = FontSizeStrings.BigWordSize;
-                WPNeedRerecordWord.Children.Add(txAll1);
+                TextBlock openSlash = new TextBlock();
+                openSlash.Text = "/";
+                openSlash.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
+                openSlash.FontSize = FontSizeStrings.BigWordSize;
+                phonemePanel.Children.Add(openSlash);
 
                 for (int i = 0; i < wordsList.Count; i++)
                 {
@@ -1324,14 +1323,14 @@ namespace Plugin.Exam.Qs.ViewModel
                         // Each stressed syllable inserts a stress mark before the phoneme at
                         // phoneme_offset. ref_stress 1 uses Accent, and any other non-zero value
                         // uses Accent2.
-                        foreach (Stress item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
+                        foreach (Stress stress in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
-                            Phonemes model = new Phonemes();
-                            model.phoneme = item.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;
+                            Phonemes stressMark = new Phonemes();
+                            stressMark.phoneme = stress.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;
                             // The mark takes that phoneme's pronunciation score, so it is coloured
                             // like the phoneme it stands before.
-                            model.pronunciation = wordsList[i].phonemes[item.phoneme_offset].pronunciation;
-                            wordsList[i].phonemes.Insert(item.phoneme_offset, model);                            
+                            stressMark.pronunciation = wordsList[i].phonemes[stress.phoneme_offset].pronunciation;
+                            wordsList[i].phonemes.Insert(stress.phoneme_offset, stressMark);                            
                         }
                     }
 
@@ -1358,17 +1357,17 @@ namespace Plugin.Exam.Qs.ViewModel
                             tx.Foreground = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#ff506c"));
                         }
                         tx.FontSize = FontSizeStrings.BigWordSize;
-                        WPNeedRerecordWord.Children.Add(tx);
+                        phonemePanel.Children.Add(tx);
                     }
                 }
 
                 // Closing slash after all the words' phonemes.
-                TextBlock txAll = new TextBlock();
-                txAll.Text = "/";
-                txAll.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
-                txAll.FontSize = FontSizeStrings.BigWordSize;
-                WPNeedRerecordWord.Children.Add(txAll);
-                SoundMarkView.QsPhonetic.Children.Add(WPNeedRerecordWord);
+                TextBlock closeSlash = new TextBlock();
+                closeSlash.Text = "/";
+                closeSlash.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
+                closeSlash.FontSize = FontSizeStrings.BigWordSize;
+                phonemePanel.Children.Add(closeSlash);
+                SoundMarkView.QsPhonetic.Children.Add(phonemePanel);
             }
             catch (Exception ex)
             {
@@ -1412,7 +1411,7 @@ namespace Plugin.Exam.Qs.ViewModel
             RecordPanle = Visibility.Visible;
             StopRecordPanle = Visibility.Collapsed;
 
-            Paper_ItemsItem items = PaperInfoItem.items[0];
+            Paper_ItemsItem item = PaperInfoItem.items[0];
 
             // The record starts with score 0 and an empty answer, out of item_score 100. The
             // scoring engine fills in the real values.
@@ -1423,16 +1422,16 @@ namespace Plugin.Exam.Qs.ViewModel
             var examRecord = new SubmitRecordModel
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId,
-                item_id = items.item_id,
+                item_id = item.item_id,
                 item_score = 100,
                 exam_score = score,
                 user_answer = answerText,
-                item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(items.answers[0].answer_content)),
+                item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(item.answers[0].answer_content)),
                 item_answer_type = 2,
                 precision = 1,
                 qs_id = PaperInfoItem.qs_id,
                 qs_type = PaperInfoItem.qs_type.ToString(),
-                item_no = items.item_no,
+                item_no = item.item_no,
                 score_type = (int)ScoreType.SyncSoundMarkScoreType
             };
             // _waveFileName is the recording file to upload. tagUrl routes the result back to this
