@@ -1,5 +1,3 @@
-using GalaSoft.MvvmLight.Messaging;
-using MELRERO.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

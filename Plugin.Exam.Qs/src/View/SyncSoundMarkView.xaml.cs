@@ -1,12 +1,4 @@
-using NAudio.Wave;
-using Plugin.Exam.Qs.UtilityModels;
-using Plugin.Exam.Qs.View.TransLatePopup;
-using ST.Common;
-using System.Timers;
 using System.Windows;
-using System.Windows.Input;
-using Brushes = System.Windows.Media.Brushes;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 
 namespace Plugin.Exam.Qs.View
