@@ -1,11 +1,5 @@
-using NAudio.Wave;
-using Plugin.Exam.Qs.UtilityModels;
-using ST.Common;
-using System.Timers;
+using Plugin.Exam.Qs.Common;
 using System.Windows;
-using System.Windows.Input;
-using Brushes = System.Windows.Media.Brushes;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 namespace Plugin.Exam.Qs.View
 {
@@ -29,7 +23,7 @@ namespace Plugin.Exam.Qs.View
             // Tells subscribers on the "FIRST_PLAY_AUDIO_TOKEN" channel that prompt audio should
             // start; the message carries an empty string. This runs on every Loaded event, which
             // can fire more than once.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), "FIRST_PLAY_AUDIO_TOKEN");
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), Constants.SyncFirstPlayAudio);
             Focusable = true;
             base.Focus();
         }
