@@ -5,6 +5,7 @@ namespace Plugin.Exam.Qs.ViewModel
     using global::Plugin.Exam.Qs.Common;
     using global::Plugin.Exam.Qs.UtilityModels;
     using global::Plugin.Exam.Qs.View;
+    using global::Plugin.Exam.Qs.View.TransLatePopup;
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
@@ -136,7 +137,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
             GlobalUser.ShowNoReadNameTip = false;
 
-            NoReadNameTipsVisible = System.Windows.Visibility.Visible;
+            NoReadNameTipsVisible = Visibility.Visible;
         }
 
         #endregion
@@ -170,7 +171,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
             // The command may be raised off the UI thread, and the commands it runs touch bound
             // properties and audio objects, so they are marshalled through the view's dispatcher.
-            this.ReadTheTextView.Dispatcher.Invoke((Action) (() => ExcuteKeyboardInputCommend(message)));
+            this.ReadTheTextView.Dispatcher.Invoke(() => ExcuteKeyboardInputCommend(message));
         }
 
         private void ExcuteKeyboardInputCommend(string message)
@@ -267,7 +268,7 @@ namespace Plugin.Exam.Qs.ViewModel
         private void OnCloseNoReadNameTipsClick(string s)
         {
             // 关闭提示
-            NoReadNameTipsVisible = System.Windows.Visibility.Collapsed;
+            NoReadNameTipsVisible = Visibility.Collapsed;
         }
 
         private void Recording()
@@ -337,7 +338,7 @@ namespace Plugin.Exam.Qs.ViewModel
             if (!AutoGoOn) return;
             // The pause runs on a worker thread so the UI stays responsive, and the stop/record
             // work is marshalled back because it touches audio objects and bound properties.
-            this.ReadTheTextView.Dispatcher.Invoke((Action) StopCurrentPlayAndRecord);
+            this.ReadTheTextView.Dispatcher.Invoke(StopCurrentPlayAndRecord);
         }
 
         private void StopCurrentPlayAndRecord()
@@ -1509,7 +1510,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 return;
             }
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new Plugin.Exam.Qs.View.TransLatePopup.TransLateHub(word, scoreText), "TransLatePopupViewModel");
+            Messenger.Default.Send(new TransLateHub(word, scoreText), "TransLatePopupViewModel");
         }
 
         #endregion 最佳上次成绩扬声器命令
@@ -1547,7 +1548,7 @@ namespace Plugin.Exam.Qs.ViewModel
         private void DelayPlayQuestionContentAudio1()
         {
             Thread.Sleep(WaitForFirstPlayAudio);
-            this.ReadTheTextView.Dispatcher.Invoke((Action) this.PlayContentAudio);
+            this.ReadTheTextView.Dispatcher.Invoke(this.PlayContentAudio);
         }
 
         private void PlayContentAudio()
@@ -1814,7 +1815,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     Thread.Sleep(1500);
                     // A user command during the wait turns auto mode off and keeps this page.
                     if (!this.AutoGoOn) return;
-                    this.ReadTheTextView.Dispatcher.Invoke((Action) (() => this.PlayNextOne()));
+                    this.ReadTheTextView.Dispatcher.Invoke(() => this.PlayNextOne());
                 });
             }
         }
@@ -1955,7 +1956,7 @@ namespace Plugin.Exam.Qs.ViewModel
         {
             // The display is updated synchronously on the UI thread, so the history refresh starts
             // only after the new score is shown.
-            this.ReadTheTextView.Dispatcher.Invoke((Action) (() => this.BindUserScoreBox(msg)));
+            this.ReadTheTextView.Dispatcher.Invoke(() => this.BindUserScoreBox(msg));
 
             this.RefreshHistory();
         }
@@ -1970,7 +1971,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     item_id = this.InfoParagraphModel.group_id,
                     token = GlobalUser.USER.Token
                 };
-                RespCode resp = WebApiProxy.GetHtmlRespInfo(historyItemModel, ST.Models.Api.ApiType.CommitScoreHistory);
+                RespCode resp = WebApiProxy.GetHtmlRespInfo(historyItemModel, ApiType.CommitScoreHistory);
 
                 try
                 {
@@ -1989,7 +1990,7 @@ namespace Plugin.Exam.Qs.ViewModel
             {
                 // ContinueWith runs even when the request fails, so the best and last boxes are
                 // always re-bound on the UI thread.
-                this.ReadTheTextView.Dispatcher.Invoke((Action) (() => this.BindHistory()));
+                this.ReadTheTextView.Dispatcher.Invoke(() => this.BindHistory());
             });
         }
 
@@ -2101,7 +2102,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     // Skipped words get the neutral grey used while recording instead of a score
                     // colour. This is the same value that Recording passes to ResetPredsHubColor,
                     // so they do not stand out from words not yet reached.
-                    string color = details[k].skipped == 0? ConvertHelper.ConvertNumberToColor2((float)details[k].overall) : "#5C5C5C";
+                    string color = details[k].skipped == 0? ConvertHelper.ConvertNumberToColor2(details[k].overall) : "#5C5C5C";
                     this.m_realtimeWordColoePairs.Enqueue(
                         new Tuple<string, string, string>(details[k].word, color, details[k].overall.ToString()));
                 }
