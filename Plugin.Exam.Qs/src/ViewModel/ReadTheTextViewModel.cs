@@ -1583,20 +1583,20 @@ namespace Plugin.Exam.Qs.ViewModel
             // Only the first paper_detail entry is searched. Items are kept if their info_id
             // appears in this paragraph, and they are ordered by info_sort so the text reads in
             // paper order.
-            var m_qsItems = GlobalUser.SelectPaperInfo.paper_detail[0].info
+            var qsItems = GlobalUser.SelectPaperInfo.paper_detail[0].info
                             .Where(i => this.InfoParagraphModel.item
                                 .Exists(p => p.info_id == i.info_id))
                             .OrderBy(i => i.info_sort)
                             .ToList();
             ///生成数据
             List<PredsHub> tempPredsHubs = new List<PredsHub>();
-            for (int i = 0; i < m_qsItems.Count; i++)
+            for (int i = 0; i < qsItems.Count; i++)
             {
                 List<Preds> predList = new List<Preds>();
                 // Words are split on single spaces only, so punctuation stays attached to a word;
                 // matching against scored words strips everything except letters and apostrophes
                 // before comparing, so "word," and "word" match.
-                string[] inputParts = Regex.Split(m_qsItems[i].items[0].answers[0].answer_content, " ", RegexOptions.IgnoreCase);
+                string[] inputParts = Regex.Split(qsItems[i].items[0].answers[0].answer_content, " ", RegexOptions.IgnoreCase);
                 for (int m = 0; m < inputParts.Count(); m++)
                 {
                     string score = string.Empty;
@@ -1617,15 +1617,15 @@ namespace Plugin.Exam.Qs.ViewModel
                     // gets " / " prepended and the last gets " /" appended. With a one-character
                     // translation only the leading marker is added, because the else-if is not
                     // reached when s is 0.
-                    for (int s = 0; s < m_qsItems[i].items[0].zh_translation.Length; s++)
+                    for (int s = 0; s < qsItems[i].items[0].zh_translation.Length; s++)
                     {
                        
-                        string TranslationString = m_qsItems[i].items[0].zh_translation[s].ToString();
+                        string TranslationString = qsItems[i].items[0].zh_translation[s].ToString();
                         if (s == 0)
                         {
                             TranslationString = " / " + TranslationString;
                         }
-                        else if (s == m_qsItems[i].items[0].zh_translation.Length - 1)
+                        else if (s == qsItems[i].items[0].zh_translation.Length - 1)
                         {
                             TranslationString = TranslationString + " /";
                         }
@@ -1644,7 +1644,7 @@ namespace Plugin.Exam.Qs.ViewModel
                
               
 
-                if (tempPredsHubs.Count > 0 && tempPredsHubs[tempPredsHubs.Count - 1]?.KeyWord == m_qsItems[i].items[0].item_keyword)
+                if (tempPredsHubs.Count > 0 && tempPredsHubs[tempPredsHubs.Count - 1]?.KeyWord == qsItems[i].items[0].item_keyword)
                 {
                     tempPredsHubs[tempPredsHubs.Count - 1].PredList.AddRange(predList);
                 }
@@ -1652,7 +1652,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 {
                     // Any non-empty keyword sets m_showName. This flag is never cleared, so once
                     // set it stays true for the life of this view model.
-                    var keyWordVisible = !string.IsNullOrEmpty(m_qsItems[i].items[0].item_keyword);
+                    var keyWordVisible = !string.IsNullOrEmpty(qsItems[i].items[0].item_keyword);
                     if (keyWordVisible)
                     {
                         m_showName = true;
@@ -1661,7 +1661,7 @@ namespace Plugin.Exam.Qs.ViewModel
                     tempPredsHubs.Add(new PredsHub
                     {
                         PredList = predList,
-                        KeyWord = m_qsItems[i].items[0].item_keyword,
+                        KeyWord = qsItems[i].items[0].item_keyword,
                         KeyWordVisible = keyWordVisible ? Visibility.Visible : Visibility.Collapsed
                     });
                 }
@@ -1705,8 +1705,8 @@ namespace Plugin.Exam.Qs.ViewModel
             // case-insensitive comparison. A word made only of digits or symbols reduces to an
             // empty string and matches only a scored word that also reduces to empty.
             word = Regex.Replace(word, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
-            var w = Regex.Replace(target.Item1, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
-            if (w.ToLower().Trim() == word.ToLower().Trim())
+            var targetWord = Regex.Replace(target.Item1, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
+            if (targetWord.ToLower().Trim() == word.ToLower().Trim())
             {
                 this.m_wordColoePairs.Dequeue();
                 score = target.Item3;
@@ -1730,21 +1730,21 @@ namespace Plugin.Exam.Qs.ViewModel
             this.m_wordColoePairs.Clear();
 
             // score_result is parsed and then round-tripped through JSON to get a typed list of
-            // sentences. A null result or null sentences throws before the tmp null check is
+            // sentences. A null result or null sentences throws before the null check below is
             // reached.
             var sentences = JsonHelper.FromJson<ScoreRoot>(syncScoreDetailItem.score_result).result.sentences;
             string jsonStr = sentences.ToJson();
-            List<SentencesItem> tmp = JsonHelper.FromJson<List<SentencesItem>>(jsonStr);
-            if (tmp == null) return;
+            List<SentencesItem> sentenceItems = JsonHelper.FromJson<List<SentencesItem>>(jsonStr);
+            if (sentenceItems == null) return;
 
-            for (int j = 0; j < tmp.Count(); j++)
+            for (int j = 0; j < sentenceItems.Count(); j++)
             {
-                for (int k = 0; k < tmp[j].details.Count(); k++)
+                for (int k = 0; k < sentenceItems[j].details.Count(); k++)
                 {
                     // Each entry is (word, colour from overall, overall as text). The score text
                     // is later shown on word click.
                     this.m_wordColoePairs.Enqueue(
-                        new Tuple<string, string, string>(tmp[j].details[k].word, ConvertHelper.ConvertNumberToColor(tmp[j].details[k].overall), tmp[j].details[k].overall.ToString()));
+                        new Tuple<string, string, string>(sentenceItems[j].details[k].word, ConvertHelper.ConvertNumberToColor(sentenceItems[j].details[k].overall), sentenceItems[j].details[k].overall.ToString()));
                 }
             }
         }
@@ -2125,8 +2125,8 @@ namespace Plugin.Exam.Qs.ViewModel
             // realtime queue, which is rebuilt from scratch for every feedback message.
             var target = this.m_realtimeWordColoePairs.Peek();
             word = Regex.Replace(word, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
-            var w = Regex.Replace(target.Item1, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
-            if (w.ToLower().Trim() == word.ToLower().Trim())
+            var targetWord = Regex.Replace(target.Item1, "[^a-zA-Z'’]", "", RegexOptions.IgnoreCase);
+            if (targetWord.ToLower().Trim() == word.ToLower().Trim())
             {
                 this.m_realtimeWordColoePairs.Dequeue();
                 score = target.Item3;
