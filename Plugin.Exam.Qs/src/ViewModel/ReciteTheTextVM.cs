@@ -531,7 +531,7 @@ namespace Plugin.Exam.Qs.ViewModel
             ReciteTheTextView = wordView;
 
 
-            History = System.Windows.Visibility.Hidden;
+            History = Visibility.Hidden;
             // The passage text is always read from the first item and its first answer. A paper
             // item without them throws here.
             EnglishContent = PaperInfoItem.items[0].answers[0].answer_content;
@@ -858,7 +858,7 @@ namespace Plugin.Exam.Qs.ViewModel
                             PlayNetAudio.Instance.StopPlayback();
                         }
                     }
-                })); ;
+                }));
             }
         }
 
@@ -1293,8 +1293,8 @@ namespace Plugin.Exam.Qs.ViewModel
 
             // score_result holds JSON whose result.words is parsed a second time as a list. A
             // malformed result throws here, and nothing in this method catches it.
-            string jsonStr = ST.Common.ToolsHelper.JsonHelper.FromJson<ScoreRoot>(syncScoreDetailItem.score_result).result.words.ToString();
-            var words = ST.Common.ToolsHelper.JsonHelper.FromJson<List<WordsItem>>(jsonStr);
+            string jsonStr = JsonHelper.FromJson<ScoreRoot>(syncScoreDetailItem.score_result).result.words.ToString();
+            var words = JsonHelper.FromJson<List<WordsItem>>(jsonStr);
 
             if (null == words)
                 return;
@@ -1329,7 +1329,7 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             catch (Exception ex)
             {
-                Log4NetHelper.Error($"绑定语音评测结果错误", ex);
+                Log4NetHelper.Error("绑定语音评测结果错误", ex);
             }
         }
 
@@ -1601,7 +1601,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 // A non-zero retCode or a null response leaves HistoryItem unchanged.
                 if (resp?.retCode == 0)
                 {
-                    HistoryItem = ST.Common.ToolsHelper.JsonHelper.FromJson<SyncScoreHistoryItem>(resp.retData.ToString());
+                    HistoryItem = JsonHelper.FromJson<SyncScoreHistoryItem>(resp.retData.ToString());
                 }
             }
             catch (Exception ex)
@@ -1744,9 +1744,9 @@ namespace Plugin.Exam.Qs.ViewModel
 
             for (int i = 0; i < message.result.words.Length; i++)
             {
-                // Realtime results use the pronunciation score cut to an int (for example 20.9
-                // becomes 20, which is hidden). Final results use the overall score instead.
-                var score = (int)message.result.words[i].scores.pronunciation;
+                // Realtime results use the pronunciation score, a whole number (for example 20,
+                // which is hidden). Final results use the overall score instead.
+                var score = message.result.words[i].scores.pronunciation;
                 //分数不高于最低分的当作未背出
                 var color = score <= r_minScore ? r_transParentColoe :
                     ConvertHelper.ConvertNumberToColor(score);
