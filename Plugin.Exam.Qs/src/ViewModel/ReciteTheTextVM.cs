@@ -1022,11 +1022,11 @@ namespace Plugin.Exam.Qs.ViewModel
             // _dTimer ticks every 100 ms, so time is counted in tenths of a second, with 1.5 times
             // the answer seconds allowed. For example, 20 s gives 20 * 10 * 1.5 = 300 ticks, which
             // is 30 s.
-            int TipTxt_times = (int)(PaperInfoItem.items[0].item_answer_second * 10 * 1.5);
+            int recordTicks = (int)(PaperInfoItem.items[0].item_answer_second * 10 * 1.5);
             // The cap is 600 ticks, which is 60 s of recording at most.
-            if (TipTxt_times > 600)
-                TipTxt_times = 600;
-            TotalTime = TxtTotalTime = TipTxt_times;
+            if (recordTicks > 600)
+                recordTicks = 600;
+            TotalTime = TxtTotalTime = recordTicks;
             _Recording = RecordState.UnRecord;
             RefreshQuestionContent();
             m_questionContentAudio = PaperInfoItem.items[0].source_content;
@@ -1067,28 +1067,28 @@ namespace Plugin.Exam.Qs.ViewModel
 
             List<Preds> tmpPreds = new List<Preds>();
             //以空格切割单词
-            var r = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
+            var words = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
 
 
 
-            for (int i = 0; i < r.Count(); i++)
+            for (int i = 0; i < words.Count(); i++)
             {
-                var word = r[i];
+                var word = words[i];
                 string punctionWord = string.Empty;
-                if (!string.IsNullOrEmpty(r[i]))
+                if (!string.IsNullOrEmpty(words[i]))
                 {
                     //去除句尾的标点
-                    if (char.IsPunctuation(r[i], r[i].Length - 1))
+                    if (char.IsPunctuation(words[i], words[i].Length - 1))
                     {
-                        punctionWord = r[i][r[i].Length - 1].ToString();
-                        r[i] = r[i].TrimEnd(r[i][r[i].Length - 1]);
+                        punctionWord = words[i][words[i].Length - 1].ToString();
+                        words[i] = words[i].TrimEnd(words[i][words[i].Length - 1]);
                     }
                 }
 
                 var score = string.Empty;
                 Preds itemPrePs = new Preds
                 {
-                    Text = r[i],
+                    Text = words[i],
                     FontWeight = "Normal",
                     TextForeGround = GetWordColor(word, r_transParentColoe, out score)
                 };
@@ -1103,7 +1103,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 {
                     // The WordDetail format "word&score" is what OnWordClick splits on
                     // r_spliteSymbol.
-                    itemPrePs.WordDetail = $"{r[i]}{r_spliteSymbol}{score}";
+                    itemPrePs.WordDetail = $"{words[i]}{r_spliteSymbol}{score}";
                 }
                 tmpPreds.Add(itemPrePs);
                 //标点符号颜色也要做处理
@@ -1138,27 +1138,26 @@ namespace Plugin.Exam.Qs.ViewModel
 
             List<Preds> tmpPreds = new List<Preds>();
             //以空格切割单词
-            var r = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
+            var words = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
 
 
 
-            for (int i = 0; i < r.Count(); i++)
+            for (int i = 0; i < words.Count(); i++)
             {
-                var word = r[i];
                 string punctionWord = string.Empty;
-                if (!string.IsNullOrEmpty(r[i]))
+                if (!string.IsNullOrEmpty(words[i]))
                 {
                     //去除句尾的标点
-                    if (char.IsPunctuation(r[i], r[i].Length - 1))
+                    if (char.IsPunctuation(words[i], words[i].Length - 1))
                     {
-                        punctionWord = r[i][r[i].Length - 1].ToString();
-                        r[i] = r[i].TrimEnd(r[i][r[i].Length - 1]);
+                        punctionWord = words[i][words[i].Length - 1].ToString();
+                        words[i] = words[i].TrimEnd(words[i][words[i].Length - 1]);
                     }
                 }
 
                 Preds itemPrePs = new Preds
                 {
-                    Text = r[i],
+                    Text = words[i],
                     FontWeight = "Normal",
                     TextForeGround = r_transParentColoe
                 };
@@ -1209,9 +1208,9 @@ namespace Plugin.Exam.Qs.ViewModel
             // This is true when no valid word has a passing colour, meaning nothing was recited.
             // In that case the fail sound plays (if pending) and auto mode records again instead
             // of moving on.
-            var hasIgnore = !PredsHubs.Exists(h => h.PredList.Count(p => p.IsvalidText && p.Passed) > 0);
+            var noneRecited = !PredsHubs.Exists(h => h.PredList.Count(p => p.IsvalidText && p.Passed) > 0);
 
-            if (hasIgnore)
+            if (noneRecited)
             {
                 PlayScoreAudioPrepare(false);
                 History = Visibility.Hidden;
@@ -1677,28 +1676,28 @@ namespace Plugin.Exam.Qs.ViewModel
 
             List<Preds> tmpPreds = new List<Preds>();
             //以空格切割单词
-            var r = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
+            var words = Regex.Split(PaperInfoItem.items[0].answers[0].answer_content, @"\s+", RegexOptions.IgnoreCase);
 
 
 
-            for (int i = 0; i < r.Count(); i++)
+            for (int i = 0; i < words.Count(); i++)
             {
-                var word = r[i];
+                var word = words[i];
                 string punctionWord = string.Empty;
-                if (!string.IsNullOrEmpty(r[i]))
+                if (!string.IsNullOrEmpty(words[i]))
                 {
                     //去除句尾的标点
-                    if (char.IsPunctuation(r[i], r[i].Length - 1))
+                    if (char.IsPunctuation(words[i], words[i].Length - 1))
                     {
-                        punctionWord = r[i][r[i].Length - 1].ToString();
-                        r[i] = r[i].TrimEnd(r[i][r[i].Length - 1]);
+                        punctionWord = words[i][words[i].Length - 1].ToString();
+                        words[i] = words[i].TrimEnd(words[i][words[i].Length - 1]);
                     }
                 }
                 var score = string.Empty;
 
                 Preds itemPrePs = new Preds
                 {
-                    Text = r[i],
+                    Text = words[i],
                     FontWeight = "Normal",
                     TextForeGround = GetRealtimeWordColor(word, r_transParentColoe, out score),
                 };
@@ -1706,7 +1705,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 //上划线的事情此处不处理
                 if (!string.IsNullOrEmpty(score))
                 {
-                    itemPrePs.WordDetail = $"{r[i]}{r_spliteSymbol}{score}";
+                    itemPrePs.WordDetail = $"{words[i]}{r_spliteSymbol}{score}";
                 }
                 tmpPreds.Add(itemPrePs);
                 //标点符号颜色也要做处理
