@@ -1458,15 +1458,15 @@ namespace Plugin.Exam.Qs.ViewModel
 
         #endregion 重复3遍
 
-        #region 最佳上次成绩扬声器命令
+        #region 单词点击命令
 
         /// <summary>
-        ///     最佳上次成绩扬声器命令
+        ///     单词点击命令
         /// </summary>
         private RelayCommand<string> _OnWordClick;
 
         /// <summary>
-        ///     最佳上次音频播放命令
+        ///     单词点击命令：显示单词翻译和分数
         /// </summary>
         public RelayCommand<string> OnWordClick
         {
@@ -1513,7 +1513,7 @@ namespace Plugin.Exam.Qs.ViewModel
             Messenger.Default.Send(new TransLateHub(word, scoreText), "TransLatePopupViewModel");
         }
 
-        #endregion 最佳上次成绩扬声器命令
+        #endregion 单词点击命令
 
         private void BindQsItemInfo()
         {
@@ -1542,10 +1542,10 @@ namespace Plugin.Exam.Qs.ViewModel
 
         private void AutoPlayAudio()
         {
-            Task.Factory.StartNew(this.DelayPlayQuestionContentAudio1);
+            Task.Factory.StartNew(this.DelayPlayQuestionContentAudio);
         }
 
-        private void DelayPlayQuestionContentAudio1()
+        private void DelayPlayQuestionContentAudio()
         {
             Thread.Sleep(WaitForFirstPlayAudio);
             this.ReadTheTextView.Dispatcher.Invoke(this.PlayContentAudio);
