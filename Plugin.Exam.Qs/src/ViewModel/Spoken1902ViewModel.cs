@@ -79,12 +79,12 @@ namespace Plugin.Exam.Qs.ViewModel
             }
         }
 
-        private GalaSoft.MvvmLight.Command.RelayCommand<string> _CloseExamCommand;
+        private RelayCommand<string> _CloseExamCommand;
 
         ///<summary>
         /// 退出练习
         ///</summary>
-        public GalaSoft.MvvmLight.Command.RelayCommand<string> CloseExamCommand
+        public RelayCommand<string> CloseExamCommand
         {
             get { return _CloseExamCommand ?? (_CloseExamCommand = new RelayCommand<string>(s => { })); }
         }
@@ -116,9 +116,9 @@ namespace Plugin.Exam.Qs.ViewModel
             }
             for (int j = 0; j < PaperItems[_itemIndex].items.Count; j++)
             {
-                var subVm = new SubTextChoice1View();
-                subVm.DataContext = new SubTextChoice1ViewModel(PaperItems[_itemIndex].items[j], 0, count + j + 1);
-                _subChoiceQsContent.Children.Add(subVm);
+                var subView = new SubTextChoice1View();
+                subView.DataContext = new SubTextChoice1ViewModel(PaperItems[_itemIndex].items[j], 0, count + j + 1);
+                _subChoiceQsContent.Children.Add(subView);
             }
             PlayTime = 0;
             TotalTime = 0;
@@ -136,7 +136,7 @@ namespace Plugin.Exam.Qs.ViewModel
         private void DTimerOnTick(object sender, EventArgs e)
         {
             // The skip button stays disabled until at least one second of a countdown has passed.
-            if (_BtnSkipNext is Button)
+            if (_BtnSkipNext != null)
                 if (!_BtnSkipNext.IsEnabled)
                     _BtnSkipNext.IsEnabled = (PlayTime >= 1);
             // Once answering is switched off, the timer is stopped and dropped, and later ticks do
