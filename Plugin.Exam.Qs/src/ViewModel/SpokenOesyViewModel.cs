@@ -46,7 +46,7 @@ namespace Plugin.Exam.Qs.ViewModel
         /// <param name="qsIndex">全局题目索引，当前题目在整张考卷中完整的索引值</param>
         /// <param name="itemIndex">题目在当前题目组中的索引值</param>
         /// <param name="item_id"></param>
-        public SpokenOesyViewModel(ST.Models.Paper.Paper_DetailItem paperDetail, Button btn, int qsIndex, int itemIndex,
+        public SpokenOesyViewModel(Paper_DetailItem paperDetail, Button btn, int qsIndex, int itemIndex,
             string item_id = null)
             : this(qsIndex, itemIndex)
         {
@@ -351,7 +351,7 @@ namespace Plugin.Exam.Qs.ViewModel
             // name.
             const float examScore = 0;
             const string userAnswer = "";
-            var sm = new SubmitRecordModel
+            var submitModel = new SubmitRecordModel
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId, //答题实体对象包含考试标识符
                 #region 答案记录实体
@@ -369,7 +369,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 #endregion
             };
 
-            Messenger.Default.Send(new ExamScoreNavigateMessage(sm,
+            Messenger.Default.Send(new ExamScoreNavigateMessage(submitModel,
                 accname: _waveFileName,
                 engineQsType: EngineQsType.SpokenOral,
                 comparerFileName: ""), AppConfigHelper.MsgToken);
