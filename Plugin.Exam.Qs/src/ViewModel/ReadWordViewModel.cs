@@ -38,7 +38,7 @@ namespace Plugin.Exam.Qs.ViewModel
             }
         }
 
-        public Common.QuestionType QsType = Common.QuestionType.RepeatImitate;
+        public QuestionType QsType = QuestionType.RepeatImitate;
         private string _SyncQsYbContent;
         private string _SyncQsZhContent;
         private object _QsInfoImage;
@@ -174,7 +174,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         Settings.Default.ImageSetting.Contains(PaperItems[_itemIndex].items[0].img_source_content.ToUpper().Split('.').LastOrDefault()))
             {
                 string relativeUrl = Settings.Default.ImageUrl + PaperItems[_itemIndex].items[0].img_source_content;
-                string absoluteUrl = ST.Common.WebApi.WebApiProxy.GetRedirectUrl(relativeUrl);
+                string absoluteUrl = WebApiProxy.GetRedirectUrl(relativeUrl);
                 QsInfoImage = new BitmapImage(new Uri(absoluteUrl));
             }
 
@@ -353,8 +353,6 @@ namespace Plugin.Exam.Qs.ViewModel
             // The answer is sent with score 0 and an empty user answer. Scoring is left to the
             // receiver of the message, which gets the recording file name.
             Paper_ItemsItem paperItem = PaperItems[_itemIndex].items[0];
-            float score = 0;
-            string user_answer = "";
             //更新当前项的用户答案
             SubmitRecordModel submitRecordModel = new SubmitRecordModel
             {
@@ -362,9 +360,9 @@ namespace Plugin.Exam.Qs.ViewModel
                  item_id = paperItem.item_id,
                  item_answer_type = 2,
                  item_score = paperItem.item_score,
-                 user_answer = user_answer,
+                 user_answer = "",
                  item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(paperItem.answers[0].answer_content)),
-                 exam_score = score,
+                 exam_score = 0,
                  qs_id = PaperDetailItem.qs_id,
                  qs_type = PaperDetailItem.qs_type,
                  item_no = paperItem.item_no,
