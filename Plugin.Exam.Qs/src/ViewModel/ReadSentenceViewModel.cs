@@ -242,7 +242,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 case ExamFlowType.StartRecordAudio:
                     PromptCommandText = "准备好录音，请滴声后开始回答!";
                     _NextFlowType = ExamFlowType.AnswerTime;
-                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources Sys\\Sounds",
+                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConfigHelper.SysAudioSourceFolder,
                         "Di.wav"));
                     break;
 
@@ -262,7 +262,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 case ExamFlowType.StopRecordAudio:
                     PromptCommandText = "滴滴声，回答结束！";
                     _NextFlowType = ExamFlowType.NextQs;
-                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources Sys\\Sounds",
+                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConfigHelper.SysAudioSourceFolder,
                         "Di.wav"));
                     break;
 
@@ -286,16 +286,14 @@ namespace Plugin.Exam.Qs.ViewModel
         private void UpdateAnswer()
         {
             var qs = PaperItems[_itemIndex].items[0];
-            float exam_score = 0;
-            string user_answer = "";
 
             var submitModel = new SubmitRecordModel
             {
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = qs.item_id,
                 item_score = qs.item_score,
-                exam_score = exam_score,
-                user_answer = user_answer,
+                exam_score = 0,
+                user_answer = "",
                 item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(qs.answers[0].answer_content)),
                 item_answer_type = 2,
                 qs_id = PaperDetailItem.qs_id,

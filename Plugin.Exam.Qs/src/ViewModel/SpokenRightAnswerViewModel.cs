@@ -243,7 +243,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 case ExamFlowType.StartRecordAudio:
                     PromptCommandText = "准备好录音，请滴声后开始回答!";
                     _NextFlowType = ExamFlowType.AnswerTime;
-                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources Sys\\Sounds",
+                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConfigHelper.SysAudioSourceFolder,
                         "Di.wav"));
                     break;
                 case ExamFlowType.AnswerTime:
@@ -261,7 +261,7 @@ namespace Plugin.Exam.Qs.ViewModel
                 case ExamFlowType.StopRecordAudio:
                     PromptCommandText = "滴滴声，回答结束！";
                     _NextFlowType = ExamFlowType.NextQs;
-                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources Sys\\Sounds",
+                    PlaySysAudio(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConfigHelper.SysAudioSourceFolder,
                         "Di.wav"));
                     break;
 
@@ -285,8 +285,6 @@ namespace Plugin.Exam.Qs.ViewModel
         private void UpdateAnswer()
         {
             var qs = PaperItems[_itemIndex].items[0];
-            float exam_score = 0;
-            string user_answer = "";
             string item_answer = "";
 
             // All reference answers are joined with '|'. For example, "a" and "b" become "a|b"
@@ -302,8 +300,8 @@ namespace Plugin.Exam.Qs.ViewModel
                 exam_attend_id = GlobalUser.AttendPaperItemId,
                 item_id = qs.item_id,
                 item_score = qs.item_score,
-                exam_score = exam_score,
-                user_answer = user_answer,
+                exam_score = 0,
+                user_answer = "",
                 item_answer = ConvertHelper.Zh2En(ConvertHelper.ToDBC(item_answer.Substring(0, item_answer.Length - 1))),
                 item_answer_type = 2,
                 qs_id = PaperDetailItem.qs_id,
