@@ -5,7 +5,6 @@ using ST.Common;
 using System.Timers;
 using System.Windows;
 using System.Windows.Input;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 
 namespace Plugin.Exam.Qs.View
