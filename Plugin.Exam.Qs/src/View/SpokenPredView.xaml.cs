@@ -1,0 +1,13 @@
+namespace Plugin.Exam.Qs.View
+{
+    /// <summary>
+    ///     SpokenPredView.xaml 的交互逻辑
+    /// </summary>
+    public partial class SpokenPredView
+    {
+        public SpokenPredView()
+        {
+            InitializeComponent();
+        }
+    }
+}
