@@ -14,42 +14,42 @@ namespace Plugin.Exam.Qs.Common
       public static System.Windows.Media.ImageSource GetStartByScore(double avgScore)
         {
              // Scales the score to a 0–5 star value, so a score of 73 gives 3.65.
-             double css=5*(avgScore/100);
-            string css1=css.ToString("0.00");
+             double stars=5*(avgScore/100);
+            string starsText=stars.ToString("0.00");
             // Reads the text form as one whole-star digit followed by two hundredths digits, so
             // "3.65" gives 3 and 65.
-            int pos1=int.Parse(css1.Substring(0,1));
-            int pos2=int.Parse(css1.Substring(2,2));
+            int wholeStars=int.Parse(starsText.Substring(0,1));
+            int hundredths=int.Parse(starsText.Substring(2,2));
             // A zero value skips the snapping and goes straight to the empty picture.
-            if (css>0)
+            if (stars>0)
             {
             // Snaps hundredths in bands: 1–30 become 25, 31–60 become 50, and 61–99 become 75. A
             // value of 0 stays, which keeps whole stars whole, and 65 becomes 75.
-            if(pos2>0&&pos2<=30)
+            if(hundredths>0&&hundredths<=30)
             {
-                pos2=25;
+                hundredths=25;
             }
-            else if(pos2>30&&pos2<=60)
+            else if(hundredths>30&&hundredths<=60)
             {
-                pos2=50;
+                hundredths=50;
             }
-            else if(pos2>60&&pos2<=99)
+            else if(hundredths>60&&hundredths<=99)
             {
-                pos2=75;
+                hundredths=75;
             }
-            else if (pos2 > 99)
+            else if (hundredths > 99)
             {
-                if (pos1 < 5) { pos1++; }
-                pos2 = 0;
+                if (wholeStars < 5) { wholeStars++; }
+                hundredths = 0;
 	        }
             // Rebuilds the value with invariant culture so "." always parses as the decimal point;
             // 3 and 75 give 3.75.
-            css = float.Parse(string.Format("{0}.{1}",pos1,pos2), CultureInfo.InvariantCulture);
+            stars = float.Parse(string.Format("{0}.{1}",wholeStars,hundredths), CultureInfo.InvariantCulture);
             }
 
             // Scaling by 100 makes case keys in steps of 25, so 3.75 becomes 375 and selects
             // star_3_3.
-            switch ((int)(css * 100))
+            switch ((int)(stars * 100))
             {
                 case 0:
                     return ConvertHelper.ChangeBitmapToImageSource(Resources.star_0_0);
