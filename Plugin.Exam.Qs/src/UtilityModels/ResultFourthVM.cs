@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight;
 using System;
+using Plugin.Exam.Qs.Common;
 
 namespace Plugin.Exam.Qs.UtilityModels
 {
@@ -13,7 +14,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         /// conversion must be set before the scores are read, since both getters multiply by it; it
         /// stays 0 until this runs, so every score reads 0 before the first load.
         /// </summary>
-        public void LoadData(Action<PageTypeEnum> callBack, string word, float lastScore, float curScore, System.Action<float> ReturnResult, int conversion = 1)
+        public void LoadData(Action<PageTypeEnum> callBack, string word, float lastScore, float curScore, Action<float> ReturnResult, int conversion = 1)
         {
             this.m_conversion = conversion;
             ChangePageAction = callBack;
@@ -61,7 +62,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             }
             // The file is resolved under the application base directory, so the sound files must
             // ship with the executable.
-            Plugin.Exam.Qs.UtilityModels.MispronPopupModel.InitWavePlayer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/Music/", audioName), true);
+            MispronPopupModel.InitWavePlayer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/Music/", audioName), true);
             ST.Common.GlobalUser.WavePlayer.Play();
         }
 
@@ -202,7 +203,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     {
                         // Sends the reset message before reporting, so the record button is reset
                         // whichever page handles the result.
-                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<string>(string.Empty, "resetStartRecordBtn");
+                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<string>(string.Empty, NavigatorToken.closeMispronPopup);
                         // Reports the difference in converted units, not raw scores.
                         var increaseScore = CurScore - LastScore;
                         m_ReturnResult?.Invoke(increaseScore);

@@ -67,7 +67,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         }
         private void GenerateResultVisible()
         {
-            string expression = string.Empty;
+            string audioName = string.Empty;
             // Everything is hidden first so that only one branch's elements end up visible.
             this.GradeOKVisible = this.SoGoodIconVisible = this.AnywayBetterIconVisible = this.TryAgainVisible = this.ComeAgainVisible = this.SingleFinishVisible = Visibility.Hidden;
             // Uses the converted scores. Example: last 60, current 72 gives diff 12, which
@@ -75,7 +75,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             float diff = this.CurScore - this.LastScore;
             if (diff > 0)
             {
-                expression = @"praise_for_wonderful_performance.mp3";
+                audioName = @"praise_for_wonderful_performance.mp3";
                 this.SingleFinishVisible = this.GradeOKVisible = Visibility.Visible;
                 // Above 85 counts as "so good"; exactly 85 gets the "better anyway" icon.
                 if (this.CurScore > 85)
@@ -89,12 +89,12 @@ namespace Plugin.Exam.Qs.UtilityModels
             }
             else
             {
-                expression = @"try_angain_for_more_performance.mp3";
+                audioName = @"try_angain_for_more_performance.mp3";
                 this.ComeAgainVisible = Visibility.Visible;
                 this.TryAgainVisible=Visibility.Visible;
             }
             //评价音频文件只获取了名称，此处需要拼接成完整路径
-            string audioFullPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audios", expression);
+            string audioFullPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audios", audioName);
             MispronPopupModel.InitWavePlayer(audioFullPath, true);
             GlobalUser.WavePlayer.Play();
         }
@@ -202,14 +202,13 @@ namespace Plugin.Exam.Qs.UtilityModels
                                               param =>
                                               {
                                                   #region 结束单词的练习
-                                                  string strColor = string.Empty;
                                                   // Uses the same converted scores as the result
                                                   // check, so 72 after 60 reports a progress of 12.
                                                   float curProgress = this.CurScore - this.LastScore;
                                                   m_ReturnResult?.Invoke(curProgress, this.WordTrimended);
                                                   // Asks listeners on the "StopPlayLastAudio" token to
                                                   // stop audio once the result has been passed back.
-                                                  Messenger.Default.Send<string>(string.Empty,"StopPlayLastAudio");
+                                                  Messenger.Default.Send<string>(string.Empty,MisSentencesPopupModel.CloseMessageModelTarget);
                                                   #endregion
                                               }));
             }
