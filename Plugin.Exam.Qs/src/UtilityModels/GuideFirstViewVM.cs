@@ -11,6 +11,7 @@ using ST.Common.WebApi;
 using NAudio.Wave;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
+using Plugin.Exam.Qs.Common;
 
 namespace Plugin.Exam.Qs.UtilityModels
 {
@@ -23,15 +24,15 @@ namespace Plugin.Exam.Qs.UtilityModels
         Action<PageTypeEnum> ChangePageAction;
         string m_userAudioUrl;
         private GuideFirstView m_view;
-        private ST.Models.Score.WordsItem m_wordsItems;
+        private ST.Models.Score.WordsItem m_wordsItem;
         private int m_offset;
 
-        public GuideFirstViewVM(GuideFirstView view, ST.Models.Score.WordsItem wordsItems)
+        public GuideFirstViewVM(GuideFirstView view, ST.Models.Score.WordsItem wordsItem)
         {
             this.m_view = view;
             // A deep copy through JSON, because stress marks are inserted into the phoneme list
             // later and the caller's item must stay unchanged.
-            m_wordsItems = ST.Common.ToolsHelper.JsonHelper.FromJson<ST.Models.Score.WordsItem>(ST.Common.ToolsHelper.JsonHelper.ToJson(wordsItems));
+            m_wordsItem = JsonHelper.FromJson<ST.Models.Score.WordsItem>(JsonHelper.ToJson(wordsItem));
         }
 
         /// <summary>
@@ -66,11 +67,11 @@ namespace Plugin.Exam.Qs.UtilityModels
                 System.Windows.Controls.TextBlock textBlock = new System.Windows.Controls.TextBlock();
                 // The letter groups are indexed by position, so PredOffset is taken as the index
                 // of the letter group to highlight.
-                for (int i = 0; i < m_wordsItems.phonics.Count; i++)
+                for (int i = 0; i < m_wordsItem.phonics.Count; i++)
                 {
                     textBlock = new System.Windows.Controls.TextBlock();
                     // Digits are removed from the displayed text.
-                    textBlock.Text = Regex.Replace(m_wordsItems.phonics[i].spell, "[0-9]+", "", RegexOptions.IgnoreCase);
+                    textBlock.Text = Regex.Replace(m_wordsItem.phonics[i].spell, "[0-9]+", "", RegexOptions.IgnoreCase);
                     if (i == m_offset)
                     {
                         textBlock.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#f15b6c"));
@@ -105,28 +106,28 @@ namespace Plugin.Exam.Qs.UtilityModels
                 textBlock.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#d2d2d2"));
                 textBlock.FontSize = 16;
                 wrapPanel.Children.Add(textBlock);
-                List<string> list = m_wordsItems.phonemes.Select(p => p.phoneme).ToList();
-                if (m_wordsItems.scores != null && m_wordsItems.scores.stress != null)
+                List<string> list = m_wordsItem.phonemes.Select(p => p.phoneme).ToList();
+                if (m_wordsItem.scores != null && m_wordsItem.scores.stress != null)
                 {
                     // Each nonzero stress becomes its own mark inserted before the phoneme at
                     // phoneme_offset; 1 gives the primary mark and any other value the secondary
                     // mark.
-                    foreach (var item in m_wordsItems.scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
+                    foreach (var item in m_wordsItem.scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                     {
                         ST.Models.Score.Phonemes p = new ST.Models.Score.Phonemes();
-                        p.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";
+                        p.phoneme = item.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;
                         // The mark takes its pronunciation from the phoneme it is inserted before.
-                        p.pronunciation = m_wordsItems.phonemes[item.phoneme_offset].pronunciation;
-                        m_wordsItems.phonemes.Insert(item.phoneme_offset, p);
+                        p.pronunciation = m_wordsItem.phonemes[item.phoneme_offset].pronunciation;
+                        m_wordsItem.phonemes.Insert(item.phoneme_offset, p);
                     }
                 }
                 // pIndex counts real phonemes only, so stress marks do not shift the highlight;
                 // for phonemes a,b with a mark before b, the mark and b both see pIndex 1.
                 int pIndex = 0;
-                for (int i = 0; i < m_wordsItems.phonemes.Count; i++)
+                for (int i = 0; i < m_wordsItem.phonemes.Count; i++)
                 {
                     textBlock = new System.Windows.Controls.TextBlock();
-                    textBlock.Text = Regex.Replace(m_wordsItems.phonemes[i].phoneme, "[0-9]+", "", RegexOptions.IgnoreCase);
+                    textBlock.Text = Regex.Replace(m_wordsItem.phonemes[i].phoneme, "[0-9]+", "", RegexOptions.IgnoreCase);
                     if (pIndex == m_offset)
                     {
                         textBlock.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#f15b6c"));
@@ -139,7 +140,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     wrapPanel.Children.Add(textBlock);
                     // A stress mark is not in the original phoneme list, so it does not advance
                     // pIndex.
-                    if (list.Contains(m_wordsItems.phonemes[i].phoneme))
+                    if (list.Contains(m_wordsItem.phonemes[i].phoneme))
                     {
                         pIndex++;
                     }
@@ -294,13 +295,13 @@ namespace Plugin.Exam.Qs.UtilityModels
                 }
             }
         }
-        private GalaSoft.MvvmLight.Command.RelayCommand<string> _PlayAudioCommand;
+        private RelayCommand<string> _PlayAudioCommand;
 
-        public GalaSoft.MvvmLight.Command.RelayCommand<string> PlayAudioCommand
+        public RelayCommand<string> PlayAudioCommand
         {
             get
             {
-                return _PlayAudioCommand ?? (_PlayAudioCommand = new GalaSoft.MvvmLight.Command.RelayCommand<string>(
+                return _PlayAudioCommand ?? (_PlayAudioCommand = new RelayCommand<string>(
                     (s) =>
                     {
                         MispronPopupModel.InitWavePlayer(WordAudio, false);
@@ -324,7 +325,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         /// </summary>
         private void PlayGuidAudio()
         {
-            string reueUrl = string.Empty;
+            string audioUrl = string.Empty;
             if (GlobalUser.WavePlayer != null)
             {
                 GlobalUser.WavePlayer.Stop();
@@ -335,34 +336,34 @@ namespace Plugin.Exam.Qs.UtilityModels
             GlobalUser.WavePlayer = new WaveOut();
             if (this.GuideAudio.ToLower().Contains("http"))
             {
-                reueUrl = "http://audio.example/file/audio/" + this.GuideAudio + "?syveVia_Engine=ST";
+                audioUrl = "http://audio.example/file/audio/" + this.GuideAudio + "?syveVia_Engine=ST";
             }
             else
             {
-                reueUrl = WebApiProxy.GetRedirectUrl(WebApiUrl.Url_oss + this.GuideAudio);
+                audioUrl = WebApiProxy.GetRedirectUrl(WebApiUrl.Url_oss + this.GuideAudio);
             }
             MediaFoundationReader mfr = null;
             // The reader is opened off the UI thread because it may load the audio over the
             // network.
             Task.Factory.StartNew(() =>
             {
-                mfr = new MediaFoundationReader(reueUrl);
+                mfr = new MediaFoundationReader(audioUrl);
                 GlobalUser.WavePlayer.Init(mfr);
                 // The handlers are attached to the new player after it is initialised, so the step
                 // change fires only when this guidance recording ends, and the reader is released
                 // then.
                 GlobalUser.WavePlayer.PlaybackStopped += (s, e) => mfr.Dispose();
                 GlobalUser.WavePlayer.PlaybackStopped += OnPlayGuideAudioStopped;
-            }).ContinueWith((Task) =>
+            }).ContinueWith((task) =>
             {
                 // If opening failed, the open error goes to the stopped handler, which logs it and
                 // moves on as at the end of playback; an exception from Play is logged.
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (Task.IsFaulted)
+                    if (task.IsFaulted)
                     {
                         mfr?.Dispose();
-                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(Task.Exception.InnerException));
+                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(task.Exception.InnerException));
                         return;
                     }
                     try
@@ -391,9 +392,9 @@ namespace Plugin.Exam.Qs.UtilityModels
                 Log4NetHelper.Error(string.Format("语音播放异常：{0}", e?.Exception?.Message));
             }
             ChangePageAction?.Invoke(PageTypeEnum.Second);
-            if (ST.Common.PlayNetAudio.Instance.OnPlayStoped != null)
+            if (PlayNetAudio.Instance.OnPlayStoped != null)
             {
-                ST.Common.PlayNetAudio.Instance.OnPlayStoped -= OnPlayGuideAudioStopped;
+                PlayNetAudio.Instance.OnPlayStoped -= OnPlayGuideAudioStopped;
             }
         }
     }
