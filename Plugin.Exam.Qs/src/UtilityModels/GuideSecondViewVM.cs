@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Text.RegularExpressions;
 using System.Windows.Media;
 using ST.Common.WebApi;
-using Plugin.Exam.Qs.UtilityModels;
+using Plugin.Exam.Qs.Common;
 using NAudio.Wave;
 
 namespace Plugin.Exam.Qs.UtilityModels
@@ -100,22 +100,22 @@ namespace Plugin.Exam.Qs.UtilityModels
                 m_view.PhoneticContent.Children.Clear();
                 var wp = new WrapPanel();
                 //音标
-                var t = new TextBlock();
-                t.Text = "[ ";
-                t.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#999999"));
-                t.FontSize = 16;
-                wp.Children.Add(t);
+                var openingBracket = new TextBlock();
+                openingBracket.Text = "[ ";
+                openingBracket.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#999999"));
+                openingBracket.FontSize = 16;
+                wp.Children.Add(openingBracket);
                 for (var a = 0; a < m_wordsItems.Count; a++)
                 {
                     // Taken before stress marks are inserted, so this list holds only real phoneme
                     // symbols; it lets the loop below tell them apart from the inserted marks.
-                    var scoreList = m_wordsItems[a].phonemes.Select(p => p.phoneme).ToList();
+                    var phonemeList = m_wordsItems[a].phonemes.Select(p => p.phoneme).ToList();
                     if (m_wordsItems[a].scores != null)
                     {
                         foreach (var x in m_wordsItems[a].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes phonemes = new Phonemes();
-                            phonemes.phoneme = x.ref_stress == 1 ? "ˈ" : "ˌ";
+                            phonemes.phoneme = x.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;
                             // Reads the pronunciation at phoneme_offset before the insert, so the
                             // stress mark takes the colour data of the phoneme it will sit in
                             // front of.
@@ -133,35 +133,35 @@ namespace Plugin.Exam.Qs.UtilityModels
                     int offset = 0;
                     for (var b = 0; b < m_wordsItems[a].phonemes.Count; b++)
                     {
-                        var tt = new TextBlock();
+                        var phonemeText = new TextBlock();
                         //去掉所有标点符号
-                        tt.Text = Regex.Replace(m_wordsItems[a].phonemes[b].phoneme, @"[!！,，。:：?？．?]", "", RegexOptions.IgnoreCase);
+                        phonemeText.Text = Regex.Replace(m_wordsItems[a].phonemes[b].phoneme, @"[!！,，。:：?？．?]", "", RegexOptions.IgnoreCase);
                         // The stress mark just before the target phoneme shares its offset value,
                         // so it is highlighted together with that phoneme.
                         if (offset == m_offset)
                         {
-                            tt.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0843"));
+                            phonemeText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0843"));
                         }
                         else
                         {
-                            tt.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#d9230f"));
+                            phonemeText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#d9230f"));
                         }
-                        tt.FontSize = 16;
-                        wp.Children.Add(tt);
-                        // A stress-mark symbol is never among the phonemes read into scoreList, so
+                        phonemeText.FontSize = 16;
+                        wp.Children.Add(phonemeText);
+                        // A stress-mark symbol is never among the phonemes read into phonemeList, so
                         // it never advances offset. A real symbol that happens to equal a mark
                         // would also advance it.
-                        if (scoreList.Contains(m_wordsItems[a].phonemes[b].phoneme))
+                        if (phonemeList.Contains(m_wordsItems[a].phonemes[b].phoneme))
                         {
                             offset++;
                         }
                     }
                 }
-                var t2 = new TextBlock();
-                t2.Text = " ]";
-                t2.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#999999"));
-                t2.FontSize = 16;
-                wp.Children.Add(t2);
+                var closingBracket = new TextBlock();
+                closingBracket.Text = " ]";
+                closingBracket.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#999999"));
+                closingBracket.FontSize = 16;
+                wp.Children.Add(closingBracket);
                 m_view.PhoneticContent.Children.Add(wp);
             }
             catch (Exception ex)
@@ -182,8 +182,7 @@ namespace Plugin.Exam.Qs.UtilityModels
                     return false;
                 if (text.Length > 1)
                     return true;
-                var flag = char.IsLetter(text[0]);
-                return flag;
+                return char.IsLetter(text[0]);
             }
             catch
             {
@@ -351,7 +350,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         /// </summary>
         private void PlayGuidAudio()
         {
-            string reueUrl = string.Empty;
+            string audioUrl = string.Empty;
             GlobalUser.WavePlayer?.Stop();
             GlobalUser.WavePlayer?.Dispose();
             GlobalUser.WavePlayer = new WaveOut();
@@ -361,34 +360,34 @@ namespace Plugin.Exam.Qs.UtilityModels
             if (GuideAudio.ToLower().Contains("vioce"))
             {
                 //本包语音url
-                reueUrl = AppDomain.CurrentDomain.BaseDirectory + GuideAudio + ".mp3";
+                audioUrl = AppDomain.CurrentDomain.BaseDirectory + GuideAudio + ".mp3";
             }
             else
             {
                 //生成语音url
-                reueUrl = WebApiProxy.GetRedirectUrl("api/Speaker/GetSpeakerMusice?value=" + GuideAudio);
+                audioUrl = WebApiProxy.GetRedirectUrl("api/Speaker/GetSpeakerMusice?value=" + GuideAudio);
             }
             MediaFoundationReader mfr = null;
             // Opening the reader may fetch from the network, so it runs off the UI thread. Play is
             // then marshalled back to the dispatcher, and any failure there is logged.
             Task.Factory.StartNew(() =>
             {
-                mfr = new MediaFoundationReader(reueUrl);
+                mfr = new MediaFoundationReader(audioUrl);
                 GlobalUser.WavePlayer.Init(mfr);
                 // The stopped handlers are attached only after Init succeeds; the reader is
                 // released when playback stops.
                 GlobalUser.WavePlayer.PlaybackStopped += (s, e) => mfr.Dispose();
                 GlobalUser.WavePlayer.PlaybackStopped += OnPlayGuideAudioStopped;
-            }).ContinueWith(Task =>
+            }).ContinueWith(task =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     // If the reader could not be opened, the open error goes to the stopped
                     // handler, which logs it and moves on to the third page.
-                    if (Task.IsFaulted)
+                    if (task.IsFaulted)
                     {
                         mfr?.Dispose();
-                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(Task.Exception.InnerException));
+                        OnPlayGuideAudioStopped(this, new StoppedEventArgs(task.Exception.InnerException));
                         return;
                     }
                     try
