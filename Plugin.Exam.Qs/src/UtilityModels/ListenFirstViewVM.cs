@@ -370,7 +370,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             // Each step builds a new player through InitWavePlayer and attaches its own stop
             // handler. That new player is what carries the chain forward: prompt, model word,
             // prompt, learner recording, then the guide page.
-            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Sound", "Listen_carefully.mp3");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Sound", "Listen_carefully.mp3");
             MispronPopupModel.InitWavePlayer(path, true);
             GlobalUser.WavePlayer.PlaybackStopped += OnPlayListenCarefullyStopped;
             GlobalUser.WavePlayer.Play();
@@ -425,7 +425,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         /// </summary>
         private void PlayYourAudioIs()
         {
-            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Sound", "Your_pronunciation_is.mp3");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Sound", "Your_pronunciation_is.mp3");
             MispronPopupModel.InitWavePlayer(path, true);
             GlobalUser.WavePlayer.PlaybackStopped += OnPlayYourAudioIsStopped;
             GlobalUser.WavePlayer.Play();

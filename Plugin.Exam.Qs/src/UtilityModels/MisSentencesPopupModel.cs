@@ -137,7 +137,7 @@ namespace Plugin.Exam.Qs.UtilityModels
             // callback thread.
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var view = new Plugin.Exam.Qs.View.SentencesDiagnosis.ResultThirdView();
+                var view = new ResultThirdView();
                 var resultThirdVM = new ResultThirdVM();
                 view.DataContext = resultThirdVM;
                 PronView = view;

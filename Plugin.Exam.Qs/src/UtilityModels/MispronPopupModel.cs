@@ -8,7 +8,6 @@ using ST.Models.Score;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Web.UI.WebControls;
 using static Framework.Logging.Log4NetHelper;
 namespace Plugin.Exam.Qs.UtilityModels
 {
@@ -27,7 +26,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         private string m_questContentAudio;
         private string m_questContent;
         private RelayCommand<string> m_recordingCommand;
-        private List<ST.Models.Score.WordsItem> m_wordsItems;
+        private List<WordsItem> m_wordsItems;
         private float m_lastScore;
         public Action<bool> RecordAction;
 
@@ -36,7 +35,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         /// popup owns the shared player.
         /// </summary>
         public MispronPopupModel(PaperMispron paperMispron, string questContentAudio, string questContent,
-            string userAudioUrl, List<ST.Models.Score.WordsItem> wordsItems, RelayCommand<string> recordingCommand, float lastScore)
+            string userAudioUrl, List<WordsItem> wordsItems, RelayCommand<string> recordingCommand, float lastScore)
         {
             // Stop quiz play
             GlobalUser.WavePlayer?.Stop();

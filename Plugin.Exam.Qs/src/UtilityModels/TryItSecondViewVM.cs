@@ -95,7 +95,7 @@ namespace Plugin.Exam.Qs.UtilityModels
         //播报“跟读单词”
         private void PlayFollowReadTips()
         {
-            string strTips = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audios", "followreadwords.mp3");
+            string strTips = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audios", "followreadwords.mp3");
             // The handler below is attached to whatever player this call leaves in
             // GlobalUser.WavePlayer, so the subscription has to come after the player is set up.
             MispronPopupModel.InitWavePlayer(strTips, true);

@@ -60,11 +60,11 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
                         #region 定制播放音频图标的逻辑
 
                         //默认播放
-                        this.PlayEnglishBugle = System.Windows.Visibility.Collapsed;
+                        this.PlayEnglishBugle = Visibility.Collapsed;
                         // The playing icon is shown before playback starts; it is reset only by
                         // OnPlayAudioStopped, by an empty address or by a failure in
                         // PlayWordAudio.
-                        this.PlayIngEnglishBugle = System.Windows.Visibility.Visible;
+                        this.PlayIngEnglishBugle = Visibility.Visible;
                         #endregion
 
                         // Stays empty until the translation has loaded, in which case
@@ -93,8 +93,8 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
                         #region 定制播放音频图标的逻辑
 
                         //默认播放
-                        this.PlayUSABugle = System.Windows.Visibility.Collapsed;
-                        this.PlayingUSABugle = System.Windows.Visibility.Visible;
+                        this.PlayUSABugle = Visibility.Collapsed;
+                        this.PlayingUSABugle = Visibility.Visible;
                         #endregion
 
                         // Until GenerateContentText has run this address is empty and only the
@@ -173,62 +173,62 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
             set { _USASoundmark = value; RaisePropertyChanged("USASoundmark"); }
         }
 
-        private System.Windows.Visibility _PlayEnglishBugle = System.Windows.Visibility.Visible;
+        private Visibility _PlayEnglishBugle = Visibility.Visible;
         /// <summary>
         /// 英式音频图标
         /// </summary>
-        public System.Windows.Visibility PlayEnglishBugle
+        public Visibility PlayEnglishBugle
         {
             get { return _PlayEnglishBugle; }
             set { _PlayEnglishBugle = value; RaisePropertyChanged("PlayEnglishBugle"); }
         }
 
-        private System.Windows.Visibility _PlayIngEnglishBugle = System.Windows.Visibility.Collapsed;
+        private Visibility _PlayIngEnglishBugle = Visibility.Collapsed;
         /// <summary>
         /// 英式正在播放的音频图标
         /// </summary>
-        public System.Windows.Visibility PlayIngEnglishBugle
+        public Visibility PlayIngEnglishBugle
         {
             get { return _PlayIngEnglishBugle; }
             set { _PlayIngEnglishBugle = value; RaisePropertyChanged("PlayIngEnglishBugle"); }
         }
 
-        private System.Windows.Visibility _PlayUSABugle = System.Windows.Visibility.Visible;
+        private Visibility _PlayUSABugle = Visibility.Visible;
         /// <summary>
         /// 美式音频图标
         /// </summary>
-        public System.Windows.Visibility PlayUSABugle
+        public Visibility PlayUSABugle
         {
             get { return _PlayUSABugle; }
             set { _PlayUSABugle = value; RaisePropertyChanged("PlayUSABugle"); }
         }
 
-        private System.Windows.Visibility _PlayingUSABugle = System.Windows.Visibility.Collapsed;
+        private Visibility _PlayingUSABugle = Visibility.Collapsed;
         /// <summary>
         /// 美式正在播放的音频图标
         /// </summary>
-        public System.Windows.Visibility PlayingUSABugle
+        public Visibility PlayingUSABugle
         {
             get { return _PlayingUSABugle; }
             set { _PlayingUSABugle = value; RaisePropertyChanged("PlayingUSABugle"); }
         }
 
-        private System.Windows.Visibility _ScoreTextVisible = System.Windows.Visibility.Visible;
+        private Visibility _ScoreTextVisible = Visibility.Visible;
         /// <summary>
         /// 测试成绩文字的显示可
         /// </summary>
-        public System.Windows.Visibility ScoreTextVisible
+        public Visibility ScoreTextVisible
         {
             get { return _ScoreTextVisible; }
             // Skips the change notification when the value is unchanged.
             set { if (_ScoreTextVisible == value) return;_ScoreTextVisible = value; RaisePropertyChanged("ScoreTextVisible"); }
         }
 
-        private System.Windows.Visibility _ScoreTextWithTotalScoreVisible = System.Windows.Visibility.Collapsed;
+        private Visibility _ScoreTextWithTotalScoreVisible = Visibility.Collapsed;
         /// <summary>
         /// 试课测试成绩含有总分
         /// </summary>
-        public System.Windows.Visibility ScoreTextWithTotalScoreVisible
+        public Visibility ScoreTextWithTotalScoreVisible
         {
             get { return _ScoreTextWithTotalScoreVisible; }
             set { if (_ScoreTextWithTotalScoreVisible == value) return; _ScoreTextWithTotalScoreVisible = value; RaisePropertyChanged("ScoreTextWithTotalScoreVisible"); }
@@ -248,21 +248,21 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
         /// Hidden rather than Collapsed keeps the layout space reserved while the request is
         /// pending.
         /// </summary>
-        private System.Windows.Visibility _TransLateVisible = System.Windows.Visibility.Hidden;
+        private Visibility _TransLateVisible = Visibility.Hidden;
         /// <summary>
         /// 翻译内容显示
         /// </summary>
-        public System.Windows.Visibility TransLateVisible
+        public Visibility TransLateVisible
         {
             get { return _TransLateVisible; }
             set { if (_TransLateVisible == value) return; _TransLateVisible = value; RaisePropertyChanged("TransLateVisible"); }
         }
 
-        private System.Windows.Visibility _NoneTranslationVisible = System.Windows.Visibility.Collapsed;
+        private Visibility _NoneTranslationVisible = Visibility.Collapsed;
         /// <summary>
         /// 无翻译提示显示
         /// </summary>
-        public System.Windows.Visibility NoneTranslationVisible
+        public Visibility NoneTranslationVisible
         {
             get { return _NoneTranslationVisible; }
             set { if (_NoneTranslationVisible == value) return; _NoneTranslationVisible = value; RaisePropertyChanged("NoneTranslationVisible"); }
@@ -296,12 +296,12 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
                 // The total score is shown by a separate element, so the "分" suffix is dropped
                 // here.
                 ScoreText = m_score;
-                ScoreTextVisible = System.Windows.Visibility.Collapsed;
-                ScoreTextWithTotalScoreVisible = System.Windows.Visibility.Visible;
+                ScoreTextVisible = Visibility.Collapsed;
+                ScoreTextWithTotalScoreVisible = Visibility.Visible;
             }
            
             //请求翻译的任务
-            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 // Runs on a worker thread, so Word must already be set above because the request
                 // reads it.
@@ -423,7 +423,7 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
                         token = GlobalUser.USER.Token
                     };
                     // The request carries the current user's token along with the word.
-                    RespCode _translateRespCode = WebApiProxy.GetHtmlRespInfo(_param, ST.Models.Api.ApiType.ApiGetWWord, actionName: "GetTranslate");
+                    RespCode _translateRespCode = WebApiProxy.GetHtmlRespInfo(_param, ApiType.ApiGetWWord, actionName: "GetTranslate");
                     //解析api结果
                     if (_translateRespCode.retCode != 0)
                     {
@@ -506,11 +506,11 @@ namespace Plugin.Exam.Qs.View.TransLatePopup
         private void ResetPlayIcon()
         {
             //未播放
-            this.PlayEnglishBugle = System.Windows.Visibility.Visible;
+            this.PlayEnglishBugle = Visibility.Visible;
             // Idle state: speaker icons visible, playing icons collapsed for both accents.
-            this.PlayIngEnglishBugle = System.Windows.Visibility.Collapsed;
-            this.PlayUSABugle = System.Windows.Visibility.Visible;
-            this.PlayingUSABugle = System.Windows.Visibility.Collapsed;
+            this.PlayIngEnglishBugle = Visibility.Collapsed;
+            this.PlayUSABugle = Visibility.Visible;
+            this.PlayingUSABugle = Visibility.Collapsed;
         }
         #endregion
 
