@@ -53,17 +53,17 @@ namespace Plugin.Exam.Qs.ViewModel
         /// <summary>
         /// 释放页面（string）
         /// </summary>
-        public object WordAudio { get; } = "QsBaseViewModel.WordAudio";
+        public object ReleasePageToken { get; } = "QsBaseViewModel.ReleasePageToken";
 
         /// <summary>
         /// 页面音频消息（FirstPlayAudioMessage）
         /// </summary>
-        public object _TxtYBLJ1 { get; } = "QsBaseViewModel.TxtYBLJ1";
+        public object PageAudioToken { get; } = "QsBaseViewModel.PageAudioToken";
 
         /// <summary>
         /// 实时评分反馈令牌的前缀
         /// </summary>
-        public string RecordingRupeePartToken { get; } = "QsBaseViewModel.RecordingRupeePart_";
+        public string RealtimeFeedbackTokenPrefix { get; } = "QsBaseViewModel.RealtimeFeedback_";
 
         #endregion
 

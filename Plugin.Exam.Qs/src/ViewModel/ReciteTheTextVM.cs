@@ -475,19 +475,19 @@ namespace Plugin.Exam.Qs.ViewModel
             tagUrl = $"ReciteWord-QsItem-{Guid.NewGuid()}";
             // The per-instance GUID tokens keep score callbacks for an earlier question from
             // reaching this view model.
-            m_realtimeFeedbackMessageToken = RecordingRupeePartToken + Guid.NewGuid().ToString();
+            m_realtimeFeedbackMessageToken = RealtimeFeedbackTokenPrefix + Guid.NewGuid().ToString();
 
             // Handlers are unregistered before registering so a reused instance never gets
             // duplicate callbacks.
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, WordAudio);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ReleasePageToken);
             Messenger.Default.Unregister<RealtimeFeedbackResult>(this, m_realtimeFeedbackMessageToken);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, _TxtYBLJ1);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, PageAudioToken);
 
             Messenger.Default.Register<SyncScoreCallbckMessage>(this, tagUrl, message => OnScoreCallback(message));
-            // A string sent on the WordAudio token disposes this instance, whatever its content.
-            Messenger.Default.Register<string>(this, WordAudio, message => Dispose());
+            // A string sent on ReleasePageToken disposes this instance, whatever its content.
+            Messenger.Default.Register<string>(this, ReleasePageToken, message => Dispose());
             Messenger.Default.Register<RealtimeFeedbackResult>(this, m_realtimeFeedbackMessageToken, message => OnReceiveRealtimeFeedbackResult(message));
 
         }
@@ -1791,8 +1791,8 @@ namespace Plugin.Exam.Qs.ViewModel
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, WordAudio);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, _TxtYBLJ1);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, ReleasePageToken);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, PageAudioToken);
             Messenger.Default.Unregister<RealtimeFeedbackResult>(this, m_realtimeFeedbackMessageToken);
 
             // The temporary recording wave file is removed together with the message
