@@ -11,7 +11,7 @@ namespace Plugin.Exam.Qs.Common
       /// Maps a 0–100 score to one of 21 star pictures in quarter-star steps, from zero up to five
       /// stars.
       /// </summary>
-      public static System.Windows.Media.ImageSource GetStartByScore(double avgScore)
+      public static System.Windows.Media.ImageSource GetStarByScore(double avgScore)
         {
              // Scales the score to a 0–5 star value, so a score of 73 gives 3.65.
              double stars=5*(avgScore/100);

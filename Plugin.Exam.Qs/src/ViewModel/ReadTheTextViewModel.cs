@@ -1868,9 +1868,9 @@ namespace Plugin.Exam.Qs.ViewModel
                 return;
             }
 
-            this.FluencyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.fluency);
-            this.AccuracyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.pronunciation);
-            this.IntegrityStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.integrity);
+            this.FluencyStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.fluency);
+            this.AccuracyStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.pronunciation);
+            this.IntegrityStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.integrity);
             this.SpeakSpeed = string.Format("{0}/分钟", scoreRoot.result.speed);
         }
 

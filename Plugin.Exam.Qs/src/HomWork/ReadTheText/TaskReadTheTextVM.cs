@@ -1065,9 +1065,9 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             if (syncScoreDetailItem == null) return;
             var scoreRoot = JsonHelper.FromJson<ScoreRoot>(syncScoreDetailItem.score_result);
             if (scoreRoot == null || scoreRoot.result == null) return;
-            FluencyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.fluency);
-            AccuracyStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.pronunciation);
-            IntegrityStarImage = QuestionPageHelper.GetStartByScore(scoreRoot.result.integrity);
+            FluencyStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.fluency);
+            AccuracyStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.pronunciation);
+            IntegrityStarImage = QuestionPageHelper.GetStarByScore(scoreRoot.result.integrity);
             SpeakSpeed = $"语速：{scoreRoot.result.speed}";
         }
 

@@ -29,7 +29,7 @@ namespace Plugin.Exam.Qs.ViewModel.SubItem
         /// </summary>
         public ImageSource StarImage
         {
-            get { return QuestionPageHelper.GetStartByScore(Score); }
+            get { return QuestionPageHelper.GetStarByScore(Score); }
         }
     }
 }
