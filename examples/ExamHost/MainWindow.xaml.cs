@@ -201,7 +201,7 @@ namespace ExamHost
                 {
                     var view = new ReciteTheTextView();
                     var vm = new ReciteTheTextVM(info, SyncHistory(itemId), view, pos, count);
-                    OpenPractice(view, vm, () => Messenger.Default.Send(string.Empty, vm.WordAudio));
+                    OpenPractice(view, vm, () => Messenger.Default.Send(string.Empty, vm.ReleasePageToken));
                     break;
                 }
                 case "TaskReciteTheText":
@@ -233,7 +233,7 @@ namespace ExamHost
                 {
                     var view = new SyncReciteWordView();
                     OpenPractice(view, new SyncReciteWordViewModel(info, SyncHistory(itemId), view, pos, count),
-                        () => Messenger.Default.Send(first, MessageTokens.FirstPlayMessageRepeat));
+                        () => Messenger.Default.Send(first, MessageTokens.ReleasePageToken));
                     break;
                 }
                 case "TaskSoundMark":
@@ -256,7 +256,7 @@ namespace ExamHost
                     var view = new TaskPhoneticLearnView();
                     var vm = new TaskPhoneticLearnVM(info, TaskHistory(e.Detail, itemId), view, nav, count);
                     vm.LoadData();
-                    OpenPractice(view, vm, () => Messenger.Default.Send(first, MessageToken.PlayEngSoundMark));
+                    OpenPractice(view, vm, () => Messenger.Default.Send(first, MessageToken.ReleasePage));
                     Messenger.Default.Send(first, MessageToken.PlayHomeworkFirstAudio);
                     break;
                 }
@@ -395,13 +395,13 @@ namespace ExamHost
         {
             object[] previous =
             {
-                "TheMainPageViewModel1", "FirstPlayChangeIndexMessageAction", NavigatorToken.NavigatorShow2, QsCommon.MsgRequestUpOne,
-                MessageTokens.NavigateToxamQsToken, "LoadQsItem", CustomProductMsgTag.CustomRequestPrevMsg,
-                MessageToken.SoundInUseSceneLastClick, "ResetPlayBackStopped", ExamQuestionNavigate.ModelTarget
+                "TheMainPageViewModel1", "FirstPlayChangeIndexMessageAction", NavigatorToken.NavigatorLast, QsCommon.MsgRequestUpOne,
+                MessageTokens.LastQsToken, "LoadQsItem", CustomProductMsgTag.CustomRequestPrevMsg,
+                MessageToken.PlayLastSound, "ResetPlayBackStopped", ExamQuestionNavigate.ModelTarget
             };
             object[] next =
             {
-                "TheMainPageViewModel2", NavigatorToken.NavigatorShow, QsCommon.MsgRequestDownOne, MessageTokens.NextQsToken,
+                "TheMainPageViewModel2", NavigatorToken.NavigatorNext, QsCommon.MsgRequestDownOne, MessageTokens.NextQsToken,
                 "NextInfoIndex", CustomProductMsgTag.CustomRequestNextMsg, MessageToken.PlayNextSound, "NextQs", "ExamQuestionNavigate"
             };
             object[] list =
@@ -447,7 +447,7 @@ namespace ExamHost
 
             foreach (var token in new object[] { "TransLatePopupViewModel", ConstKey.StringKey_OpenPopupWindowMessage, "TransLateActivated", "ShowTransLatePopup" })
                 Messenger.Default.Register<TransLateHub>(this, token, p => OnUi(() => ShowPopup(p, "单词释义")));
-            Messenger.Default.Register<MispronPopupModel>(this, NavigatorToken.NavigatorTokenSchedule, p => OnUi(() => ShowPopup(p, "发音纠正")));
+            Messenger.Default.Register<MispronPopupModel>(this, NavigatorToken.NavigatorTokenMispron, p => OnUi(() => ShowPopup(p, "发音纠正")));
             Messenger.Default.Register<MisSentencesPopupModel>(this, "OpenMispronPopup", p => OnUi(() => ShowPopup(p, "单词纠音")));
             foreach (var token in new object[] { "CloseTranslateView", "resetStartRecordBtn", MisSentencesPopupModel.CloseMessageModelTarget })
                 Messenger.Default.Register<string>(this, token, s => OnUi(() => ClosePopup(false)));

@@ -8,17 +8,17 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 空格：再读一次/停止录音
         /// </summary>
-        public const string KeyboardCommand1 = "Space";
+        public const string KeyboardCommandReplay = "Space";
 
         /// <summary>
         /// 左箭头：上一题
         /// </summary>
-        public const string KeyboardCommand2 = "Left";
+        public const string KeyboardCommandLast = "Left";
 
         /// <summary>
         /// 右箭头：下一题
         /// </summary>
-        public const string KeyboardCommand3 = "Right";
+        public const string KeyboardCommandNext = "Right";
 
         /// <summary>
         /// 主重音

@@ -8,7 +8,7 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 释放当前页（FirstPlayAudioMessage）
         /// </summary>
-        public const string PlayEngSoundMark = "MessageToken.PlayEngSoundMark";
+        public const string ReleasePage = "MessageToken.ReleasePage";
 
         /// <summary>
         /// 页面加载后播放第一段音频（FirstPlayAudioMessage）
@@ -18,7 +18,7 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 上一题（ExamQuestionNavigate）
         /// </summary>
-        public const string SoundInUseSceneLastClick = "MessageToken.SoundInUseSceneLastClick";
+        public const string PlayLastSound = "MessageToken.PlayLastSound";
 
         /// <summary>
         /// 下一题（ExamQuestionNavigate，AutoNext 为 true）

@@ -8,12 +8,12 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 释放当前页（FirstPlayAudioMessage）
         /// </summary>
-        public const string FirstPlayMessageRepeat = "MessageTokens.FirstPlayMessageRepeat";
+        public const string ReleasePageToken = "MessageTokens.ReleasePageToken";
 
         /// <summary>
         /// 上一题（ExamQuestionNavigate）
         /// </summary>
-        public const string NavigateToxamQsToken = "MessageTokens.NavigateToxamQsToken";
+        public const string LastQsToken = "MessageTokens.LastQsToken";
 
         /// <summary>
         /// 下一题（ExamQuestionNavigate）

@@ -8,17 +8,17 @@ namespace Plugin.Exam.Qs.Common
         /// <summary>
         /// 下一题（ExamQuestionNavigate，AutoNext 为 true）
         /// </summary>
-        public const string NavigatorShow = "NavigatorToken.NavigatorShow";
+        public const string NavigatorNext = "NavigatorToken.NavigatorNext";
 
         /// <summary>
         /// 上一题（ExamQuestionNavigate）
         /// </summary>
-        public const string NavigatorShow2 = "NavigatorToken.NavigatorShow2";
+        public const string NavigatorLast = "NavigatorToken.NavigatorLast";
 
         /// <summary>
         /// 打开发音纠正弹窗（MispronPopupModel）
         /// </summary>
-        public const string NavigatorTokenSchedule = "NavigatorToken.NavigatorTokenSchedule";
+        public const string NavigatorTokenMispron = "NavigatorToken.NavigatorTokenMispron";
 
         /// <summary>
         /// 提交录音评分（ExamScoreNavigateMessage）

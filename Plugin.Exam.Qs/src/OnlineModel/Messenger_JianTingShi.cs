@@ -8,6 +8,6 @@ namespace Plugin.Exam.Qs.OnlineModel
         /// <summary>
         /// 页面加载后请求播放第一段音频（FirstPlayAudioMessage），即 TaskWordVM 接收的令牌
         /// </summary>
-        public const string CalculatorViewMessage = "AutoPlayAudio_TaskWordVM";
+        public const string AutoPlayAudioMessage = "AutoPlayAudio_TaskWordVM";
     }
 }

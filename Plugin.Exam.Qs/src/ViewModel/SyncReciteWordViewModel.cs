@@ -412,10 +412,10 @@ namespace Plugin.Exam.Qs.ViewModel
             // registered twice for this instance.
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageTokens.FirstPlayMessageRepeat);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageTokens.ReleasePageToken);
             Messenger.Default.Register<SyncScoreCallbckMessage>(this, tagUrl, message => OnScoreCallback(message));
-            // A FirstPlayMessageRepeat message unregisters this instance from the messenger.
-            Messenger.Default.Register<FirstPlayAudioMessage>(this, MessageTokens.FirstPlayMessageRepeat, message => Dispose());
+            // A ReleasePageToken message unregisters this instance from the messenger.
+            Messenger.Default.Register<FirstPlayAudioMessage>(this, MessageTokens.ReleasePageToken, message => Dispose());
         }
 
         public SyncReciteWordViewModel(int qsIndex, int qsCount) : this()
@@ -567,7 +567,7 @@ namespace Plugin.Exam.Qs.ViewModel
                         }
                         AutoGoOn = false;
                         Dispose();
-                        Messenger.Default.Send<ExamQuestionNavigate>(new ExamQuestionNavigate(), MessageTokens.NavigateToxamQsToken);
+                        Messenger.Default.Send<ExamQuestionNavigate>(new ExamQuestionNavigate(), MessageTokens.LastQsToken);
                     }));
             }
         }
@@ -1394,7 +1394,7 @@ namespace Plugin.Exam.Qs.ViewModel
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, this.tagUrl);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageTokens.FirstPlayMessageRepeat);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageTokens.ReleasePageToken);
             base.Dispose();
         }
 

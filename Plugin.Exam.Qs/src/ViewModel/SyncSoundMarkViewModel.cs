@@ -445,24 +445,24 @@ namespace Plugin.Exam.Qs.ViewModel
         #region 命令...
 
         /// <summary>
-        /// KeyboardCommand1 records or stops, KeyboardCommand3 goes to the next item,
-        /// KeyboardCommand2 goes to the previous item. Other messages are ignored.
+        /// KeyboardCommandReplay records or stops, KeyboardCommandNext goes to the next item,
+        /// KeyboardCommandLast goes to the previous item. Other messages are ignored.
         /// </summary>
         private void ExcuteKeyboardInputCommend(string message)
         {
             switch (message)
             {
-                case CommonPublicConfig.KeyboardCommand1:
+                case CommonPublicConfig.KeyboardCommandReplay:
                     //空格：再读一次/停止录音
                     RecordingCommand.Execute(string.Empty);
                     break;
 
-                case CommonPublicConfig.KeyboardCommand3:
+                case CommonPublicConfig.KeyboardCommandNext:
                     //右箭头：下一题
                     NextOneCommand.Execute(string.Empty);
                     break;
 
-                case CommonPublicConfig.KeyboardCommand2:
+                case CommonPublicConfig.KeyboardCommandLast:
                     //左箭头：上一题
                     LastOneCommand.Execute(string.Empty);
                     break;

@@ -349,7 +349,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
                     // handle further score or audio messages for the item it is leaving.
                     Dispose();
                     Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0, false),
-                        MessageToken.SoundInUseSceneLastClick);
+                        MessageToken.PlayLastSound);
                 }));
             }
         }
@@ -487,13 +487,13 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             //注册事件信号接收
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.PlayEngSoundMark);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.ReleasePage);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.PlayHomeworkFirstAudio);
 
             Messenger.Default.Register<SyncScoreCallbckMessage>(this, tagUrl, OnScoreCallback);
-            // A PlayEngSoundMark message means another item is taking over audio; this instance
+            // A ReleasePage message means another item is taking over audio; this instance
             // tears itself down.
-            Messenger.Default.Register<FirstPlayAudioMessage>(this, MessageToken.PlayEngSoundMark, message => Dispose());
+            Messenger.Default.Register<FirstPlayAudioMessage>(this, MessageToken.ReleasePage, message => Dispose());
             Messenger.Default.Register<FirstPlayAudioMessage>(this, MessageToken.PlayHomeworkFirstAudio,
                 OnSyncFirstPlayAudio);
             //默认不显示试听音频播放记录
@@ -1300,7 +1300,7 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this);
             Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.PlayHomeworkFirstAudio);
-            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.PlayEngSoundMark);
+            Messenger.Default.Unregister<FirstPlayAudioMessage>(this, MessageToken.ReleasePage);
 
             // The view reference is cleared here, so code that runs later on this instance and
             // reaches SoundMarkView will throw.

@@ -465,7 +465,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                         SyncQsContent,
                         filePath,
                         m_currentWordsItems, RecordingCommand, (HistoryItems?.exam_score ?? 0) * 100);
-                    Messenger.Default.Send(m_mispronPopupModel, NavigatorToken.NavigatorTokenSchedule);
+                    Messenger.Default.Send(m_mispronPopupModel, NavigatorToken.NavigatorTokenMispron);
 
                     m_isMispronOpend = true;
                 })); 
@@ -578,7 +578,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
                 if (CurIndex == 0)
                     return;
                 Dispose();
-                Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0), NavigatorToken.NavigatorShow2);
+                Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0), NavigatorToken.NavigatorLast);
             })); }
         }
 
@@ -605,7 +605,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         private void PlayNextOne()
         {
             Dispose();
-            Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0) { AutoNext = true }, NavigatorToken.NavigatorShow);
+            Messenger.Default.Send(new ExamQuestionNavigate(0, 0, 0) { AutoNext = true }, NavigatorToken.NavigatorNext);
         }
 
         private RelayCommand<string> _ChineseCommand = null;

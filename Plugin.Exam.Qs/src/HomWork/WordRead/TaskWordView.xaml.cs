@@ -41,7 +41,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         {
             // Runs on every Loaded, so re-adding the view to the tree sends the first-audio
             // request again.
-            Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), Messenger_JianTingShi.CalculatorViewMessage);
+            Messenger.Default.Send<FirstPlayAudioMessage>(new FirstPlayAudioMessage(""), Messenger_JianTingShi.AutoPlayAudioMessage);
 
             // Focus() returns false and does nothing on an element that is not focusable, so this
             // must come first.
