@@ -2137,7 +2137,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
         #endregion 基本方法
 
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, this.tagUrl);

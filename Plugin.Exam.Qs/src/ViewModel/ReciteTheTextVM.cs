@@ -1786,7 +1786,7 @@ namespace Plugin.Exam.Qs.ViewModel
 
         #region ---------垃圾回收---------
 
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);

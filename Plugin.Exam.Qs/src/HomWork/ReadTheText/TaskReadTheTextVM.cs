@@ -1394,7 +1394,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             return defaultColor;
         }
 
-        public void Dispose()
+        public new void Dispose()
         {
             //当页面销毁是，同时销毁其次定义的消息信令
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);

@@ -1431,7 +1431,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             return defaultColor;
         }
 
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);

@@ -1520,7 +1520,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
         #endregion
 
         #region IDisposble
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);

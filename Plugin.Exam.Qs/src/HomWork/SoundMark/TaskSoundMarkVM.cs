@@ -1067,7 +1067,7 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
         /// All messenger registrations of this instance are removed and the view reference is
         /// dropped, so a disposed page does not react to later messages.
         /// </summary>
-        public void Dispose()
+        public new void Dispose()
         {
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this);
             Messenger.Default.Unregister<SyncScoreCallbckMessage>(this, tagUrl);
