@@ -13,12 +13,12 @@ namespace Plugin.Exam.Qs.View
             InitializeComponent();
 
             // Each of these handlers makes the control focusable and then takes keyboard focus.
-            this.Loaded += new RoutedEventHandler(this.SyncWordView_Loaded);
-            this.MouseEnter += new MouseEventHandler(this.SyncWordView_MouseEnter);
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.Loaded += new RoutedEventHandler(this.ReadTheTextView_Loaded);
+            this.MouseEnter += new MouseEventHandler(this.ReadTheTextView_MouseEnter);
+            this.IsKeyboardFocusedChanged += ReadTheTextView_IsKeyboardFocusedChanged;
         }
 
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void ReadTheTextView_Loaded(object sender, RoutedEventArgs e)
         {
             // The "FirstPlayAudio" token must match the receiver's registration, or the message
             // reaches no one.
@@ -30,13 +30,13 @@ namespace Plugin.Exam.Qs.View
         /// This fires when focus is gained and when it is lost, so focus is taken back whenever it
         /// moves away.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void ReadTheTextView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void ReadTheTextView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

@@ -12,16 +12,16 @@ namespace Plugin.Exam.Qs.View
         {
             InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(this.SyncWordView_Loaded);
-            this.MouseEnter += new MouseEventHandler(this.SyncWordView_MouseEnter);
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.Loaded += new RoutedEventHandler(this.ReciteTheTextView_Loaded);
+            this.MouseEnter += new MouseEventHandler(this.ReciteTheTextView_MouseEnter);
+            this.IsKeyboardFocusedChanged += ReciteTheTextView_IsKeyboardFocusedChanged;
         }
 
         /// <summary>
         /// This fires when focus is gained and when it is lost, so focus is taken back whenever it
         /// moves away.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void ReciteTheTextView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
@@ -30,13 +30,13 @@ namespace Plugin.Exam.Qs.View
         /// <summary>
         /// This view sends no FirstPlayAudio message on load; it only takes keyboard focus.
         /// </summary>
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void ReciteTheTextView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void ReciteTheTextView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

@@ -14,12 +14,12 @@ namespace Plugin.Exam.Qs.View
         {
             InitializeComponent();
             // Each of these handlers makes the control focusable and then takes keyboard focus.
-            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
-            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.MouseEnter += new MouseEventHandler(SyncPhoneticLearnView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(SyncPhoneticLearnView_Loaded);
+            this.IsKeyboardFocusedChanged += SyncPhoneticLearnView_IsKeyboardFocusedChanged;
         }
 
-        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        void SyncPhoneticLearnView_Loaded(object sender, RoutedEventArgs e)
         {
             // The token must match the view model's registration, or the message reaches no one.
             Messenger.Default.Send(new FirstPlayAudioMessage(string.Empty), "NetPlayBackStopMessage");
@@ -30,12 +30,12 @@ namespace Plugin.Exam.Qs.View
         /// This fires when focus is gained and when it is lost, so focus is taken back whenever it
         /// moves away.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void SyncPhoneticLearnView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void SyncPhoneticLearnView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

@@ -11,16 +11,16 @@ namespace Plugin.Exam.Qs.View
         public SyncReciteWordView()
         {
             InitializeComponent();
-            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
-            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.MouseEnter += new MouseEventHandler(SyncReciteWordView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(SyncReciteWordView_Loaded);
+            this.IsKeyboardFocusedChanged += SyncReciteWordView_IsKeyboardFocusedChanged;
         }
 
         /// <summary>
         /// This fires when focus is gained and when it is lost, so focus is taken back whenever it
         /// moves away.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void SyncReciteWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
@@ -29,12 +29,12 @@ namespace Plugin.Exam.Qs.View
         /// <summary>
         /// This view sends no FirstPlayAudio message on load; it only takes keyboard focus.
         /// </summary>
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void SyncReciteWordView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void SyncReciteWordView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

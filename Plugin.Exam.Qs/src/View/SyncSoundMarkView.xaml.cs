@@ -15,12 +15,12 @@ namespace Plugin.Exam.Qs.View
         public SyncSoundMarkView()
         {
             InitializeComponent();
-            MouseEnter += SyncWordView_MouseEnter;
-            Loaded += SyncWordView_Loaded;
-            IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            MouseEnter += SyncSoundMarkView_MouseEnter;
+            Loaded += SyncSoundMarkView_Loaded;
+            IsKeyboardFocusedChanged += SyncSoundMarkView_IsKeyboardFocusedChanged;
         }
 
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender,
+        private void SyncSoundMarkView_IsKeyboardFocusedChanged(object sender,
             DependencyPropertyChangedEventArgs e)
         {
             // Focusable must be set before Focus(), because Focus() does nothing on a
@@ -28,7 +28,7 @@ namespace Plugin.Exam.Qs.View
             Focusable = true;
             base.Focus();
         }
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void SyncSoundMarkView_Loaded(object sender, RoutedEventArgs e)
         {
             Focusable = true;
             base.Focus();
@@ -38,7 +38,7 @@ namespace Plugin.Exam.Qs.View
         /// Hovering pulls focus here, so moving the mouse over the view is enough for its keys to
         /// work.
         /// </summary>
-        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        private void SyncSoundMarkView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             base.Focus();

@@ -18,17 +18,17 @@ namespace Plugin.Exam.Qs.View
         {
             // Handlers are attached after InitializeComponent so named elements exist first.
             InitializeComponent();
-            MouseEnter += SyncWordView_MouseEnter;
-            IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
-            Loaded += SyncWordView_Loaded;
+            MouseEnter += SyncWordWriteView_MouseEnter;
+            IsKeyboardFocusedChanged += SyncWordWriteView_IsKeyboardFocusedChanged;
+            Loaded += SyncWordWriteView_Loaded;
         }
 
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender,DependencyPropertyChangedEventArgs e)
+        private void SyncWordWriteView_IsKeyboardFocusedChanged(object sender,DependencyPropertyChangedEventArgs e)
         {
             Focusable = true;
             base.Focus();
         }
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void SyncWordWriteView_Loaded(object sender, RoutedEventArgs e)
         {
             // Each Loaded event sends the first-play signal on Constants.SyncFirstPlayAudio, so
             // re-adding the view to the tree sends it again.
@@ -40,7 +40,7 @@ namespace Plugin.Exam.Qs.View
         /// <summary>
         /// Focus follows the mouse so keyboard input lands on the writing view.
         /// </summary>
-        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        private void SyncWordWriteView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             base.Focus();

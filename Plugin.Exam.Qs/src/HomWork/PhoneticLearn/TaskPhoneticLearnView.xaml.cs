@@ -17,13 +17,13 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn {
         public TaskPhoneticLearnView() {
             InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler( SyncWordView_Loaded );
-            this.MouseEnter += new MouseEventHandler( SyncWordView_MouseEnter );
+            this.Loaded += new RoutedEventHandler( TaskPhoneticLearnView_Loaded );
+            this.MouseEnter += new MouseEventHandler( TaskPhoneticLearnView_MouseEnter );
 
-            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler( SyncWordView_IsKeyboardFocusedChanged );
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler( TaskPhoneticLearnView_IsKeyboardFocusedChanged );
         }
 
-        private void SyncWordView_Loaded( object sender, RoutedEventArgs e ) {
+        private void TaskPhoneticLearnView_Loaded( object sender, RoutedEventArgs e ) {
             // Asks for the first audio once the view is loaded, on the token its view model listens on.
             Messenger.Default.Send<FirstPlayAudioMessage>( new FirstPlayAudioMessage( "" ), Plugin.Exam.Qs.Common.MessageToken.PlayHomeworkFirstAudio );
 
@@ -35,12 +35,12 @@ namespace Plugin.Exam.Qs.HomWork.PhoneticLearn {
         /// <summary>
         /// Takes focus back whenever keyboard focus changes on this view.
         /// </summary>
-        private void SyncWordView_IsKeyboardFocusedChanged( object sender,
+        private void TaskPhoneticLearnView_IsKeyboardFocusedChanged( object sender,
                             DependencyPropertyChangedEventArgs e ) {
             this.Focusable = true;
             this.Focus();
         }
-        private void SyncWordView_MouseEnter( object sender, RoutedEventArgs e ) {
+        private void TaskPhoneticLearnView_MouseEnter( object sender, RoutedEventArgs e ) {
             this.Focusable = true;
             this.Focus();
         }

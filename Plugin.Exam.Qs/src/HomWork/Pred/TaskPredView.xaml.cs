@@ -17,12 +17,12 @@ namespace Plugin.Exam.Qs.HomWork.Pred
         public TaskPredView()
         {
             InitializeComponent();
-            this.MouseEnter += SyncWordView_MouseEnter;
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
-            this.Loaded += SyncWordView_Loaded;
+            this.MouseEnter += TaskPredView_MouseEnter;
+            this.IsKeyboardFocusedChanged += TaskPredView_IsKeyboardFocusedChanged;
+            this.Loaded += TaskPredView_Loaded;
         }
 
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void TaskPredView_Loaded(object sender, RoutedEventArgs e)
         {
             // The token from StringResources.Get(734) limits delivery to recipients registered
             // with that same token.
@@ -31,14 +31,14 @@ namespace Plugin.Exam.Qs.HomWork.Pred
             this.Focus();
         }
 
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TaskPredView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Focusable must be true before Focus(), or the call does nothing.
             this.Focusable = true;
             this.Focus();
         }
 
-        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        private void TaskPredView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

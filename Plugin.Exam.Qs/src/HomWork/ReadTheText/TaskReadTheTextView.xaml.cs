@@ -9,12 +9,12 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
         public TaskReadTheTextView()
         {
             InitializeComponent();
-            this.Loaded += SyncWordView_Loaded;
-            this.MouseEnter += SyncWordView_MouseEnter;
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.Loaded += TaskReadTheTextView_Loaded;
+            this.MouseEnter += TaskReadTheTextView_MouseEnter;
+            this.IsKeyboardFocusedChanged += TaskReadTheTextView_IsKeyboardFocusedChanged;
         }
 
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+        private void TaskReadTheTextView_IsKeyboardFocusedChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             // Runs on both gaining and losing keyboard focus, so focus leaving the control is
             // pulled straight back to it.
@@ -22,7 +22,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             this.Focus();
         }
 
-        private void SyncWordView_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void TaskReadTheTextView_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // UserControl is not focusable by default, and Focus() does nothing unless Focusable
             // is set first.
@@ -30,7 +30,7 @@ namespace Plugin.Exam.Qs.HomWork.ReadTheText
             this.Focus();
         }
 
-        private void SyncWordView_MouseEnter(object sender, System.Windows.RoutedEventArgs e)
+        private void TaskReadTheTextView_MouseEnter(object sender, System.Windows.RoutedEventArgs e)
         {
             // Hovering takes focus, so keystrokes reach this view without a click.
             this.Focusable = true;

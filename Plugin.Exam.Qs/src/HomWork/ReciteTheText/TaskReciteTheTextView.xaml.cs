@@ -16,13 +16,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
         public TaskReciteTheTextView()
         {
             InitializeComponent();
-            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
-            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
+            this.MouseEnter += new MouseEventHandler(TaskReciteTheTextView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(TaskReciteTheTextView_Loaded);
             // This handler also fires when focus leaves, so it pulls focus back to the view.
-            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(SyncWordView_IsKeyboardFocusedChanged);
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(TaskReciteTheTextView_IsKeyboardFocusedChanged);
         }
 
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void TaskReciteTheTextView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Focus() only succeeds on a focusable element, so Focusable must be set before each
             // call.
@@ -30,13 +30,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteTheText
             this.Focus();
         }
 
-        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        void TaskReciteTheTextView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void TaskReciteTheTextView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

@@ -12,13 +12,13 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
         public TaskReciteWordView()
         {
             InitializeComponent();
-            this.Loaded += SyncWordView_Loaded;
-            this.MouseEnter +=SyncWordView_MouseEnter;
+            this.Loaded += TaskReciteWordView_Loaded;
+            this.MouseEnter +=TaskReciteWordView_MouseEnter;
 
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.IsKeyboardFocusedChanged += TaskReciteWordView_IsKeyboardFocusedChanged;
         }
 
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TaskReciteWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Runs on every focus change, including loss, so focus is pulled back to this view
             // whenever it leaves it or its children.
@@ -26,7 +26,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
             this.Focus();
         }
 
-        private void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        private void TaskReciteWordView_Loaded(object sender, RoutedEventArgs e)
         {
             // Focusable must be true before Focus(), or the call returns false and nothing gets
             // focus.
@@ -34,7 +34,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
             this.Focus();
         }
 
-        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        private void TaskReciteWordView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

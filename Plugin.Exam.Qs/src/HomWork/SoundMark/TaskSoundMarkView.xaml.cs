@@ -11,9 +11,9 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
             InitializeComponent();
             // MouseEnter is delegate-compatible with a RoutedEventArgs handler, so one handler
             // shape serves all three events.
-            this.MouseEnter += new System.Windows.Input.MouseEventHandler(SyncWordView_MouseEnter);
-            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
-            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(SyncWordView_IsKeyboardFocusedChanged);
+            this.MouseEnter += new System.Windows.Input.MouseEventHandler(TaskSoundMarkView_MouseEnter);
+            this.Loaded += new RoutedEventHandler(TaskSoundMarkView_Loaded);
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(TaskSoundMarkView_IsKeyboardFocusedChanged);
 
         }
 
@@ -22,19 +22,19 @@ namespace Plugin.Exam.Qs.HomWork.SoundMark
         /// control that cannot take focus; this handler runs on every keyboard focus change,
         /// including losing focus, and pulls focus back.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void TaskSoundMarkView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        void TaskSoundMarkView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
 
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void TaskSoundMarkView_MouseEnter(object sender, RoutedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();

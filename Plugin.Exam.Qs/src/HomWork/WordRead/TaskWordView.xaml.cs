@@ -25,11 +25,11 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
             this.InitializeComponent();
 
             // 添加Loaded事件
-            this.Loaded += new RoutedEventHandler(SyncWordView_Loaded);
+            this.Loaded += new RoutedEventHandler(TaskWordView_Loaded);
 
             //------处理蒙版文字获取焦点的问题-------------
-            this.MouseEnter += new MouseEventHandler(SyncWordView_MouseEnter);
-            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(SyncWordView_IsKeyboardFocusedChanged);
+            this.MouseEnter += new MouseEventHandler(TaskWordView_MouseEnter);
+            this.IsKeyboardFocusedChanged += new DependencyPropertyChangedEventHandler(TaskWordView_IsKeyboardFocusedChanged);
 
         }
 
@@ -37,7 +37,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// <summary>
         /// 加载事件：通知播放首段音频并获取焦点
         /// </summary>
-        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        void TaskWordView_Loaded(object sender, RoutedEventArgs e)
         {
             // Runs on every Loaded, so re-adding the view to the tree sends the first-audio
             // request again.
@@ -54,7 +54,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// <summary>
         /// 获得焦点事件
         /// </summary>
-        private void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TaskWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // This fires on losing focus as well as gaining it, so the view takes focus back
             // whenever something else receives keyboard focus.
@@ -65,7 +65,7 @@ namespace Plugin.Exam.Qs.HomWork.WordRead
         /// <summary>
         /// 鼠标进入事件
         /// </summary>
-        private void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        private void TaskWordView_MouseEnter(object sender, RoutedEventArgs e)
         {
             // Pointing at the view also pulls focus back, which handles mask text taking focus.
             this.Focusable = true;

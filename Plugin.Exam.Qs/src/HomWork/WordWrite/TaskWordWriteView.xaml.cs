@@ -18,9 +18,9 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
         {
             InitializeComponent();
             // Hovering takes keyboard focus back, so typing reaches this view without a click.
-            this.MouseEnter += SyncWordView_MouseEnter;
-            this.Loaded += SyncWordView_Loaded;
-            this.IsKeyboardFocusedChanged += SyncWordView_IsKeyboardFocusedChanged;
+            this.MouseEnter += TaskWordWriteView_MouseEnter;
+            this.Loaded += TaskWordWriteView_Loaded;
+            this.IsKeyboardFocusedChanged += TaskWordWriteView_IsKeyboardFocusedChanged;
             
         }
 
@@ -28,12 +28,12 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
         /// This runs on both gain and loss of keyboard focus, so losing focus immediately pulls it
         /// back to this view.
         /// </summary>
-        void SyncWordView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void TaskWordWriteView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.Focusable = true;
             this.Focus();
         }
-        void SyncWordView_Loaded(object sender, RoutedEventArgs e)
+        void TaskWordWriteView_Loaded(object sender, RoutedEventArgs e)
         {
 
             // Focus() does nothing on a non-focusable UserControl, so Focusable is set first.
@@ -42,7 +42,7 @@ namespace Plugin.Exam.Qs.HomWork.WordWrite
            
 
         }
-        void SyncWordView_MouseEnter(object sender, RoutedEventArgs e)
+        void TaskWordWriteView_MouseEnter(object sender, RoutedEventArgs e)
         {
             //控件聚焦以获取键盘
           
