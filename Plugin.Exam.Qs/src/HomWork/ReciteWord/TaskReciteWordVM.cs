@@ -1360,7 +1360,7 @@ namespace Plugin.Exam.Qs.HomWork.ReciteWord
                         foreach (var item in wordsList[i].scores.stress.Where(x => x.ref_stress != 0).OrderByDescending(x => x.phoneme_offset).ToList())
                         {
                             Phonemes stressMark = new Phonemes();
-                            stressMark.phoneme = item.ref_stress == 1 ? "ˈ" : "ˌ";
+                            stressMark.phoneme = item.ref_stress == 1 ? CommonPublicConfig.Accent : CommonPublicConfig.Accent2;
                             // The score is read before the Insert on the next line. At that point
                             // the offset still points at the scored phoneme and not at a mark
                             // inserted earlier.
